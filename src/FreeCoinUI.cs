@@ -1,0 +1,21 @@
+using UnityEngine;
+using UnityEngine.UI;
+using UIGF;
+using Utils;
+using DG.Tweening;
+using LitJson;
+using Pixeye.ObjAttach;
+using UnityEngine.Networking;
+using Game;
+using Const;
+using Spine.Unity;
+using Spine;
+/// <summary>
+/// Form that holds only its serialized references.
+/// </summary>
+public class FreeCoinUI : BaseUIForm
+{
+    [SerializeField] private GameObject _btnFree;
+    [SerializeField] private Text _txtCoins;
+    [SerializeField] private RectTransform _traLight;
+}

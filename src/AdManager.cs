@@ -1023,7 +1023,7 @@ public class AdManager : MonoBehaviour
     #endregion
 
     #region 信息流/横幅
-    public void SetAdRect(int x, int y, int width, int height, bool isup)
+    public void SetAdRect(int x, int y, int width, int height, bool isup = false)
     {
         if (nbObj != null)
         {
@@ -1039,7 +1039,7 @@ public class AdManager : MonoBehaviour
     /// Splash is skipped and the callback runs at once while in check mode or when Android splash
     /// is off.
     /// </summary>
-    public void LoadSplashAD(Action splashCall)
+    public void LoadSplashAD(Action splashCall = null)
     {
         if (UserInfoModel.IsInCheck)
         {

@@ -1,6 +1,5 @@
 using UIGF;
 using UnityEngine;
-using LitJsonSimple = Utils.LitJson;
 using UnityEngine.UI;
 using Utils;
 

@@ -1,7 +1,6 @@
 using System;
 using UIGF;
 using UnityEngine;
-using LitJsonSimple = Utils.LitJson;
 using UnityEngine.UI;
 using Utils;
 

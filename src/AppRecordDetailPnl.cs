@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UIGF;
 using UnityEngine;
-using LitJsonSimple = Utils.LitJson;
 using UnityEngine.UI;
 using UnityEngine.Networking;
 using LitJson;

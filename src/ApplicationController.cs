@@ -1,5 +1,4 @@
 using Managers;
-using Model;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using FenvoVan;
 using UGCFramework;
 using Managers;
 using UIGF;

@@ -61,6 +61,7 @@ public class CashUI : BaseUIForm
     public override void Open()
     {
         base.Open();
+        StartCoroutine(Anima());
 
         // Loading tier items from the server; the first item must exist before RefreshView runs,
         // because RefreshView reads index 0.

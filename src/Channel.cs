@@ -44,4 +44,5 @@ public enum Channel
     Q1028,
     Q1029,
     Q1030,
+    Other,
 }

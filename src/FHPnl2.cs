@@ -4,10 +4,7 @@ using UIGF;
 using Utils;
 using DG.Tweening;
 using LitJson;
-using Pixeye.ObjAttach;
 using UnityEngine.Networking;
-using Game;
-using Const;
 
 /// <summary>
 /// Popup that scales its main body in when opened and out when closed.

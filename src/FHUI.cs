@@ -4,11 +4,8 @@ using UIGF;
 using Utils;
 using DG.Tweening;
 using LitJson;
-using Pixeye.ObjAttach;
 using UnityEngine.Networking;
 using System;
-using Game;
-using Const;
 /// <summary>
 /// Dividend overview: today's and total reward, the title, progress and five tier counts, all
 /// loaded from CS_BounsIndex each time the form opens.

@@ -4,10 +4,7 @@ using UIGF;
 using Utils;
 using DG.Tweening;
 using LitJson;
-using Pixeye.ObjAttach;
 using UnityEngine.Networking;
-using Game;
-using Const;
 using Spine.Unity;
 using Spine;
 /// <summary>

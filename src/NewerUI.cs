@@ -1,6 +1,5 @@
 using DG.Tweening;
 using LitJson;
-using UGUIE.Scripts;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;

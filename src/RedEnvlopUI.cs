@@ -49,7 +49,7 @@ using Utils;
 
     private void OpenClick()
     {
-       
+        SendRequestGetRed();
     }
 
 

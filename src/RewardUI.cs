@@ -185,7 +185,7 @@ public class RewardUI : BaseUIForm
 
     public void ReceiveRndReward(GameObject go)
     {
-        Utils.AdManager.Instance.RequestReward(true,AdCall,true);
+        AdManager.Instance.RequestReward(true,AdCall,true);
     }
 
     /// <summary>
@@ -276,7 +276,7 @@ public class RewardUI : BaseUIForm
     {
         if (UnityEngine.Random.Range(0, 100) <= UserInfoModel.Instance.FullScreenProb)
         {
-            Utils.AdManager.Instance.ShowFullScreenAd(null);
+            AdManager.Instance.ShowFullScreenAd(null);
         }
         Dictionary<string, string> dic = new Dictionary<string, string>();
         dic.Add("uid", UserInfoModel.Instance.UserId);

@@ -1,10 +1,8 @@
-using Assets.Scripts.HungryGames;
 using DG.Tweening;
 using LitJson;
 using Spine.Unity;
 using System;
 using System.Collections.Generic;
-using UGUIE.Scripts;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;

@@ -1,4 +1,3 @@
-using PET.Data;
 using UnityEngine;
 
 public class Test2 : MonoBehaviour

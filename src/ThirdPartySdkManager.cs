@@ -271,29 +271,6 @@ public class ThirdPartySdkManager : MonoBehaviour
     }
 }
 /// <summary>
-/// 友盟统计枚举类
-/// </summary>
-public enum Anlytics
-{
-
-    f1jlc,
-    f1keywords,
-    f10continuousgomoretimes,
-    f1ddd,
-    f10dddjlc,
-    f12hbjlc,
-    f13useritems,
-    f3steps,
-    f4steps,
-    f4step,
-    f5step,
-    f5steps,
-    f6stepJlc,
-    f7stepJlc,
-    f8stepJlc,
-    f9stepJlc
-}
-/// <summary>
 /// 道具类型
 /// </summary>
 public enum ProperStat
@@ -304,5 +281,6 @@ public enum ProperStat
     Ver,
     Hor,
     Bomb,
-    ColorBomb
+    ColorBomb,
+    None
 }

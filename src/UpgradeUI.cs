@@ -48,7 +48,7 @@ public class UpgradeUI : BaseUIForm
         UGUIEventListener.Get(_btnSkip).onClick = SkipClick;
     }
 
-    public void SetProperties(bool isForce, string url, string note, System.Action callback, string version, string officialNet, bool isAutoExit)
+    public void SetProperties(bool isForce, string url, string note, System.Action callback, string version, string officialNet, bool isAutoExit = false)
     {
 
         _officialUrl = officialNet;

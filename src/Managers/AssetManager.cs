@@ -4,7 +4,6 @@ using UGCFramework;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.AddressableAssets;
-using BestHTTP.SecureProtocol.Org.BouncyCastle.Utilities;
 using System;
 using LitJson;
 using UnityEngine.ResourceManagement.AsyncOperations;

@@ -1,5 +1,0 @@
-using UnityEngine;
-using DG.Tweening;
-namespace UIGF
-{
-}

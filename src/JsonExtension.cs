@@ -3,6 +3,8 @@ using System;
 
 public static class JsonExtension
 {
+    public static bool Contains(this JsonData self, string key) => self.ContainsKey(key); // LitJson 0.19 names it ContainsKey
+
     public static string TryGetString(this JsonData self, string key, string defaultValue = "")
     {
         if (self == null || !self.Contains(key))

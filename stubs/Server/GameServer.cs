@@ -59,8 +59,12 @@ namespace GameServerStandIn
         public List<string> ConfigNames = new List<string> { "stage", "profit", "named" };
         /// <summary>Folder whose files are served under /files/ and /conf/file/ (default: Assets/ of the repo).</summary>
         public string AssetsDir = FindAssets();
-        /// <summary>No network: every connection is dropped without an answer.</summary>
-        public volatile bool Offline;
+        /// <summary>No network: while true the port is closed (connections are refused); false opens it again.</summary>
+        public bool Offline
+        {
+            get => _offline;
+            set { lock (_startLock) { if (value == _offline) return; _offline = value; if (Port == 0) return; if (value) Close(); else Listen(Port); } }
+        }
         /// <summary>Ad networks of /ad/networks, tried by the client in order.</summary>
         public string[] AdNetworks = { "toutiao", "tengxun", "kuaishou" };
         public int PropDailyMax = 10, RedDailyMax = 3, LotDaily = 6, VideoDailyMax = 100;
@@ -85,7 +89,8 @@ namespace GameServerStandIn
         public User GetUser(string uid) { lock (_lock) return _users.TryGetValue(uid ?? "", out var u) ? u : null; }
         public List<User> Users { get { lock (_lock) return _users.Values.ToList(); } }
 
-        private readonly object _lock = new object();
+        private readonly object _lock = new object(), _startLock = new object();
+        private bool _offline;
         private readonly Dictionary<string, User> _users = new Dictionary<string, User>();
         private readonly Dictionary<string, string> _refuse = new Dictionary<string, string>();
         private readonly Dictionary<string, int> _delay = new Dictionary<string, int>();
@@ -100,21 +105,37 @@ namespace GameServerStandIn
         /// <summary>Starts listening on 127.0.0.1; port 0 picks a free loopback port.</summary>
         public GameServer Start(int port = 0)
         {
-            for (int attempt = 0; ; attempt++)
+            lock (_startLock)
             {
-                int p = port;
-                if (p == 0) { var t = new TcpListener(IPAddress.Loopback, 0); t.Start(); p = ((IPEndPoint)t.LocalEndpoint).Port; t.Stop(); }
-                var l = new HttpListener();
-                l.Prefixes.Add("http://127.0.0.1:" + p + "/");
-                try { l.Start(); } catch (HttpListenerException) when (port == 0 && attempt < 5) { l.Close(); continue; }
-                _listener = l; Port = p; break;
+                for (int attempt = 0; ; attempt++)
+                {
+                    int p = port;
+                    if (p == 0) { var t = new TcpListener(IPAddress.Loopback, 0); t.Start(); p = ((IPEndPoint)t.LocalEndpoint).Port; t.Stop(); }
+                    try { if (!_offline) Listen(p); Port = p; return this; }
+                    catch (HttpListenerException) when (port == 0 && attempt < 5) { }
+                }
             }
-            _thread = new Thread(Loop) { IsBackground = true, Name = "GameServer" };
-            _thread.Start();
-            return this;
         }
 
-        public void Stop()
+        public void Stop() { lock (_startLock) Close(); }
+
+        private void Listen(int port)
+        {
+            // 127.0.0.1 always; "localhost" too where the machine lets us (so either name works in GAME_SERVER).
+            HttpListener l = null;
+            foreach (bool both in new[] { true, false })
+            {
+                l = new HttpListener();
+                l.Prefixes.Add("http://127.0.0.1:" + port + "/");
+                if (both) l.Prefixes.Add("http://localhost:" + port + "/");
+                try { l.Start(); break; } catch (HttpListenerException) { l.Close(); if (!both) throw; }
+            }
+            _listener = l;
+            _thread = new Thread(() => Loop(l)) { IsBackground = true, Name = "GameServer" };
+            _thread.Start();
+        }
+
+        private void Close()
         {
             var l = _listener; _listener = null;
             if (l == null) return;
@@ -122,12 +143,12 @@ namespace GameServerStandIn
             _thread?.Join(2000);
         }
 
-        private void Loop()
+        private void Loop(HttpListener l)
         {
-            while (_listener != null && _listener.IsListening)
+            while (l.IsListening)
             {
                 HttpListenerContext ctx;
-                try { ctx = _listener.GetContext(); } catch (Exception) { break; }
+                try { ctx = l.GetContext(); } catch (Exception) { break; }
                 ThreadPool.QueueUserWorkItem(_ => Serve(ctx));
             }
         }
@@ -136,7 +157,6 @@ namespace GameServerStandIn
         {
             try
             {
-                if (Offline) { ctx.Response.Abort(); return; }
                 string path = PathOf(ctx.Request.Url.AbsolutePath);
                 int delay; lock (_lock) _delay.TryGetValue(path, out delay);
                 if (delay > 0) Thread.Sleep(delay);
@@ -316,7 +336,7 @@ namespace GameServerStandIn
                     return Login(f);
             }
             var u = UserOf(f);
-            if (u == null) return path.StartsWith("/") && Known.Contains(path) ? No("请先登录") : null;
+            if (u == null) return No("请先登录");
             return path switch
             {
                 "/user/info" => Ok(Info(u)),
@@ -364,16 +384,6 @@ namespace GameServerStandIn
                 _ => null,
             };
         }
-
-        private static readonly HashSet<string> Known = new HashSet<string>
-        {
-            "/user/info", "/sign/index", "/sign", "/sign/double", "/level/integral", "/level/rnd", "/level/rnd/recv", "/redenvelope/game",
-            "/prop", "/level/mission", "/level/reward", "/stage/rewards", "/stage/reward/recv", "/lottery/index", "/lottery", "/online/index",
-            "/online/report", "/online/recv", "/fudai", "/dividend/get", "/dividend/find", "/task/index", "/task/recv", "/cash/index",
-            "/cash/request", "/cash/records", "/bind/wx", "/bind/alipay", "/bind/bx", "/invite/index", "/invite/stage", "/invite/list",
-            "/invite/earnings", "/invite/detail", "/invite/upgrade", "/bonus/index", "/onecash/index", "/onecash/book", "/onecash/cash",
-            "/newer", "/redenvelope/recv", "/ad/video"
-        };
 
         private static object Set(Action change, object data, string message = "执行成功") { change(); return Ok(data, message); }
         private List<string> ConfigUrls() => ConfigNames.Select(n => Url + "/conf/file/" + n + ".json").ToList();

@@ -19,7 +19,7 @@ namespace GameServerStandIn
   --refuse PATH[=MSG]   refuse PATH (e.g. /sign) with status 1 and MSG; repeatable
   --refuse-next MSG     refuse the next API request
   --delay PATH=MS       answer PATH after MS milliseconds; repeatable
-  --offline             drop every connection (no network)
+  --offline             start with the port closed (no network); type 'online' to open it
   --ads a,b,c           ad networks in order (toutiao, tengxun, kuaishou, signmob, Mintegral)
   --prop-max N          daily prop grants (default 10)
   --online M1,M2,..     online reward tiers in minutes (at most 5; default 5,10,15,20,30)
@@ -67,7 +67,15 @@ namespace GameServerStandIn
             }
 
             s.Start(port);
-            Console.WriteLine("game server stand-in listening on " + s.Url + " (assets: " + s.AssetsDir + ")");
+            Console.WriteLine("game server stand-in " + (s.Offline ? "offline (port closed) at " : "listening on ") + s.Url + " (assets: " + s.AssetsDir + ")");
+            Console.WriteLine("type 'offline' or 'online' to close or open the port");
+            new Thread(() =>
+            {
+                for (string line; (line = Console.In.ReadLine()) != null;)
+                {
+                    if (line.Trim() == "offline" || line.Trim() == "online") { s.Offline = line.Trim() == "offline"; Console.WriteLine(line.Trim()); }
+                }
+            }) { IsBackground = true }.Start();
             var done = new ManualResetEventSlim();
             Console.CancelKeyPress += (_, e) => { e.Cancel = true; done.Set(); };
             AppDomain.CurrentDomain.ProcessExit += (_, _) => done.Set();

@@ -85,6 +85,7 @@ namespace UnityEngine
         public TextAsset(string text) { this.text = text; }
         public string text { get; }
         public byte[] bytes => Encoding.UTF8.GetBytes(text);
+        public override string ToString() => text;
     }
 
     public sealed class AudioClip : Object

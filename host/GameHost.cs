@@ -55,6 +55,7 @@ namespace Host
             ac.MainCanvas = canvas;
             typeof(ApplicationController).GetField("_mainCanvasTra", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(ac, rt);
             ac.BundleRootJsonConfig = new AssetReference(BundleRootKey);
+            ac.isDebugLog = Environment.GetEnvironmentVariable("GAME_DEBUG_LOG") == "1";
             app.SetActive(true);
         }
 

@@ -151,6 +151,7 @@ namespace UnityEngine.EventSystems
             var list = Handlers<T>(target);
             foreach (var h in list)
             {
+                if (h is Object o && o == null) continue; // destroyed by an earlier handler
                 try { functor(h, eventData); }
                 catch (Exception e) { Debug.LogException(e); }
             }

@@ -4,7 +4,7 @@
 // list or array left null gets a few blank elements, a field of a game type held by an ancestor
 // points at that ancestor, and a `_pref…` field gets a separate prefab asset. The file adds only:
 //   { "type": "RootComponent", "nodes": { "path/of/field": { "add": ["Type"], "children": 2,
-//     "count": 6, "ref": "other/path", "active": false } } }
+//     "count": 6, "ref": "other/path", "active": false, "set": { "field": value } } } }
 // where a path is the chain of field-named children from the root ("" is the root).
 using System;
 using System.Collections;
@@ -18,7 +18,7 @@ namespace UnityEngine
 {
     public static class PrefabLoader
     {
-        const int DefaultListSize = 3, MaxDepth = 8;
+        const int DefaultListSize = 4, MaxDepth = 8;
         static readonly Dictionary<string, Type> TypeCache = new Dictionary<string, Type>();
 
         public static Type FindType(string name)
@@ -44,7 +44,7 @@ namespace UnityEngine
             if (spec.Keys.Contains("nodes"))
                 foreach (var k in spec["nodes"].Keys) nodes[k] = spec["nodes"][k];
             var root = GameObject.CreateAsset(name);
-            var type = FindType((string)spec["type"]);
+            var type = (string)spec["type"] == "GameObject" ? typeof(GameObject) : FindType((string)spec["type"]);
             var built = new Dictionary<string, GameObject> { [""] = root };
             var refs = new List<(Component owner, FieldInfo f, string target)>();
             Populate(root, type, "", nodes, built, refs, 0);
@@ -82,6 +82,8 @@ namespace UnityEngine
                     Populate(c, null, Join(path, c.name), nodes, built, refs, depth + 1);
                 }
             }
+            if (spec != null && spec.Keys.Contains("set"))
+                foreach (var k in spec["set"].Keys) SetValue(comps.Count > 0 ? comps : go.GetComponents<Component>().ToList(), k, spec["set"][k]);
             if (depth >= MaxDepth) return;
             foreach (var comp in comps)
                 foreach (var f in SerializedRefFields(comp.GetType()))
@@ -147,6 +149,42 @@ namespace UnityEngine
             }
             return null;
         }
+
+        /// <summary>Sets a plain field or property ("set" in a node) on the first component that has it.</summary>
+        static void SetValue(List<Component> comps, string member, JsonData value)
+        {
+            const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+            foreach (var c in comps)
+                for (var t = c.GetType(); t != null; t = t.BaseType)
+                {
+                    var f = t.GetField(member, flags | BindingFlags.DeclaredOnly);
+                    if (f != null) { f.SetValue(c, Convert(value, f.FieldType)); return; }
+                    var p = t.GetProperty(member, flags | BindingFlags.DeclaredOnly);
+                    if (p != null && p.CanWrite) { p.SetValue(c, Convert(value, p.PropertyType)); return; }
+                }
+            throw new ArgumentException("no member " + member);
+        }
+
+        static object Convert(JsonData v, Type t)
+        {
+            if (v == null) return null;
+            if (t == typeof(string)) return (string)v;
+            if (t == typeof(bool)) return (bool)v;
+            if (t.IsEnum) return v.IsString ? Enum.Parse(t, (string)v) : Enum.ToObject(t, (int)v);
+            if (t == typeof(Vector2)) return new Vector2(F(v[0]), F(v[1]));
+            if (t == typeof(Vector3)) return new Vector3(F(v[0]), F(v[1]), v.Count > 2 ? F(v[2]) : 0);
+            if (t == typeof(Vector2Int)) return new Vector2Int((int)v[0], (int)v[1]);
+            if (t == typeof(Color)) return new Color(F(v[0]), F(v[1]), F(v[2]), v.Count > 3 ? F(v[3]) : 1);
+            if (t.IsPrimitive) return System.Convert.ChangeType(v.IsString ? (string)v : v.ToJson(), t, System.Globalization.CultureInfo.InvariantCulture);
+            var elem = t.IsArray ? t.GetElementType() : t.GetGenericArguments().FirstOrDefault();
+            var items = Enumerable.Range(0, v.Count).Select(i => Convert(v[i], elem)).ToList();
+            if (t.IsArray) { var a = Array.CreateInstance(elem, items.Count); for (int i = 0; i < items.Count; i++) a.SetValue(items[i], i); return a; }
+            var list = (IList)Activator.CreateInstance(t);
+            foreach (var it in items) list.Add(it);
+            return list;
+        }
+
+        static float F(JsonData v) => v.IsString ? float.Parse((string)v) : (float)(double)System.Convert.ToDouble(v.ToJson(), System.Globalization.CultureInfo.InvariantCulture);
 
         static string Join(string a, string b) => a.Length == 0 ? b : a + "/" + b;
 

@@ -1,0 +1,58 @@
+// Test helper: the stand-in server in-process on a free loopback port and the host's scene,
+// with PlayerPrefs in a fresh temp folder. Tests share the engine, so they run one at a time.
+using System;
+using System.IO;
+using GameServerStandIn;
+using Host;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests
+{
+    public sealed class World : IDisposable
+    {
+        public static readonly string Root = FindRoot();
+        public readonly GameServer Server;
+        public readonly string DataDir = Path.Combine(Path.GetTempPath(), "gametest-" + Guid.NewGuid().ToString("N"));
+        public GameHost Host { get; private set; }
+
+        public World(Action<GameServer> setup = null)
+        {
+            Server = new GameServer { AssetsDir = Path.Combine(Root, "Assets") };
+            setup?.Invoke(Server);
+            Server.Start();
+            Launch();
+        }
+
+        /// <summary>Starts the game (again), as a player opening the app.</summary>
+        public GameHost Launch() => Host = GameHost.Start(Path.Combine(Root, "Assets"), DataDir, Server.Url);
+
+        public string Show() => Host.Show();
+        public void Wait(float seconds) => Host.Wait(seconds);
+        public void Click(string path) { Host.Click(path); Host.Frame(); }
+
+        /// <summary>Launches and waits until MainUI is open.</summary>
+        public static World AtMain(Action<GameServer> setup = null)
+        {
+            var w = new World(setup);
+            w.Wait(8);
+            Assert.NotNull(w.Host.Find("MainUI"));
+            return w;
+        }
+
+        static string FindRoot()
+        {
+            var d = new DirectoryInfo(AppContext.BaseDirectory);
+            while (d != null && !File.Exists(Path.Combine(d.FullName, "Game.slnx"))) d = d.Parent;
+            return d?.FullName ?? throw new InvalidOperationException("repo root not found");
+        }
+
+        public void Dispose()
+        {
+            UnityEngine.Engine.Reset();
+            Server.Stop();
+            try { Directory.Delete(DataDir, true); } catch (IOException) { }
+        }
+    }
+}

@@ -9,4 +9,6 @@ dotnet stubs/Server/bin/Debug/net10.0/Server.dll --port "$PORT" "$@" >/dev/null 
 SERVER=$!
 trap 'kill $SERVER 2>/dev/null' EXIT
 sleep 1
-GAME_SERVER=http://127.0.0.1:$PORT dotnet host/bin/Debug/net10.0/Host.dll "$PWD"
+HOSTFLAGS=()
+for a in "$@"; do [ "$a" = --offline ] && HOSTFLAGS+=(--offline); done
+GAME_SERVER=http://127.0.0.1:$PORT dotnet host/bin/Debug/net10.0/Host.dll "$PWD" "${HOSTFLAGS[@]}"

@@ -20,6 +20,9 @@ namespace Host
     {
         public const string BundleRootKey = "Assets/bundleroot.json";
         public GameObject Canvas { get; private set; }
+        /// <summary>Where the game's tips are printed as they appear (the command line sets it).</summary>
+        public Action<string> TipOutput;
+        string _lastTip;
 
         /// <summary>Points the stand-ins at the assets, the data folder and the server, and builds the scene.</summary>
         public static GameHost Start(string assetsDir, string dataDir, string serverUrl)
@@ -65,6 +68,17 @@ namespace Host
             var sw = Stopwatch.StartNew();
             while (UnityWebRequest.InFlight > 0 && sw.ElapsedMilliseconds < 3000) Thread.Sleep(1);
             Engine.Frame();
+            if (TipOutput == null) return;
+            var tip = CurrentTip();
+            if (tip != _lastTip && tip != null) TipOutput("tip: " + tip);
+            _lastTip = tip;
+        }
+
+        /// <summary>The text of the tip on screen, or null.</summary>
+        public string CurrentTip()
+        {
+            var tip = Canvas.GetComponentsInChildren<Tips>().FirstOrDefault();
+            return tip == null ? null : tip.GetComponentInChildren<Text>().text;
         }
 
         public void Wait(float seconds)

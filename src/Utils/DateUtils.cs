@@ -1,4 +1,5 @@
 using System;
+using UnityEngine;
 
 namespace Utils
 {
@@ -7,12 +8,15 @@ namespace Utils
     /// </summary>
     public static class DateUtils
     {
+        private static readonly long _startStamp = DateTimeOffset.UtcNow.ToUnixTimeSeconds() - (long)Time.realtimeSinceStartup;
+
         /// <summary>
-        /// Seconds since 1970-01-01 UTC now.
+        /// Seconds since 1970-01-01 UTC now: the clock read at start plus the time the app has run,
+        /// so a clock changed by the player while playing does not move the countdowns.
         /// </summary>
         public static long GetCurTimeStamp()
         {
-            return DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            return _startStamp + (long)Time.realtimeSinceStartup;
         }
 
         /// <summary>

@@ -16,7 +16,8 @@ namespace UnityEngine
         public static float unscaledDeltaTime => deltaTime;
         public static float time { get; internal set; }
         public static float unscaledTime => time;
-        public static float realtimeSinceStartup => time;
+        /// <summary>Game time since the process started; unlike time, Engine.Reset does not set it back.</summary>
+        public static float realtimeSinceStartup { get; internal set; }
         public static int frameCount { get; internal set; }
         public static float timeScale { get; set; } = 1f;
     }
@@ -47,6 +48,7 @@ namespace UnityEngine
         public static void Frame()
         {
             Time.time += Time.deltaTime;
+            Time.realtimeSinceStartup += Time.deltaTime;
             Time.frameCount++;
             while (Posted.TryDequeue(out var act)) Safe(act);
             foreach (var t in Timed.Where(t => t.at <= Time.time + 1e-5f).ToList()) { Timed.Remove(t); Safe(t.act); }

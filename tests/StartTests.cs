@@ -1,0 +1,75 @@
+// Jobs 1 and 2: launch and start-screen login, through the host's scene and the server in-process.
+using System.Linq;
+using Managers;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Tests
+{
+    public class StartTests
+    {
+        [Fact]
+        public void LaunchLoadsTheFiveListsAndFillsTheProgressBar()
+        {
+            // The user info is refused, so the start screen stays up to be read.
+            using var w = new World(s => s.Refuse("/user/info", "维护中"));
+            Assert.Equal("1.0.0", w.Host.Find("StartUI(Clone)/_txt").GetComponent<Text>().text);
+            w.Wait(3);
+            Assert.Equal(1f, w.Host.Find("StartUI(Clone)/_imgProgress").GetComponent<Image>().fillAmount, 3);
+            var assets = AssetManager.Instance;
+            Assert.NotNull(assets.GetUiBundleByPath("MainUI"));
+            Assert.NotNull(assets.GetCommonJsonByPath("stage"));
+            Assert.NotNull(assets.GetFishByName("hong"));
+            Assert.NotNull(assets.GetAudioByPath("click"));
+            Assert.Equal("Q1002", PlayerPrefs.GetString("Channels"));
+            Assert.True(AudioManager.Instance.IsMusicOn && AudioManager.Instance.IsSoundOn);
+            Assert.Null(w.Host.Find("MainUI"));
+        }
+
+        [Fact]
+        public void WithoutNetworkTheTipRepeatsEveryTwoSeconds()
+        {
+            ApplicationNetwork.Reachability = NetworkReachability.NotReachable;
+            try
+            {
+                using var w = new World();
+                w.Wait(2.1f);
+                Assert.Equal("应用需要联网，请检查您的网络环境", w.Host.CurrentTip());
+                // One tip lives 2.65 s; it is still up at 6.5 s only because it was raised again.
+                w.Wait(4.4f);
+                Assert.Equal("应用需要联网，请检查您的网络环境", w.Host.CurrentTip());
+            }
+            finally { ApplicationNetwork.Reachability = NetworkReachability.ReachableViaLocalAreaNetwork; }
+        }
+
+        [Fact]
+        public void LoginOpensMainUiAndTheNextLaunchKeepsTheUid()
+        {
+            using var w = World.AtMain();
+            Assert.Null(w.Host.Find("StartUI(Clone)"));
+            Assert.Equal(36, w.Host.Find("MainUI/_traParent").transform.Cast<Transform>().Count(t => t.gameObject.activeSelf));
+            string uid = UserInfoModel.Instance.UserId;
+            Assert.Equal(uid, w.Server.Users.Single().Uid);
+
+            w.Launch();
+            w.Wait(8);
+            Assert.NotNull(w.Host.Find("MainUI"));
+            Assert.Single(w.Server.Users);
+            Assert.Contains(w.Server.RequestLog, r => r.StartsWith("/login") && r.Contains("uid=" + uid));
+        }
+
+        [Fact]
+        public void AnotherConfigVersionSwapsTheDownloadedConfigsIn()
+        {
+            var dir = System.IO.Directory.CreateTempSubdirectory().FullName;
+            var stage = LitJson.JsonMapper.ToObject(System.IO.File.ReadAllText(System.IO.Path.Combine(World.Root, "Assets/Config/stage.json")));
+            stage[0]["num"] = 7;
+            System.IO.File.WriteAllText(System.IO.Path.Combine(dir, "stage.json"), "[" + stage[0].ToJson() + "]");
+            using var w = World.AtMain(s => { s.ConfVersion = "5"; s.AssetsDir = dir; s.ConfigNames = new() { "stage" }; });
+            var swapped = AssetManager.Instance.GetCommonJsonByPath("stage");
+            Assert.Equal(1, swapped.Count);
+            Assert.Equal(7, (int)swapped[0]["num"]);
+        }
+    }
+}

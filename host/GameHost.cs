@@ -129,8 +129,8 @@ namespace Host
                 switch (c)
                 {
                     case Text x when !string.IsNullOrEmpty(x.text): sb.Append(" \"").Append(x.text.Replace("\n", "\\n")).Append('"'); break;
-                    case Image x when x.sprite != null: sb.Append(" [").Append(x.sprite.name).Append(x.fillAmount < 1 ? $" fill {x.fillAmount:0.##}" : "").Append(']'); break;
-                    case Image x when x.fillAmount < 1: sb.Append($" [fill {x.fillAmount:0.##}]"); break;
+                    case Image x when x.sprite != null || x.type == Image.Type.Filled:
+                        sb.Append(" [").Append(x.sprite?.name).Append(x.type == Image.Type.Filled ? $" fill {x.fillAmount:0.##}" : "").Append(']'); break;
                     case Slider x: sb.Append($" (slider {x.value:0.##})"); break;
                     case InputField x: sb.Append($" (input \"{x.text}\")"); break;
                     case RadioButton x: sb.Append(x.isTrue ? " (on)" : " (off)"); break;

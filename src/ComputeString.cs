@@ -38,16 +38,6 @@ public struct ComputeStringInt : IComparable<ComputeStringInt>
         return new ComputeStringInt(a.Number + b.Number);
     }
 
-    public static ComputeStringInt operator -(ComputeStringInt a, ComputeStringInt b)
-    {
-        return new ComputeStringInt(a.Number - b.Number);
-    }
-
-    public static ComputeStringInt operator *(ComputeStringInt a, ComputeStringInt b)
-    {
-        return new ComputeStringInt(a.Number * b.Number);
-    }
-
     /// <summary>
     /// Whole-number division, dropping the remainder: 11111111 / 2 is 5555555.
     /// </summary>
@@ -66,16 +56,6 @@ public struct ComputeStringInt : IComparable<ComputeStringInt>
         return a.CompareTo(b) < 0;
     }
 
-    public static bool operator >=(ComputeStringInt a, ComputeStringInt b)
-    {
-        return a.CompareTo(b) >= 0;
-    }
-
-    public static bool operator <=(ComputeStringInt a, ComputeStringInt b)
-    {
-        return a.CompareTo(b) <= 0;
-    }
-
     public int CompareTo(ComputeStringInt other)
     {
         return Number.CompareTo(other.Number);
@@ -88,10 +68,10 @@ public struct ComputeStringInt : IComparable<ComputeStringInt>
 }
 
 /// <summary>
-/// A decimal number kept as its string ("1.5"), computed exactly in decimal. Made from a string;
+/// A decimal number kept as its string ("1.5"). Made from a string;
 /// ToString gives the plain number.
 /// </summary>
-public struct ComputeStringFloat : IComparable<ComputeStringFloat>
+public struct ComputeStringFloat
 {
     private readonly string _value;
 
@@ -100,62 +80,12 @@ public struct ComputeStringFloat : IComparable<ComputeStringFloat>
         _value = value.ToString(CultureInfo.InvariantCulture);
     }
 
-    private decimal Number
-    {
-        get { return _value == null ? 0m : decimal.Parse(_value, NumberStyles.Float, CultureInfo.InvariantCulture); }
-    }
-
     /// <summary>
     /// Throws FormatException when the text is not a number.
     /// </summary>
     public static implicit operator ComputeStringFloat(string value)
     {
         return new ComputeStringFloat(decimal.Parse(value.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture));
-    }
-
-    public static ComputeStringFloat operator +(ComputeStringFloat a, ComputeStringFloat b)
-    {
-        return new ComputeStringFloat(a.Number + b.Number);
-    }
-
-    public static ComputeStringFloat operator -(ComputeStringFloat a, ComputeStringFloat b)
-    {
-        return new ComputeStringFloat(a.Number - b.Number);
-    }
-
-    public static ComputeStringFloat operator *(ComputeStringFloat a, ComputeStringFloat b)
-    {
-        return new ComputeStringFloat(a.Number * b.Number);
-    }
-
-    public static ComputeStringFloat operator /(ComputeStringFloat a, ComputeStringFloat b)
-    {
-        return new ComputeStringFloat(a.Number / b.Number);
-    }
-
-    public static bool operator >(ComputeStringFloat a, ComputeStringFloat b)
-    {
-        return a.CompareTo(b) > 0;
-    }
-
-    public static bool operator <(ComputeStringFloat a, ComputeStringFloat b)
-    {
-        return a.CompareTo(b) < 0;
-    }
-
-    public static bool operator >=(ComputeStringFloat a, ComputeStringFloat b)
-    {
-        return a.CompareTo(b) >= 0;
-    }
-
-    public static bool operator <=(ComputeStringFloat a, ComputeStringFloat b)
-    {
-        return a.CompareTo(b) <= 0;
-    }
-
-    public int CompareTo(ComputeStringFloat other)
-    {
-        return Number.CompareTo(other.Number);
     }
 
     public override string ToString()

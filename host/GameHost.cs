@@ -31,6 +31,7 @@ namespace Host
             AssetSource.AssetFolder = assetsDir;
             PlayerPrefs.DataFolder = dataDir;
             if (serverUrl != null) NetConstant.Server = serverUrl;
+            if (serverUrl != null) Stubs.Device.WechatHeadUrl = serverUrl + "/img/head.png";
             var host = new GameHost();
             host.Build();
             return host;

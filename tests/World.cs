@@ -36,8 +36,9 @@ namespace Tests
         public static World AtMain(Action<GameServer> setup = null)
         {
             var w = new World(setup);
-            w.Wait(8);
+            for (int i = 0; i < 20 && w.Host.Find("MainUI") == null; i++) w.Wait(0.5f);
             Assert.NotNull(w.Host.Find("MainUI"));
+            w.Wait(1);
             return w;
         }
 

@@ -134,6 +134,7 @@ namespace Host
                     case Slider x: sb.Append($" (slider {x.value:0.##})"); break;
                     case InputField x: sb.Append($" (input \"{x.text}\")"); break;
                     case RadioButton x: sb.Append(x.isTrue ? " (on)" : " (off)"); break;
+                    case UniWebView x when x.Url != null: sb.Append($" (page {x.Url})"); break;
                 }
             sb.Append('\n');
             foreach (Transform c in t) Show(c, depth + 1, sb);

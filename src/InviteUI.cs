@@ -203,10 +203,9 @@ public class InviteUIs : BaseUIForm
         _txtQdExtra.text = StringUtils.Format("{0}<size=20> 元</size>", Math.Round(_todayChannelCount / 10000f, 2));
         _txtQdHighst_title.text = _isUpgradeChannel ? "累计渠道收益" :"升为渠道后最高领取";
 
-        // The upgrade button is visible only up to stage 10 and is greyed there. UpgradeClick
-        // sends the request only above 10, so a tap on the visible button opens the channel help
-        // instead.
-        _btnUpgrade.SetActive(_stage <= 10);
+        // The upgrade button stays until the player is a channel and is greyed up to stage 10.
+        // UpgradeClick sends the request only above 10; below, a tap opens the channel help.
+        _btnUpgrade.SetActive(!_isUpgradeChannel);
         _imgUpgrade.color = _stage <= 10 ? Color.gray : _canUpgradeColor;
 
         // The head picture loads asynchronously. An empty URL keeps whatever sprite was shown

@@ -16,8 +16,7 @@ public class ScrollRectPaged : ScrollRect
     private Action _previousPageAction;
     private bool _isListening;
     private bool _isLoading;
-    // The position at the last change; NaN until the first one, which only records it, so laying
-    // out the list does not count as scrolling to an end.
+    // The position at the last change, from where the list stood when shown; NaN without content.
     private float _lastPosition = float.NaN;
 
     public void SetActions(Action next, Action previous = null)
@@ -37,6 +36,12 @@ public class ScrollRectPaged : ScrollRect
     public void PageLoadComplete()
     {
         _isLoading = false;
+    }
+
+    protected override void OnEnable()
+    {
+        base.OnEnable();
+        _lastPosition = content != null ? verticalNormalizedPosition : float.NaN;
     }
 
     /// <summary>

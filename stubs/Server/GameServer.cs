@@ -289,7 +289,7 @@ namespace GameServerStandIn
         private User NewUser(string uid)
         {
             if (string.IsNullOrEmpty(uid)) { while (_users.ContainsKey(_nextUid.ToString())) _nextUid++; uid = (_nextUid++).ToString(); }
-            var u = new User { Uid = uid, Nickname = "游客" + uid, Avatar = Url + "/img/head.png", Cash = NewUserCash };
+            var u = new User { Uid = uid, Nickname = "游客" + uid, Avatar = Url + "/img/head.png", Cash = NewUserCash, InviteStage = InviteStartStage };
             _users[uid] = u;
             return u;
         }
@@ -371,7 +371,7 @@ namespace GameServerStandIn
                 "/invite/index" => Ok(InviteIndex(u)),
                 "/invite/stage" => Ok(new { stage = u.InviteStage, stageEarning = u.StageEarning }),
                 "/invite/list" => Ok(Page(Recruits(u, I(f, "type")), I(f, "page")).ToList()),
-                "/invite/earnings" => Ok(Page(EarnDays(), I(f, "page")).Select((d, i) => new { title = "徒弟徒孙贡献", d = d.Replace('-', '.'), amount = 3600 - 600 * i }).ToList()),
+                "/invite/earnings" => Ok(Page(EarnDays(), I(f, "page")).Select((d, i) => new { title = "徒弟徒孙贡献", d = d.Replace('-', '.'), amount = 3600 - 200 * i }).ToList()),
                 "/invite/detail" => Ok(Page(Recruits(u, 1).Take(4).Concat(Recruits(u, 2).Take(2)), I(f, "page")).Select(r => new { phone = r.phone, avatar = r.avatar, wx_nickname = r.wx_nickname, amount = 200, level = r.level }).ToList()),
                 "/invite/upgrade" => u.InviteStage > 10 ? Set(() => u.IsChannel = true, new { isChannel = 1 }, "已发出申请，请等待审批") : No("完成第十阶段后才能升级为渠道"),
                 "/bonus/index" => Ok(Bonus(u)),
@@ -697,6 +697,10 @@ namespace GameServerStandIn
         private object BindAli(User u, string account, string nick) { u.AliAccount = account; u.AliNick = nick; return Ok(new { ali_account = account }, "绑定成功"); }
 
         // ---- invite and referral ----
+        /// <summary>The invite stage (1..12) new players start at, and whether they have a teacher.</summary>
+        public int InviteStartStage = 1;
+        public bool InviteTeacher = true;
+
         private class Recruit { public string id, wx_nickname, avatar, login_at, stage, phone; public long created_at; public int level; }
 
         private List<Recruit> Recruits(User u, int type)
@@ -711,7 +715,7 @@ namespace GameServerStandIn
             }).ToList();
         }
 
-        private List<string> EarnDays() => Enumerable.Range(0, 3).Select(i => Clock().AddDays(-i).ToString("yyyy-MM-dd")).ToList();
+        private List<string> EarnDays() => Enumerable.Range(0, 14).Select(i => Clock().AddDays(-i).ToString("yyyy-MM-dd")).ToList();
 
         private object InviteIndex(User u) => new
         {
@@ -719,7 +723,7 @@ namespace GameServerStandIn
             stage = u.InviteStage, stageEarning = u.StageEarning,
             stageAllContent = "当前阶段累计收益，满足阶段目标后自动转入钱包。", stageContent = "邀请更多好友可以更快解锁下一阶段。",
             channelRevenueToday = 0, channelRevenue = u.IsChannel ? 50000 : 0, isChannel = B(u.IsChannel),
-            teacher = new { nickname = "师傅", avatar = Url + "/img/teacher.png", todayCount = 800 }
+            teacher = InviteTeacher ? new { nickname = "师傅", avatar = Url + "/img/teacher.png", todayCount = 800 } : null
         };
 
         private object Bonus(User u) => new

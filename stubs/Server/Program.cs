@@ -16,6 +16,8 @@ namespace GameServerStandIn
   --in-check            version check answers isCheck=1 (store review)
   --conf-version V      config version (default 4; another one makes the game download the configs)
   --assets DIR          folder served under /files/ and /conf/file/ (default: Assets/ of the repo)
+  --invite-stage N      invite stage (1..12) of new players (default 1)
+  --no-teacher          players have no teacher (mentor) in the invite overview
   --refuse PATH[=MSG]   refuse PATH (e.g. /sign) with status 1 and MSG; repeatable
   --refuse-next MSG     refuse the next API request
   --delay PATH=MS       answer PATH after MS milliseconds; repeatable
@@ -45,6 +47,8 @@ namespace GameServerStandIn
                         case "--in-check": s.InCheck = true; break;
                         case "--conf-version": s.ConfVersion = Next(); break;
                         case "--assets": s.AssetsDir = System.IO.Path.GetFullPath(Next()); break;
+                        case "--invite-stage": s.InviteStartStage = int.Parse(Next()); break;
+                        case "--no-teacher": s.InviteTeacher = false; break;
                         case "--refuse": { var v = Next().Split('=', 2); s.Refuse(v[0], v.Length > 1 ? v[1] : "请求被拒绝"); break; }
                         case "--refuse-next": s.RefuseNext(Next()); break;
                         case "--delay": { var v = Next().Split('=', 2); s.Delay(v[0], int.Parse(v[1])); break; }

@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine's asset types: Texture, Texture2D (a real RGBA pixel buffer),
 // Sprite, Material, Shader, TextAsset, AudioClip. They hold data; nothing is drawn or played.
 using System;
+using System.Linq;
 using System.Text;
 
 namespace UnityEngine
@@ -49,7 +50,38 @@ namespace UnityEngine
         }
         /// <summary>The bytes this texture was loaded from, if any.</summary>
         public byte[] EncodedData { get; private set; }
-        public byte[] EncodeToPNG() => EncodedData ?? new byte[0];
+        /// <summary>The loaded bytes, or else an RGBA PNG of the pixel buffer (a captured screen).</summary>
+        public byte[] EncodeToPNG() => EncodedData ?? (width > 0 && height > 0 ? Png() : new byte[0]);
+
+        byte[] Png()
+        {
+            var raw = new System.IO.MemoryStream();
+            for (int y = height - 1; y >= 0; y--)   // the buffer counts rows from the bottom, a PNG from the top
+            {
+                raw.WriteByte(0);
+                for (int x = 0; x < width; x++)
+                    foreach (float f in new[] { _pixels[y * width + x].r, _pixels[y * width + x].g, _pixels[y * width + x].b, _pixels[y * width + x].a })
+                        raw.WriteByte((byte)Math.Clamp((int)Math.Round(f * 255), 0, 255));
+            }
+            var z = new System.IO.MemoryStream();
+            using (var zs = new System.IO.Compression.ZLibStream(z, System.IO.Compression.CompressionLevel.Fastest, true)) raw.WriteTo(zs);
+            var png = new System.IO.MemoryStream();
+            png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
+            void Int(int v) => png.Write(new[] { (byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v });
+            void Chunk(string type, byte[] data)
+            {
+                Int(data.Length);
+                var body = Encoding.ASCII.GetBytes(type).Concat(data).ToArray();
+                png.Write(body);
+                uint crc = 0xFFFFFFFF;
+                foreach (byte b in body) { crc ^= b; for (int k = 0; k < 8; k++) crc = (crc >> 1) ^ (0xEDB88320 & (uint)-(int)(crc & 1)); }
+                Int((int)~crc);
+            }
+            Chunk("IHDR", new[] { (byte)(width >> 24), (byte)(width >> 16), (byte)(width >> 8), (byte)width, (byte)(height >> 24), (byte)(height >> 16), (byte)(height >> 8), (byte)height, (byte)8, (byte)6, (byte)0, (byte)0, (byte)0 });
+            Chunk("IDAT", z.ToArray());
+            Chunk("IEND", new byte[0]);
+            return png.ToArray();
+        }
     }
 
     public sealed class Sprite : Object

@@ -14,6 +14,7 @@ public class CashRecordUI : BaseUIForm
     [SerializeField] private RectTransform _traContent;
     [SerializeField] private CRItem _prefRecordItem;
     [SerializeField] private GameObject _objNull;
+    [SerializeField] private ScrollRectPaged _pageRect;
     private int _curPageNum = 0;
 
     public void Awake()
@@ -23,7 +24,7 @@ public class CashRecordUI : BaseUIForm
 
     private void BindListener()
     {
-
+        _pageRect.SetActions(RequestRecord);
     }
 
     public override void Open()
@@ -101,6 +102,7 @@ public class CashRecordUI : BaseUIForm
                 crItem.Init(remodel);
                 _lstItems.Add(crItem);
             }
+            _pageRect.PageLoadComplete();
         }
         else
         {

@@ -35,6 +35,8 @@ public class CashUI : BaseUIForm
     [SerializeField] private GameObject _btnBind;
     [SerializeField] private GameObject _bindPnl;
     [SerializeField] private GameObject btnCloseBind;
+    [SerializeField] private GameObject _btnWx;
+    [SerializeField] private GameObject _btnAli;
 
     private float _canCash;
     private bool _isCashNew1 = false;
@@ -92,6 +94,8 @@ public class CashUI : BaseUIForm
         UGUIEventListener.Get(_btnContract).onClick = ContractClick;
         UGUIEventListener.Get(_btnBind).onClick = BindClick;
         UGUIEventListener.Get(btnCloseBind).onClick = CloseBindClick;
+        UGUIEventListener.Get(_btnWx).onClick = (GameObject a) => _cashMethod = 1;
+        UGUIEventListener.Get(_btnAli).onClick = (GameObject a) => _cashMethod = 2;
     }
 
     private void GouziClick(GameObject go)

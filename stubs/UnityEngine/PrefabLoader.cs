@@ -84,6 +84,12 @@ namespace UnityEngine
             }
             if (spec != null && spec.Keys.Contains("set"))
                 foreach (var k in spec["set"].Keys) SetValue(comps.Count > 0 ? comps : go.GetComponents<Component>().ToList(), k, spec["set"][k]);
+            // "ref" may also point an engine component's field (a ScrollRect's m_Content) at a node.
+            foreach (var comp in comps)
+                for (var t = comp.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+                    if (t.Assembly == typeof(Object).Assembly)
+                        foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                            if (nodes.TryGetValue(Join(path, f.Name), out var r) && r.Keys.Contains("ref")) refs.Add((comp, f, (string)r["ref"]));
             if (depth >= MaxDepth) return;
             foreach (var comp in comps)
                 foreach (var f in SerializedRefFields(comp.GetType()))

@@ -154,7 +154,7 @@ namespace Tests
             var content = w.Host.Find("CashRecordUI/_traContent").transform;
             var pager = w.Host.Find("CashRecordUI/_pageRect");
             Assert.Equal(10, content.childCount);
-            // A small move first (the pager takes the first position it sees as the start), then
+            // A small move first (a pager may take the first position it sees as its start), then
             // swipes up past the end of the list, one frame each.
             UnityEngine.EventSystems.Pointer.Drag(pager, new Vector2(0, 10), 1);
             w.Host.Frame();

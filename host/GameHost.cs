@@ -154,6 +154,7 @@ namespace Host
                 case "show": return Show();
                 case "focus": Focus(arg == "1"); Frame(); return "";
                 case "navigate": Navigate(arg); Frame(); return "";
+                case "ad": Stubs.AdStandIn.NextView = Enum.Parse<Stubs.AdOutcome>(arg, true); return "";
                 case "quit": return null;
                 default: return "commands: click PATH | type PATH TEXT | wait SECONDS | show | focus 0|1 | navigate URL | quit";
             }

@@ -254,8 +254,9 @@ namespace Stubs
             float load = AdStandIn.LoadSeconds, view = AdStandIn.ViewSeconds;
             switch (m)
             {
+                case "SetBannerRect": AdStandIn.Record($"banner rect {a[0]},{a[1]},{a[2]},{a[3]}"); return null;
                 case "InitTTAdSdk": case "InitGDTAd": case "InitKSSDK":
-                case "SetBannerRect": case "SetExpRect":
+                case "SetExpRect":
                     return null;
                 case "loadSplashAd": // codes: 0 load error, 1 loaded, 2 closed
                     if (AdStandIn.FailLoads) { AdStandIn.Record("splash load error"); Send(load, "ReceiveSplashMsg", "0"); return null; }

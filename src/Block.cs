@@ -32,9 +32,12 @@ public class Block : MonoBehaviour
     /// </summary>
     public bool IsEliminate { get; private set; }
     /// <summary>
-    /// Visited by CheckBlockEliminaty's search; cleared by StopTip.
+    /// Visited by the CheckBlockEliminaty search running now. A search runs within one frame, so the
+    /// mark lapses with it (or at StopTip): left standing, the envelope scan's marks hid its group
+    /// from the hint scan that follows, which then opened the stuck guide on a board with a move.
     /// </summary>
-    public bool IsMark { get; private set; }
+    public bool IsMark { get { return _markFrame == Time.frameCount; } }
+    private int _markFrame = -1;
     /// <summary>
     /// The cell is under ice: it takes no taps, and the ice stays with the cell when its block
     /// falls away, so the next block landing here is frozen too.
@@ -113,7 +116,7 @@ public class Block : MonoBehaviour
     /// </summary>
     public void StartTip(bool isTips)
     {
-        IsMark = true;
+        _markFrame = Time.frameCount;
         if (isTips && !_isTip)
         {
             _isTip = true;
@@ -123,7 +126,7 @@ public class Block : MonoBehaviour
 
     public void StopTip()
     {
-        IsMark = false;
+        _markFrame = -1;
         if (_isTip)
         {
             _isTip = false;

@@ -5,7 +5,8 @@
 // points at that ancestor, and a `_pref…` field gets a separate prefab asset. The file adds only:
 //   { "type": "RootComponent", "nodes": { "path/of/field": { "add": ["Type"], "children": 2,
 //     "count": 6, "ref": "other/path", "active": false, "set": { "field": value } } } }
-// where a path is the chain of field-named children from the root ("" is the root).
+// where a path is the chain of field-named children from the root ("" is the root); "active" on a
+// list applies to its elements, and a sprite is set by its name.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -56,6 +57,8 @@ namespace UnityEngine
             foreach (var pair in nodes)
                 if (pair.Value.Keys.Contains("active") && built.TryGetValue(pair.Key, out var go))
                     go._activeSelf = (bool)pair.Value["active"];
+                else if (pair.Value.Keys.Contains("active")) // a list: its elements
+                    for (int i = 0; built.TryGetValue(pair.Key + i, out var el); i++) el._activeSelf = (bool)pair.Value["active"];
             return root;
         }
 
@@ -175,6 +178,7 @@ namespace UnityEngine
             if (t == typeof(Vector3)) return new Vector3(F(v[0]), F(v[1]), v.Count > 2 ? F(v[2]) : 0);
             if (t == typeof(Vector2Int)) return new Vector2Int((int)v[0], (int)v[1]);
             if (t == typeof(Color)) return new Color(F(v[0]), F(v[1]), F(v[2]), v.Count > 3 ? F(v[3]) : 1);
+            if (t == typeof(Sprite)) return Sprite.Blank((string)v);
             if (t.IsPrimitive) return System.Convert.ChangeType(v.IsString ? (string)v : v.ToJson(), t, System.Globalization.CultureInfo.InvariantCulture);
             var elem = t.IsArray ? t.GetElementType() : t.GetGenericArguments().FirstOrDefault();
             var items = Enumerable.Range(0, v.Count).Select(i => Convert(v[i], elem)).ToList();

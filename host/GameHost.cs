@@ -20,9 +20,11 @@ namespace Host
     {
         public const string BundleRootKey = "Assets/bundleroot.json";
         public GameObject Canvas { get; private set; }
-        /// <summary>Where the game's tips are printed as they appear (the command line sets it).</summary>
+        /// <summary>Where the game's tips, ad steps and sounds are printed as they appear (the command line sets it).</summary>
         public Action<string> TipOutput;
         string _lastTip;
+        int _ads, _sounds;
+        bool _held;
 
         /// <summary>Points the stand-ins at the assets, the data folder and the server, and builds the scene.</summary>
         public static GameHost Start(string assetsDir, string dataDir, string serverUrl)
@@ -62,16 +64,20 @@ namespace Host
             app.SetActive(true);
         }
 
-        /// <summary>One frame; first lets web requests in flight answer (up to a few real seconds).</summary>
+        /// <summary>One frame; first lets web requests in flight answer (up to a few real seconds). An answer
+        /// still out after that is held back (the server's Delay knob): game time runs on without waiting until none is out.</summary>
         public void Frame()
         {
             var sw = Stopwatch.StartNew();
-            while (UnityWebRequest.InFlight > 0 && sw.ElapsedMilliseconds < 3000) Thread.Sleep(1);
+            while (!_held && UnityWebRequest.InFlight > 0 && sw.ElapsedMilliseconds < 3000) Thread.Sleep(1);
+            _held = UnityWebRequest.InFlight > 0;
             Engine.Frame();
             if (TipOutput == null) return;
             var tip = CurrentTip();
             if (tip != _lastTip && tip != null) TipOutput("tip: " + tip);
             _lastTip = tip;
+            lock (Stubs.AdStandIn.Log) for (; _ads < Stubs.AdStandIn.Log.Count; _ads++) TipOutput("ad: " + Stubs.AdStandIn.Log[_ads]);
+            lock (AudioSource.Played) for (; _sounds < AudioSource.Played.Count; _sounds++) TipOutput("sound: " + AudioSource.Played[_sounds]);
         }
 
         /// <summary>The text of the tip on screen, or null.</summary>

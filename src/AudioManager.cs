@@ -19,6 +19,7 @@ public class AudioManager : MonoBehaviour
     private AudioSource _soundSource;
     private bool _isMusicOn;
     private bool _isSoundOn;
+    private string _pendingBgm;
 
     public static AudioManager Instance
     {
@@ -91,14 +92,15 @@ public class AudioManager : MonoBehaviour
 
     /// <summary>
     /// Loops the named music. The same music already set is not restarted; with music off it is
-    /// only kept, to start when music is switched on.
+    /// only kept, to start when music is switched on. A clip not loaded yet (StartUI asks before
+    /// the audio list is in) is tried again each frame until it is.
     /// </summary>
     public void PlayBGM(string name)
     {
         AudioClip clip = AssetManager.Instance.GetAudioByPath(name);
+        _pendingBgm = clip == null ? name : null;
         if (clip == null)
         {
-            Debug.LogError("没有找到音乐：" + name);
             return;
         }
         if (_bgmSource.clip == clip)
@@ -109,6 +111,14 @@ public class AudioManager : MonoBehaviour
         if (_isMusicOn)
         {
             _bgmSource.Play();
+        }
+    }
+
+    private void Update()
+    {
+        if (_pendingBgm != null)
+        {
+            PlayBGM(_pendingBgm);
         }
     }
 

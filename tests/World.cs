@@ -26,7 +26,14 @@ namespace Tests
         }
 
         /// <summary>Starts the game (again), as a player opening the app.</summary>
-        public GameHost Launch() => Host = GameHost.Start(Path.Combine(Root, "Assets"), DataDir, Server.Url);
+        public GameHost Launch()
+        {
+            // A new process would start these statics afresh.
+            ApplicationController.IsOpenSplash = false;
+            CashUI.IsInWeb = false;
+            PhoneUI.IsInWeb = false;
+            return Host = GameHost.Start(Path.Combine(Root, "Assets"), DataDir, Server.Url);
+        }
 
         public string Show() => Host.Show();
         public void Wait(float seconds) => Host.Wait(seconds);

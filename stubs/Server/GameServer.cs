@@ -70,6 +70,8 @@ namespace GameServerStandIn
         public int PropDailyMax = 10, RedDailyMax = 3, LotDaily = 6, VideoDailyMax = 100;
         public int[] OnlineMinutes = { 5, 10, 15, 20, 30 };
         public int DividendSeconds = 600, NewUserCash = 0, NewerBonus = 3000, PackageSize = 256 * 1024;
+        /// <summary>Level of a new user (1..11; the stage config has 10 levels).</summary>
+        public int NewUserLevel = 1;
         public int[] SignAmounts = { 1000, 1500, 2000, 2500, 3000, 4000, 25000 };
         /// <summary>The server's clock (dates of daily counters, timestamps).</summary>
         public Func<DateTime> Clock = () => DateTime.Now;
@@ -289,7 +291,7 @@ namespace GameServerStandIn
         private User NewUser(string uid)
         {
             if (string.IsNullOrEmpty(uid)) { while (_users.ContainsKey(_nextUid.ToString())) _nextUid++; uid = (_nextUid++).ToString(); }
-            var u = new User { Uid = uid, Nickname = "游客" + uid, Avatar = Url + "/img/head.png", Cash = NewUserCash };
+            var u = new User { Uid = uid, Nickname = "游客" + uid, Avatar = Url + "/img/head.png", Cash = NewUserCash, Level = Math.Clamp(NewUserLevel, 1, 11) };
             _users[uid] = u;
             return u;
         }
@@ -511,7 +513,7 @@ namespace GameServerStandIn
         private object LevelReward(User u, int level, bool video)
         {
             int integral = 0;
-            if (level == u.Level)
+            if (level == u.Level && u.Level <= 10)
             {
                 u.Level++; u.LevelsToday++;
                 if (video) { integral = LevelIntegral(level); u.Cash += integral; }

@@ -24,7 +24,8 @@ namespace GameServerStandIn
   --prop-max N          daily prop grants (default 10)
   --online M1,M2,..     online reward tiers in minutes (at most 5; default 5,10,15,20,30)
   --dividend-seconds N  length of a timed dividend (default 600)
-  --new-user-cash N     cash of a new user in 1/10000 yuan (default 0)";
+  --new-user-cash N     cash of a new user in 1/10000 yuan (default 0)
+  --level N             level of a new user (1..11, default 1)";
 
         public static int Main(string[] args)
         {
@@ -54,6 +55,7 @@ namespace GameServerStandIn
                         case "--online": s.OnlineMinutes = Next().Split(',').Select(int.Parse).Take(5).ToArray(); break;
                         case "--dividend-seconds": s.DividendSeconds = int.Parse(Next()); break;
                         case "--new-user-cash": s.NewUserCash = int.Parse(Next()); break;
+                        case "--level": s.NewUserLevel = int.Parse(Next()); break;
                         case "-h": case "--help": Console.WriteLine(Usage); return 0;
                         default: throw new ArgumentException("unknown flag " + a);
                     }

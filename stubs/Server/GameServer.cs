@@ -513,7 +513,7 @@ namespace GameServerStandIn
         private object LevelReward(User u, int level, bool video)
         {
             int integral = 0;
-            if (level == u.Level)
+            if (level == u.Level && u.Level <= 10)
             {
                 u.Level++; u.LevelsToday++;
                 if (video) { integral = LevelIntegral(level); u.Cash += integral; }

@@ -16,9 +16,8 @@ namespace Tests
 
         // The tier list and the reward clock's start are statics that only a new process empties, so
         // each launch here starts them empty as the app's start would.
-        static World Start(Action<GameServer> setup = null) { FreshStatics(); return World.AtMain(setup); }
-        static void Relaunch(World w) { FreshStatics(); w.Launch(); w.Wait(8); }
-        static void FreshStatics() { OnlineRewardPnl.LstOnlineInfo.Clear(); StagePnl.RewardStartStamp = 0; }
+        static World Start(Action<GameServer> setup = null) => World.AtMain(setup);
+        static void Relaunch(World w) { w.Launch(); w.Wait(8); }
 
         static string Text(World w, string path) => w.Host.Find(path).GetComponent<Text>().text;
         static bool On(World w, string path) => w.Host.Find(path)?.activeInHierarchy == true;
@@ -188,9 +187,9 @@ namespace Tests
 
             w.Wait(20);
             Assert.False(On(w, "MainUI/_uipad/_objFhMoney"));
-            Assert.Equal("分红≈0.3元", Text(w, "RewardUI/_txtFhcs"));
+            Assert.Equal("分红≈0.3元", Text(w, "RewardUI/_objFhcsCash/_txtFhcs"));
             Assert.True(w.Server.GetUser(UserInfoModel.Instance.UserId).Dividends.Single().Paid);
-            w.Click("RewardUI/_btnReceiveFhcs");
+            w.Click("RewardUI/_objFhcsCash/_btnReceiveFhcs");
             w.Wait(1);
             Assert.Equal(3000, UserInfoModel.Instance.UserCash);
             Assert.Equal(1, Requests(w, "/dividend/find"));
@@ -229,9 +228,9 @@ namespace Tests
                 w.Wait(2);
                 int before = Requests(w, "/fudai");
                 // The answer is slow; a second bag tapped meanwhile is ignored.
-                w.Server.Delay("/fudai", 3500);
-                w.Click(Bag + "_lstTraPos" + tap);
-                w.Click(Bag + "_lstTraPos" + (tap + 1));
+                w.Server.Delay("/fudai", 500);
+                w.Host.Click(Bag + "_lstTraPos" + tap);
+                w.Host.Click(Bag + "_lstTraPos" + (tap + 1));
                 w.Server.Delay("/fudai", 0);
                 w.Wait(2);
                 Assert.Equal(before + 1, Requests(w, "/fudai"));

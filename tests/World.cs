@@ -32,6 +32,8 @@ namespace Tests
             ApplicationController.IsOpenSplash = false;
             CashUI.IsInWeb = false;
             PhoneUI.IsInWeb = false;
+            OnlineRewardPnl.LstOnlineInfo.Clear();
+            StagePnl.RewardStartStamp = 0;
             return Host = GameHost.Start(Path.Combine(Root, "Assets"), DataDir, Server.Url);
         }
 

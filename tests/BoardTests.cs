@@ -48,7 +48,6 @@ namespace Tests
             Assert.Matches("^" + expected.Replace(".", "\\.").Replace("*", "\\*").Replace("?", "[A-Z]") + "$", Board(w, expected.IndexOf('/')));
 
         static string Text(World w, string path) => w.Host.Find("MainUI/" + path).GetComponent<Text>().text;
-        static bool Active(World w, string path) => w.Host.Find(path)?.activeInHierarchy == true;
         static bool Shaking(World w) => w.Host.Find("MainUI/_traParent").transform.Cast<Transform>()
             .Any(t => t.name != "tmp" && t.Find("_img").localScale != Vector3.one);
 
@@ -142,17 +141,17 @@ namespace Tests
             Assert.Equal("消除一行", Text(w, "_propBuyPnl/_txtPropIntro"));
             w.Click("MainUI/_propBuyPnl/_btnBuy");
             w.Wait(2);
-            Assert.False(Active(w, "MainUI/_propBuyPnl"));
+            Assert.False(w.On("MainUI/_propBuyPnl"));
             Assert.Equal("x1", Text(w, "_lstPropCount0"));
             Assert.Equal(1, w.Server.Users.Single().Props[0]);
             w.Click("MainUI/_btnVer");                      // armed
-            Assert.True(Active(w, "MainUI/_objPropUseBg") && Active(w, "MainUI/_lstObjPropBtnSel0"));
+            Assert.True(w.On("MainUI/_objPropUseBg") && w.On("MainUI/_lstObjPropBtnSel0"));
             Tap(w, 4, 0);
             w.Wait(1);
             AssertBoard("YYBBVB/BRBBBB/RBRRBY/YYRRYB/YRYYRR/RRRRYR", w);
             Assert.Equal("15步", Text(w, "_txtTargetNumber"));
-            Assert.False(Active(w, "MainUI/_objPropUseBg") || Active(w, "MainUI/_lstPropCount0"));
-            Assert.True(Active(w, "MainUI/_lstObjPropBtnAdd0"));
+            Assert.False(w.On("MainUI/_objPropUseBg") || w.On("MainUI/_lstPropCount0"));
+            Assert.True(w.On("MainUI/_lstObjPropBtnAdd0"));
             Assert.Equal(0, w.Server.Users.Single().Props[0]);
             Assert.Contains(w.Server.RequestLog, r => r.StartsWith("/prop") && r.Contains("op=dec") && r.Contains("type=1"));
         }
@@ -165,14 +164,14 @@ namespace Tests
             Stubs.AdStandIn.NextView = Stubs.AdOutcome.Skip;
             w.Click("MainUI/_propBuyPnl/_btnBuy");
             w.Wait(2);
-            Assert.True(Active(w, "MainUI/_propBuyPnl"));
+            Assert.True(w.On("MainUI/_propBuyPnl"));
             Assert.Equal(0, w.Server.Users.Single().Props[2]);
             w.Click("MainUI/_propBuyPnl/_btnBuy");
             w.Wait(2);
             Assert.Equal("x1", Text(w, "_lstPropCount2"));
             w.Click("MainUI/_btnHor");
             Assert.Matches("^下次视频 (59|60)秒后可观看$", w.Host.CurrentTip());
-            Assert.False(Active(w, "MainUI/_propBuyPnl"));
+            Assert.False(w.On("MainUI/_propBuyPnl"));
             w.Wait(61);
             w.Click("MainUI/_btnHor");
             w.Click("MainUI/_propBuyPnl/_btnBuy");
@@ -181,7 +180,7 @@ namespace Tests
             w.Wait(61);
             w.Click("MainUI/_btnColorBomb");
             Assert.Equal("今日获取道具次数已达上限", w.Host.CurrentTip());
-            Assert.False(Active(w, "MainUI/_propBuyPnl"));
+            Assert.False(w.On("MainUI/_propBuyPnl"));
         }
 
         [Fact]
@@ -191,14 +190,14 @@ namespace Tests
             w.Click("AgreeUI/_btnClose_Base");
             foreach (int step in new[] { 1, 2, 3 })
             {
-                Assert.True(Active(w, "MainUI/_teach/_objTeach" + step));
+                Assert.True(w.On("MainUI/_teach/_objTeach" + step));
                 w.Click("MainUI/_teach/_objTeach" + step);
-                Assert.False(Active(w, "MainUI/_teach/_objTeach" + step));
+                Assert.False(w.On("MainUI/_teach/_objTeach" + step));
             }
             Assert.NotNull(w.Host.Find("NewerUI"));
             w.Launch();
             w.Wait(8);
-            Assert.False(Active(w, "MainUI/_teach/_objTeach1"));
+            Assert.False(w.On("MainUI/_teach/_objTeach1"));
         }
 
         [Fact]
@@ -211,19 +210,19 @@ namespace Tests
                 {
                     Tap(w, 0, 5);
                     w.Wait(i == 5 ? 4 : 1);
-                    Assert.Equal(i == 1, Active(w, "MainUI/_teach/_objTeach5Step"));
+                    Assert.Equal(i == 1, w.On("MainUI/_teach/_objTeach5Step"));
                     if (i == 1) w.Click("MainUI/_teach/_objTeach5Step");
                 }
                 Assert.Equal("1步", Text(w, "_txtTargetNumber"));
-                Assert.False(Active(w, "MainUI/_teach/_objTeachN"));
+                Assert.False(w.On("MainUI/_teach/_objTeachN"));
             }
             using (var w = Play("\"r\":20", 6, "YBYBYB", "BYBYBY", "YBYBYB", "BYBYBY", "YBYBYB", "BYBYBY"))
             {
                 Tap(w, 0, 0);
                 w.Wait(4);
-                Assert.True(Active(w, "MainUI/_teach/_objTeachN"));
+                Assert.True(w.On("MainUI/_teach/_objTeachN"));
                 w.Click("MainUI/_teach/_objTeachN");
-                Assert.False(Active(w, "MainUI/_teach/_objTeachN"));
+                Assert.False(w.On("MainUI/_teach/_objTeachN"));
             }
         }
     }

@@ -13,9 +13,6 @@ namespace Tests
 {
     public class InviteTests
     {
-        static string Txt(World w, string path) => w.Host.Find(path).GetComponent<Text>().text;
-        static bool On(World w, string path) => w.Host.Find(path)?.activeInHierarchy == true;
-        static int Asked(World w, string path) => w.Server.RequestLog.Count(r => r.StartsWith(path + " "));
 
         static World AtInvite(System.Action<GameServerStandIn.GameServer> setup = null)
         {
@@ -29,36 +26,36 @@ namespace Tests
         public void InviteShowsTheOverviewListsRecordsAndPopups()
         {
             using var w = AtInvite();
-            Assert.Equal("徒弟数量 17 人", Txt(w, "InviteUIs/_txtAppCount"));
-            Assert.Equal("第1阶段x1倍加速", Txt(w, "InviteUIs/_txtStage"));
+            Assert.Equal("徒弟数量 17 人", w.Text("InviteUIs/_txtAppCount"));
+            Assert.Equal("第1阶段x1倍加速", w.Text("InviteUIs/_txtStage"));
             Assert.Equal(0.5f, w.Host.Find("InviteUIs/_imgSlider").GetComponent<Image>().fillAmount, 3);
-            Assert.Equal("师傅", Txt(w, "InviteUIs/_txtNick"));
-            Assert.True(On(w, "InviteUIs/_objMaster"));
+            Assert.Equal("师傅", w.Text("InviteUIs/_txtNick"));
+            Assert.True(w.On("InviteUIs/_objMaster"));
 
             // Recruits: page 1 of tier 1, then tier 2, then the empty channel tier.
             w.Click("InviteUIs/_btnMore");
             w.Wait(1);
             var rows = w.Host.Find("InviteUIs/_pnlAppList/_traContent1").transform;
             Assert.Equal(10, rows.childCount);
-            Assert.Equal("徒弟2 (138****1002)", Txt(w, "InviteUIs/_pnlAppList/_traContent1/#1/_txtNick"));
+            Assert.Equal("徒弟2 (138****1002)", w.Text("InviteUIs/_pnlAppList/_traContent1/#1/_txtNick"));
             w.Click("InviteUIs/_pnlAppList/_btnApp2");
             w.Wait(1);
             Assert.Equal(5, rows.childCount);
-            Assert.True(On(w, "InviteUIs/_pnlAppList/_btnApp2/_imgOn") && !On(w, "InviteUIs/_pnlAppList/_btnApp1/_imgOn"));
+            Assert.True(w.On("InviteUIs/_pnlAppList/_btnApp2/_imgOn") && !w.On("InviteUIs/_pnlAppList/_btnApp1/_imgOn"));
             w.Click("InviteUIs/_pnlAppList/_btnApp_Un");
             w.Wait(1);
             Assert.Equal(0, rows.childCount);
-            Assert.True(On(w, "InviteUIs/_pnlAppList/_objNull"));
+            Assert.True(w.On("InviteUIs/_pnlAppList/_objNull"));
             w.Click("InviteUIs/_pnlAppList/_btnClose");
 
             // Earnings records, and one day's detail.
             w.Click("InviteUIs/_btnCashRecord");
             w.Wait(1);
             Assert.Equal(10, w.Host.Find("InviteUIs/_pnlRecord/_traContent1").transform.childCount);
-            string day = Txt(w, "InviteUIs/_pnlRecord/_traContent1/#1/_txtDate");
+            string day = w.Text("InviteUIs/_pnlRecord/_traContent1/#1/_txtDate");
             w.Click("InviteUIs/_pnlRecord/_traContent1/#1/_btnDetail");
             w.Wait(1);
-            Assert.Equal(day.Replace('.', '-'), Txt(w, "InviteUIs/DetailPanel/_txtDate"));
+            Assert.Equal(day.Replace('.', '-'), w.Text("InviteUIs/DetailPanel/_txtDate"));
             Assert.Equal(6, w.Host.Find("InviteUIs/DetailPanel/_traContent1").transform.childCount);
             Assert.Contains(w.Server.RequestLog, r => r.StartsWith("/invite/detail ") && r.Contains("date=" + day.Replace('.', '-')));
             w.Click("InviteUIs/DetailPanel/_btnClose");
@@ -66,12 +63,12 @@ namespace Tests
 
             // Rule popup; upgrade below stage 11 opens the channel help and asks nothing.
             w.Click("InviteUIs/_btnWH1");
-            Assert.Equal("当前阶段总收益", Txt(w, "InviteUIs/_popRules/_txtTitle"));
+            Assert.Equal("当前阶段总收益", w.Text("InviteUIs/_popRules/_txtTitle"));
             w.Click("InviteUIs/_popRules/_btnClose");
             w.Click("InviteUIs/_btnUpgrade");
             w.Wait(0.5f);
-            Assert.Equal("渠道收益", Txt(w, "InviteUIs/_popRules/_txtTitle"));
-            Assert.Equal(0, Asked(w, "/invite/upgrade"));
+            Assert.Equal("渠道收益", w.Text("InviteUIs/_popRules/_txtTitle"));
+            Assert.Equal(0, w.Requests("/invite/upgrade"));
         }
         [Fact]
         public void ShareShowsTheInviteQrAndHandsTheCaptureToWechat()
@@ -80,8 +77,8 @@ namespace Tests
             // Unbound WeChat: the cash screen opens to bind and the share screen closes.
             w.Click("InviteUIs/_btnInvite");
             w.Wait(1);
-            Assert.True(On(w, "CashUI"));
-            Assert.False(On(w, "ShareUI"));
+            Assert.True(w.On("CashUI"));
+            Assert.False(w.On("ShareUI"));
 
             w.Server.Users.Single().WxOpenId = "wx-standin";
             w.Launch();
@@ -90,7 +87,7 @@ namespace Tests
             w.Wait(1);
             w.Click("InviteUIs/_btnInvite");
             w.Wait(1);
-            Assert.Equal(UserInfoModel.Instance.WxNick, Txt(w, "ShareUI/_txtName"));
+            Assert.Equal(UserInfoModel.Instance.WxNick, w.Text("ShareUI/_txtName"));
             Assert.NotNull(w.Host.Find("ShareUI/_imgHead").GetComponent<Image>().sprite);
             var qr = w.Host.Find("ShareUI/_imgQRCode").GetComponent<Image>().sprite.texture;
             var gray = qr.GetPixels().Select(c => (byte)(c.r * 255)).ToArray();
@@ -100,11 +97,11 @@ namespace Tests
             Assert.Contains("/page/invite?uid=" + UserInfoModel.Instance.UserId, result.Text);
 
             // The arrows swap the two pictures.
-            Assert.True(On(w, "ShareUI/_ObjSp1") && !On(w, "ShareUI/_ObjSp2"));
+            Assert.True(w.On("ShareUI/_ObjSp1") && !w.On("ShareUI/_ObjSp2"));
             w.Click("ShareUI/_btnRight");
-            Assert.True(!On(w, "ShareUI/_ObjSp1") && On(w, "ShareUI/_ObjSp2"));
+            Assert.True(!w.On("ShareUI/_ObjSp1") && w.On("ShareUI/_ObjSp2"));
             w.Click("ShareUI/_btnLeft");
-            Assert.True(On(w, "ShareUI/_ObjSp1"));
+            Assert.True(w.On("ShareUI/_ObjSp1"));
 
             // Friend, then moments: each hands a captured picture to WeChat.
             w.Click("ShareUI/_btnWX");
@@ -174,7 +171,7 @@ namespace Tests
             ScrollToEnd();
             Assert.Equal(12, rows.childCount);
             Assert.Equal("1,2,3,3", Pages());
-            Assert.False(On(w, "InviteUIs/_pnlAppList/_objNull"));
+            Assert.False(w.On("InviteUIs/_pnlAppList/_objNull"));
 
             // Reopened, the list starts again from page 1.
             w.Click("InviteUIs/_pnlAppList/_btnClose");
@@ -191,19 +188,19 @@ namespace Tests
             var user = w.Server.Users.Single();
             void Reopen() { w.Click("InviteUIs/_btnClose_Base"); w.Wait(1); w.Click("MainUI/_uipad/_btnInvite"); w.Wait(1); }
 
-            Assert.True(On(w, "InviteUIs/_objMasterNull") && !On(w, "InviteUIs/_objMaster"));
-            Assert.Equal("第10阶段x3倍加速", Txt(w, "InviteUIs/_txtStage"));
-            Assert.Equal("150<size=20> 元</size>", Txt(w, "InviteUIs/_txtSpeed"));
+            Assert.True(w.On("InviteUIs/_objMasterNull") && !w.On("InviteUIs/_objMaster"));
+            Assert.Equal("第10阶段x3倍加速", w.Text("InviteUIs/_txtStage"));
+            Assert.Equal("150<size=20> 元</size>", w.Text("InviteUIs/_txtSpeed"));
             w.Click("InviteUIs/_btnUpgrade");
-            Assert.Equal(0, Asked(w, "/invite/upgrade"));
+            Assert.Equal(0, w.Requests("/invite/upgrade"));
 
             // Stage 12, the last row before "最终阶段": 30 of 300 yuan is 10 %.
             user.InviteStage = 12;
             user.StageEarning = 300000;
             Reopen();
-            Assert.Equal("第12阶段x4倍加速", Txt(w, "InviteUIs/_txtStage"));
+            Assert.Equal("第12阶段x4倍加速", w.Text("InviteUIs/_txtStage"));
             Assert.Equal(0.1f, w.Host.Find("InviteUIs/_imgSlider").GetComponent<Image>().fillAmount, 3);
-            Assert.Equal("已解锁10%，满足300元后将自动转入钱包", Txt(w, "InviteUIs/_txtProgress"));
+            Assert.Equal("已解锁10%，满足300元后将自动转入钱包", w.Text("InviteUIs/_txtProgress"));
 
             // Stage 11: the upgrade is asked for; once a channel, the button goes.
             user.InviteStage = 11;
@@ -211,11 +208,11 @@ namespace Tests
             w.Click("InviteUIs/_btnUpgrade");
             w.Wait(0.5f);
             Assert.Equal("已发出申请，请等待审批", w.Host.CurrentTip());
-            Assert.Equal(1, Asked(w, "/invite/upgrade"));
+            Assert.Equal(1, w.Requests("/invite/upgrade"));
             Assert.True(user.IsChannel);
             Reopen();
-            Assert.Equal("累计渠道收益", Txt(w, "InviteUIs/_txtQdHighst_title"));
-            Assert.False(On(w, "InviteUIs/_btnUpgrade"));
+            Assert.Equal("累计渠道收益", w.Text("InviteUIs/_txtQdHighst_title"));
+            Assert.False(w.On("InviteUIs/_btnUpgrade"));
         }
     }
 }

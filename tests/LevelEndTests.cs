@@ -60,8 +60,6 @@ namespace Tests
             return false;
         }
 
-        static string Text(World w, string path) => w.Host.Find(path).GetComponent<Text>().text;
-        static bool Active(World w, string path) => w.Host.Find(path)?.activeInHierarchy == true;
         static int ServerCash(World w) => w.Server.Users.Single().Cash;
 
         [Fact]
@@ -69,35 +67,35 @@ namespace Tests
         {
             using var w = Start(Level("\"r\":2", 3, Pairs), Level("\"r\":2", 1, Pairs), Level("\"r\":2", 9, Pairs));
             Tap(w, 2, 2);
-            Assert.True(Active(w, "MainUI/_congrPnl"));
+            Assert.True(w.On("MainUI/_congrPnl"));
             w.Wait(8);
             // The two leftover steps became specials and fired; the mission reward of level 1 needs no video.
-            Assert.Equal("0步", Text(w, "MainUI/_txtTargetNumber"));
+            Assert.Equal("0步", w.Text("MainUI/_txtTargetNumber"));
             Assert.DoesNotContain(Cells(w).Values, b => b._model.BT != BlockType.Color);
-            Assert.Equal("￥ 0.3元", Text(w, "RewardUI/_objMissionReward/_txtChange"));
+            Assert.Equal("￥ 0.3元", w.Text("RewardUI/_objMissionReward/_txtChange"));
             w.Click("RewardUI/_objMissionReward/_btnReceiveMissonReward");
             w.Wait(1);
             Assert.Equal(0, AdStandIn.ViewsShown);
-            Assert.Equal("0.3元", Text(w, "RedEpGetUI/_txtAmount"));
+            Assert.Equal("0.3元", w.Text("RedEpGetUI/_txtAmount"));
             Assert.Equal(3000, ServerCash(w));
             // Level 1 is a milestone: the lucky bag opens first and the next level waits for it.
             w.Click("RedEpGetUI/_btnClose_Base");
             w.Wait(1);
-            Assert.False(Active(w, "MainUI/_fdPnl/_btnGet"));
-            Assert.Equal("1", Text(w, "MainUI/_txtStage"));
+            Assert.False(w.On("MainUI/_fdPnl/_btnGet"));
+            Assert.Equal("1", w.Text("MainUI/_txtStage"));
             w.Click("MainUI/_fdPnl/_btnGiveup");
             w.Wait(1);
-            Assert.Equal("2", Text(w, "MainUI/_txtStage"));
+            Assert.Equal("2", w.Text("MainUI/_txtStage"));
 
             // Level 2: the last step clears the last target, which wins rather than loses.
             Tap(w, 2, 2);
-            Assert.True(Active(w, "MainUI/_congrPnl"));
-            Assert.False(Active(w, "MainUI/_continuePnl"));
-            for (int i = 0; i < 100 && !Active(w, "RewardUI/_objMissionReward"); i++) w.Wait(0.1f);
+            Assert.True(w.On("MainUI/_congrPnl"));
+            Assert.False(w.On("MainUI/_continuePnl"));
+            for (int i = 0; i < 100 && !w.On("RewardUI/_objMissionReward"); i++) w.Wait(0.1f);
             w.Wait(2.8f);
-            Assert.False(Active(w, "RewardUI/_objMissionReward/_btnCloseMr"));
+            Assert.False(w.On("RewardUI/_objMissionReward/_btnCloseMr"));
             w.Wait(0.3f);
-            Assert.True(Active(w, "RewardUI/_objMissionReward/_btnCloseMr"));
+            Assert.True(w.On("RewardUI/_objMissionReward/_btnCloseMr"));
             // From level 2 the claim goes through a video; no lucky bag before level 3.
             w.Click("RewardUI/_objMissionReward/_btnReceiveMissonReward");
             w.Wait(3);
@@ -105,8 +103,8 @@ namespace Tests
             Assert.Equal(4200, ServerCash(w));
             w.Click("RedEpGetUI/_btnClose_Base");
             w.Wait(1);
-            Assert.Equal("3", Text(w, "MainUI/_txtStage"));
-            Assert.Equal("9步", Text(w, "MainUI/_txtTargetNumber"));
+            Assert.Equal("3", w.Text("MainUI/_txtStage"));
+            Assert.Equal("9步", w.Text("MainUI/_txtTargetNumber"));
             Assert.Equal(3, w.Server.Users.Single().Level);
         }
 
@@ -115,26 +113,26 @@ namespace Tests
         {
             using var w = Start(Level("\"r\":2", 1, Pairs));
             Tap(w, 0, 0);
-            Assert.True(Active(w, "MainUI/_continuePnl"));
-            Assert.False(Active(w, "MainUI/_congrPnl"));
+            Assert.True(w.On("MainUI/_continuePnl"));
+            Assert.False(w.On("MainUI/_congrPnl"));
             w.Click("MainUI/_continuePnl/_btnRestart");
             w.Wait(1);
-            Assert.False(Active(w, "MainUI/_continuePnl"));
-            Assert.Equal("1步", Text(w, "MainUI/_txtTargetNumber"));
+            Assert.False(w.On("MainUI/_continuePnl"));
+            Assert.Equal("1步", w.Text("MainUI/_txtTargetNumber"));
             Assert.Equal(ColorType.Purple, Cells(w)[(0, 1)]._model.CT);
 
             Tap(w, 0, 0);
             AdStandIn.NextView = AdOutcome.Skip;
             w.Click("MainUI/_continuePnl/_btnContinue");
             w.Wait(3);
-            Assert.True(Active(w, "MainUI/_continuePnl"));
-            Assert.Equal("0步", Text(w, "MainUI/_txtTargetNumber"));
+            Assert.True(w.On("MainUI/_continuePnl"));
+            Assert.Equal("0步", w.Text("MainUI/_txtTargetNumber"));
             w.Click("MainUI/_continuePnl/_btnContinue");
             w.Wait(3);
-            Assert.False(Active(w, "MainUI/_continuePnl"));
-            Assert.Equal("5步", Text(w, "MainUI/_txtTargetNumber"));
+            Assert.False(w.On("MainUI/_continuePnl"));
+            Assert.Equal("5步", w.Text("MainUI/_txtTargetNumber"));
             Tap(w, 2, 2);
-            Assert.True(Active(w, "MainUI/_congrPnl"));
+            Assert.True(w.On("MainUI/_congrPnl"));
         }
 
         [Fact]
@@ -150,7 +148,7 @@ namespace Tests
             Assert.Same(Cells(w)[(0, 2)].transform, red.parent);
 
             UGUIClick(w, red.gameObject);
-            Assert.Equal("0.08元", Text(w, "RedEpGetUI/_txtAmount"));
+            Assert.Equal("0.08元", w.Text("RedEpGetUI/_txtAmount"));
             Assert.Equal(800, ServerCash(w));
             Assert.False(red.gameObject.activeSelf);
             AdStandIn.NextView = AdOutcome.Skip;
@@ -162,7 +160,7 @@ namespace Tests
             Assert.Equal("获得翻倍奖励", w.Host.CurrentTip());
             Assert.Equal(1600, ServerCash(w));
             Assert.Equal(1600, UserInfoModel.Instance.UserCash);
-            Assert.False(Active(w, "RedEpGetUI"));
+            Assert.False(w.On("RedEpGetUI"));
         }
 
         static void UGUIClick(World w, GameObject go)
@@ -177,9 +175,9 @@ namespace Tests
         public void TheRandomEnvelopeShowsItsAmountPaysAfterAnAdAndNothingWhenClosed()
         {
             using var w = Start(Level("\"r\":99", 90, Dominoes));
-            bool Popped() => Active(w, "RewardUI/_objRedEvlop");
+            bool Popped() => w.On("RewardUI/_objRedEvlop");
             for (int i = 0; i < 40 && !Popped(); i++) Assert.True(TapGroup(w));
-            Assert.Equal("￥ 0.05元", Text(w, "RewardUI/_objRedEvlop/_txtRandomMoney"));
+            Assert.Equal("￥ 0.05元", w.Text("RewardUI/_objRedEvlop/_txtRandomMoney"));
             w.Wait(3);
             w.Click("RewardUI/_objRedEvlop/_btnCloseRnd");
             w.Wait(1);
@@ -196,7 +194,7 @@ namespace Tests
             w.Wait(3);
             Assert.Equal(550, ServerCash(w));
             Assert.Equal(550, UserInfoModel.Instance.UserCash);
-            Assert.Equal("0.05元", Text(w, "RedEpGetUI/_txtAmount"));
+            Assert.Equal("0.05元", w.Text("RedEpGetUI/_txtAmount"));
         }
 
         [Fact]
@@ -204,22 +202,22 @@ namespace Tests
         {
             using var w = Start(Level("\"r\":2", 3, Pairs));
             Tap(w, 0, 0);
-            Assert.Equal("2步", Text(w, "MainUI/_txtTargetNumber"));
+            Assert.Equal("2步", w.Text("MainUI/_txtTargetNumber"));
             w.Click("MainUI/_uipad/_btnMenu");
             Assert.Contains("banner rect 240,1210,840,1510", AdStandIn.Log);
             Assert.True(AdStandIn.BannerOpen);
             w.Click("MainUI/_uipad/_menuPnl/_btnRestart");
             w.Wait(1);
             Assert.False(AdStandIn.BannerOpen);
-            Assert.False(Active(w, "MainUI/_uipad/_menuPnl"));
-            Assert.Equal("3步", Text(w, "MainUI/_txtTargetNumber"));
+            Assert.False(w.On("MainUI/_uipad/_menuPnl"));
+            Assert.Equal("3步", w.Text("MainUI/_txtTargetNumber"));
             Assert.Equal(ColorType.Purple, Cells(w)[(0, 1)]._model.CT);
 
             w.Click("MainUI/_uipad/_btnMenu");
             w.Click("MainUI/_uipad/_menuPnl/_btnExit");
             w.Wait(1);
-            Assert.True(Active(w, "MainUI/_stagePnl"));
-            Assert.Equal("第1关", Text(w, "MainUI/_stagePnl/_txtStage"));
+            Assert.True(w.On("MainUI/_stagePnl"));
+            Assert.Equal("第1关", w.Text("MainUI/_stagePnl/_txtStage"));
         }
     }
 }

@@ -11,9 +11,6 @@ namespace Tests
 {
     public class RewardsTests
     {
-        static bool On(World w, string path) => w.Host.Find(path).activeInHierarchy;
-        static string Txt(World w, string path) => w.Host.Find(path).GetComponent<Text>().text;
-        static int Requests(World w, string path) => w.Server.RequestLog.Count(r => r.StartsWith(path + " "));
 
         [Fact]
         public void LotterySpinsFreeAtSixThenAfterAnAdAndLandsOnThePrizeSlot()
@@ -21,32 +18,32 @@ namespace Tests
             using var w = World.AtMain();
             w.Click("MainUI/_uipad/_btnLot");
             w.Wait(1);
-            Assert.Equal("剩余抽奖次数：6 次", Txt(w, "LotteryUI/_txtLeftTimes"));
-            Assert.Equal("现金红包", Txt(w, "LotteryUI/_items4/_txtName"));
-            Assert.True(On(w, "LotteryUI/_btnLottryNormal") && !On(w, "LotteryUI/_btnLottryVideo"));
+            Assert.Equal("剩余抽奖次数：6 次", w.Text("LotteryUI/_txtLeftTimes"));
+            Assert.Equal("现金红包", w.Text("LotteryUI/_items4/_txtName"));
+            Assert.True(w.On("LotteryUI/_btnLottryNormal") && !w.On("LotteryUI/_btnLottryVideo"));
 
             // The sixth spin is free: no ad. The server's first prize is pid 1 (a prop), slot 0.
             w.Click("LotteryUI/_btnLottryNormal");
             w.Wait(6);
             Assert.Equal(0, AdStandIn.ViewsShown);
             Assert.InRange(Mathf.DeltaAngle(0, w.Host.Find("LotteryUI/_traPlate").transform.localEulerAngles.z), -20.01f, 20f);
-            Assert.True(On(w, "LotteryUI/_pnl/_objHor"));
+            Assert.True(w.On("LotteryUI/_pnl/_objHor"));
             w.Click("LotteryUI/_pnl/_btnGet");
-            Assert.True(On(w, "LotteryUI/_btnLottryVideo") && !On(w, "LotteryUI/_btnLottryNormal"));
+            Assert.True(w.On("LotteryUI/_btnLottryVideo") && !w.On("LotteryUI/_btnLottryNormal"));
 
             // Below six a spin needs a completed ad; a skipped one spins nothing.
             AdStandIn.NextView = AdOutcome.Skip;
             w.Click("LotteryUI/_btnLottryVideo");
             w.Wait(3);
-            Assert.Equal(1, Requests(w, "/lottery"));
+            Assert.Equal(1, w.Requests("/lottery"));
             w.Click("LotteryUI/_btnLottryVideo");
             w.Wait(8);
             // The second prize is pid 5 (cash), slot 4, centred at -30 + 4 * 60 + 30 = 240 degrees.
             Assert.InRange(Mathf.DeltaAngle(240, w.Host.Find("LotteryUI/_traPlate").transform.localEulerAngles.z), -20.01f, 20f);
-            Assert.Equal("0.1 元现金红包", Txt(w, "LotteryUI/_pnl/_txtName"));
+            Assert.Equal("0.1 元现金红包", w.Text("LotteryUI/_pnl/_txtName"));
             w.Click("LotteryUI/_pnl/_btnGet");
             Assert.Equal(1000, UserInfoModel.Instance.UserCash);
-            Assert.Equal("剩余抽奖次数：4 次", Txt(w, "LotteryUI/_txtLeftTimes"));
+            Assert.Equal("剩余抽奖次数：4 次", w.Text("LotteryUI/_txtLeftTimes"));
 
             // No spins left: the tip, and no ad is shown.
             w.Server.GetUser(UserInfoModel.Instance.UserId).LotFree = 0;
@@ -67,14 +64,14 @@ namespace Tests
             w.Click("MainUI/_uipad/_btnCash");
             w.Wait(1);
             Assert.Equal(6, w.Host.Find("CashUI/_traItems").transform.childCount);
-            Assert.True(On(w, "CashUI/_traItems/#2/_objSelect"));
-            Assert.True(On(w, "CashUI/_bindPnl"));
+            Assert.True(w.On("CashUI/_traItems/#2/_objSelect"));
+            Assert.True(w.On("CashUI/_bindPnl"));
             // The ticker's names come from the "named" config.
-            string line = Txt(w, "CashUI/_lstText0");
+            string line = w.Text("CashUI/_lstText0");
             var named = AssetManager.Instance.GetCommonJsonByPath("named");
             Assert.Contains(Enumerable.Range(0, named.Count), i => line.StartsWith("恭喜  " + (string)named[i]["name"] + " 成功提现"));
             w.Click("CashUI/_btnCsq");
-            Assert.True(On(w, "CashUI/_csqPnl"));
+            Assert.True(w.On("CashUI/_csqPnl"));
 
             // Tier 2 (1 元) is more than 0.85 元.
             w.Click("CashUI/_btnCash");
@@ -88,22 +85,22 @@ namespace Tests
             w.Wait(1);
             w.Click("CashUI/_traItems/#0");
             w.Click("CashUI/_btnCash");
-            Assert.True(On(w, "CashUI/_bindPnl"));
-            Assert.Equal(0, Requests(w, "/cash/request"));
+            Assert.True(w.On("CashUI/_bindPnl"));
+            Assert.Equal(0, w.Requests("/cash/request"));
             w.Click("CashUI/_btnBind");
             w.Wait(2);
             Assert.Equal("微信绑定成功，点击提现", w.Host.CurrentTip());
-            Assert.False(On(w, "CashUI/_bindPnl"));
+            Assert.False(w.On("CashUI/_bindPnl"));
             w.Click("CashUI/_btnCash");
             w.Wait(1);
-            Assert.Equal("0.55 元", Txt(w, "CashUI/_txtMoney"));
+            Assert.Equal("0.55 元", w.Text("CashUI/_txtMoney"));
             Assert.Equal(5500, w.Server.GetUser(UserInfoModel.Instance.UserId).Cash);
 
             w.Click("CashUI/_btnCashRecord");
             w.Wait(1);
-            Assert.Equal("+ 0.3 元", Txt(w, "CashRecordUI/_traContent/#0/_txtCash"));
-            Assert.Equal("(审核中)", Txt(w, "CashRecordUI/_traContent/#0/_txtStatus"));
-            Assert.False(On(w, "CashRecordUI/_objNull"));
+            Assert.Equal("+ 0.3 元", w.Text("CashRecordUI/_traContent/#0/_txtCash"));
+            Assert.Equal("(审核中)", w.Text("CashRecordUI/_traContent/#0/_txtStatus"));
+            Assert.False(w.On("CashRecordUI/_objNull"));
         }
 
         [Fact]
@@ -116,29 +113,29 @@ namespace Tests
             // Unbound WeChat does not matter for Alipay; unbound Alipay opens its panel.
             w.Click("CashUI/_traItems/#0");
             w.Click("CashUI/_btnCash");
-            Assert.True(On(w, "CashUI/_alipayPnl"));
+            Assert.True(w.On("CashUI/_alipayPnl"));
             w.Host.Type("CashUI/_alipayPnl/_ifAccount", "13800001111");
             w.Click("CashUI/_alipayPnl/_btnApply");
             Assert.Equal("请输入姓名和支付宝账号", w.Host.CurrentTip());
-            Assert.Equal(0, Requests(w, "/bind/alipay"));
+            Assert.Equal(0, w.Requests("/bind/alipay"));
             w.Host.Type("CashUI/_alipayPnl/_ifName", "张三");
             w.Click("CashUI/_alipayPnl/_btnApply");
             w.Wait(2);
             // Bound, the withdrawal follows; tier 0 is spent (greyed) and the selection moves to 2.
             Assert.Equal("支付宝 13800001111", w.Server.GetUser(UserInfoModel.Instance.UserId).Records.Single().Account);
-            Assert.True(On(w, "CashUI/_traItems/#0/_objGray") && On(w, "CashUI/_traItems/#2/_objSelect"));
+            Assert.True(w.On("CashUI/_traItems/#0/_objGray") && w.On("CashUI/_traItems/#2/_objSelect"));
             w.Click("CashUI/_traItems/#0");
-            Assert.False(On(w, "CashUI/_traItems/#0/_objSelect"));
+            Assert.False(w.On("CashUI/_traItems/#0/_objSelect"));
 
             // Bound now: tier 1 goes straight to the server and the selection moves to tier 2 again.
             w.Click("CashUI/_alipayPnl/_btnClose");
             w.Click("CashUI/_traItems/#1");
             w.Click("CashUI/_btnCash");
             w.Wait(1);
-            Assert.False(On(w, "CashUI/_alipayPnl"));
-            Assert.Equal(1, Requests(w, "/bind/alipay"));
+            Assert.False(w.On("CashUI/_alipayPnl"));
+            Assert.Equal(1, w.Requests("/bind/alipay"));
             Assert.Equal(12000, UserInfoModel.Instance.UserCash);
-            Assert.True(On(w, "CashUI/_traItems/#2/_objSelect") && !On(w, "CashUI/_traItems/#1/_objSelect"));
+            Assert.True(w.On("CashUI/_traItems/#2/_objSelect") && !w.On("CashUI/_traItems/#1/_objSelect"));
         }
 
         [Fact]
@@ -175,10 +172,10 @@ namespace Tests
             using var w = World.AtMain();
             w.Click("MainUI/_uipad/_btnFhCenter");
             w.Wait(1);
-            Assert.Equal("今日财神分红 1234.56 元", Txt(w, "FHUI/_txtFh"));
-            Assert.Equal("0.52 元", Txt(w, "FHUI/_txtTodayF"));
-            Assert.Equal("5%", Txt(w, "FHUI/_txtSld"));
-            Assert.Equal("0", Txt(w, "FHUI/_txtLuck"));
+            Assert.Equal("今日财神分红 1234.56 元", w.Text("FHUI/_txtFh"));
+            Assert.Equal("0.52 元", w.Text("FHUI/_txtTodayF"));
+            Assert.Equal("5%", w.Text("FHUI/_txtSld"));
+            Assert.Equal("0", w.Text("FHUI/_txtLuck"));
             w.Click("FHUI/_btnCombine");
             Assert.Equal("数量不足", w.Host.CurrentTip());
 
@@ -211,23 +208,23 @@ namespace Tests
             w.Wait(1);
             string item(int i, string b) => "RewardCenterUI/_traContent/#" + i + "/" + b;
             Assert.Equal(6, w.Host.Find("RewardCenterUI/_traContent").transform.childCount);
-            Assert.Equal("抽奖1次", Txt(w, item(3, "_txtName")));
-            Assert.True(On(w, item(0, "_btnDoit")) && !On(w, item(0, "_btnReceive")) && !On(w, item(0, "_btnGeted")));
-            Assert.True(On(w, item(1, "_btnGeted")) && !On(w, item(1, "_btnDoit")) && !On(w, item(1, "_btnReceive")));
-            Assert.True(On(w, item(3, "_btnReceive")) && !On(w, item(3, "_btnDoit")) && !On(w, item(3, "_btnGeted")));
-            Assert.Equal("3/3", Txt(w, item(2, "_txtProgress")));
+            Assert.Equal("抽奖1次", w.Text(item(3, "_txtName")));
+            Assert.True(w.On(item(0, "_btnDoit")) && !w.On(item(0, "_btnReceive")) && !w.On(item(0, "_btnGeted")));
+            Assert.True(w.On(item(1, "_btnGeted")) && !w.On(item(1, "_btnDoit")) && !w.On(item(1, "_btnReceive")));
+            Assert.True(w.On(item(3, "_btnReceive")) && !w.On(item(3, "_btnDoit")) && !w.On(item(3, "_btnGeted")));
+            Assert.Equal("3/3", w.Text(item(2, "_txtProgress")));
 
             // A skipped ad claims nothing; a completed one claims, and the pad asks the server again:
             // task 3 is still claimable, so the alert shows.
             AdStandIn.NextView = AdOutcome.Skip;
             w.Click(item(3, "_btnReceive"));
             w.Wait(3);
-            Assert.Equal(0, Requests(w, "/task/recv"));
+            Assert.Equal(0, w.Requests("/task/recv"));
             w.Click(item(3, "_btnReceive"));
             w.Wait(3);
             Assert.Equal("领取成功，碎片 x1", w.Host.CurrentTip());
-            Assert.True(On(w, item(3, "_btnGeted")) && !On(w, item(3, "_btnReceive")));
-            Assert.True(On(w, "MainUI/_uipad/_btnRC") && !On(w, "MainUI/_uipad/_btnRewardCenter"));
+            Assert.True(w.On(item(3, "_btnGeted")) && !w.On(item(3, "_btnReceive")));
+            Assert.True(w.On("MainUI/_uipad/_btnRC") && !w.On("MainUI/_uipad/_btnRewardCenter"));
 
             w.Click(item(0, "_btnDoit"));
             w.Wait(1);
@@ -241,7 +238,7 @@ namespace Tests
             var u = w.Server.GetUser(UserInfoModel.Instance.UserId);
             void Reopen() { w.Click("OneCashUI/_btnClose_Base"); w.Wait(1); w.Click("MainUI/_uipad/_btnOneCash"); w.Wait(1); }
             string[] buttons = { "_btnActive", "_btnActived", "_btnShare", "_btnWithDraw", "_btnCashed" };
-            void Only(string b) => Assert.Equal(new[] { b }, buttons.Where(x => On(w, "OneCashUI/" + x)));
+            void Only(string b) => Assert.Equal(new[] { b }, buttons.Where(x => w.On("OneCashUI/" + x)));
 
             w.Click("MainUI/_uipad/_btnOneCash");
             w.Wait(1);
@@ -255,9 +252,9 @@ namespace Tests
             u.OneCashBookDay = "2000-01-01";
             Reopen();
             Only("_btnShare");
-            Assert.Equal("恭喜您已获得提现资格", Txt(w, "OneCashUI/_txtDescribe"));
-            Assert.Contains("当前邀请0人，满足观看广告10次0人", Txt(w, "OneCashUI/_txtActiveProgress"));
-            Assert.False(On(w, "OneCashUI/_txtDescribe2"));
+            Assert.Equal("恭喜您已获得提现资格", w.Text("OneCashUI/_txtDescribe"));
+            Assert.Contains("当前邀请0人，满足观看广告10次0人", w.Text("OneCashUI/_txtActiveProgress"));
+            Assert.False(w.On("OneCashUI/_txtDescribe2"));
             w.Click("OneCashUI/_btnShare");
             Assert.NotNull(w.Host.Find("ShareUI"));
 

@@ -19,10 +19,7 @@ namespace Tests
         static World Start(Action<GameServer> setup = null) => World.AtMain(setup);
         static void Relaunch(World w) { w.Launch(); w.Wait(8); }
 
-        static string Text(World w, string path) => w.Host.Find(path).GetComponent<Text>().text;
-        static bool On(World w, string path) => w.Host.Find(path)?.activeInHierarchy == true;
         static string Envelope(int level) => Map + "_lstAllItems" + (level - 1) + "/_prefSreward(Clone)";
-        static int Requests(World w, string path) => w.Server.RequestLog.Count(r => r.StartsWith(path + " "));
 
         /// <summary>The user's tier states on the server, then a new start that reads them.</summary>
         static void SetTiers(World w, params int[] states) { w.Server.GetUser(UserInfoModel.Instance.UserId).Online = states; Relaunch(w); }
@@ -31,66 +28,66 @@ namespace Tests
         public void StageMapOpensAtStartAndPaysItsEnvelopes()
         {
             using var w = Start(s => s.NewUserLevel = 7);
-            Assert.True(On(w, Map));
-            Assert.Equal("第7关", Text(w, Map + "_txtStage"));
-            Assert.True(On(w, Map + "_lstAllItems5/_objPrev") && On(w, Map + "_lstAllItems6/_objNext"));
-            Assert.Equal("本关可获得分红财神", Text(w, Map + "_txtNextFh"));
-            Assert.Equal("剩余<color=#FC1D67>6</color>次", Text(w, Map + "_txtLotTimes"));
+            Assert.True(w.On(Map));
+            Assert.Equal("第7关", w.Text(Map + "_txtStage"));
+            Assert.True(w.On(Map + "_lstAllItems5/_objPrev") && w.On(Map + "_lstAllItems6/_objNext"));
+            Assert.Equal("本关可获得分红财神", w.Text(Map + "_txtNextFh"));
+            Assert.Equal("剩余<color=#FC1D67>6</color>次", w.Text(Map + "_txtLotTimes"));
 
             // Level 2: cash, paid when the panel closes.
             w.Click(Envelope(2));
             w.Wait(0.5f);
-            Assert.Equal("0.1元红包", Text(w, Prize + "_txtName"));
+            Assert.Equal("0.1元红包", w.Text(Prize + "_txtName"));
             w.Click(Prize + "_btnGet");
             Assert.Equal(1000, UserInfoModel.Instance.UserCash);
-            Assert.Equal("0.1元", Text(w, Map + "_txtCash"));
-            Assert.False(On(w, Envelope(2)));
+            Assert.Equal("0.1元", w.Text(Map + "_txtCash"));
+            Assert.False(w.On(Envelope(2)));
             // Level 3: a prop after the video.
             int views = AdStandIn.ViewsCompleted;
             w.Click(Envelope(3));
             w.Wait(3);
             Assert.Equal(views + 1, AdStandIn.ViewsCompleted);
-            Assert.True(On(w, Prize + "_objHor"));
+            Assert.True(w.On(Prize + "_objHor"));
             Assert.Equal(1, UserInfoModel.Instance.PropCount[ProperStat.Hor]);
             w.Click(Prize + "_btnGet");
             // Level 5: pieces with their picture.
             w.Click(Envelope(5));
             w.Wait(0.5f);
-            Assert.True(On(w, Prize + "_objSp"));
-            Assert.Equal("x 1", Text(w, Prize + "_txtCont"));
+            Assert.True(w.On(Prize + "_objSp"));
+            Assert.Equal("x 1", w.Text(Prize + "_txtCont"));
             w.Click(Prize + "_btnGet");
 
             // Level 7, the one being played, is not passed yet: nothing.
             w.Click(Envelope(7));
             w.Wait(3);
-            Assert.Equal(3, Requests(w, "/stage/reward/recv"));
-            Assert.True(On(w, Envelope(7)));
+            Assert.Equal(3, w.Requests("/stage/reward/recv"));
+            Assert.True(w.On(Envelope(7)));
 
             w.Click(Map + "_btnStart");
-            Assert.False(On(w, Map));
-            Assert.Equal("7", Text(w, "MainUI/_txtStage"));
+            Assert.False(w.On(Map));
+            Assert.Equal("7", w.Text("MainUI/_txtStage"));
         }
 
         [Fact]
         public void EnvelopesAreClaimableOnPassedLevelsOnlyAndVideoOnesAfterACompletedAd()
         {
             using var w = Start(s => s.NewUserLevel = 6);
-            foreach (int lv in new[] { 2, 3, 5 }) Assert.True(On(w, Envelope(lv) + "/_objRec"));
-            foreach (int lv in new[] { 7, 9 }) Assert.True(On(w, Envelope(lv)) && !On(w, Envelope(lv) + "/_objRec"));
+            foreach (int lv in new[] { 2, 3, 5 }) Assert.True(w.On(Envelope(lv) + "/_objRec"));
+            foreach (int lv in new[] { 7, 9 }) Assert.True(w.On(Envelope(lv)) && !w.On(Envelope(lv) + "/_objRec"));
             Assert.Null(w.Host.Find(Map + "_lstAllItems3/_prefSreward(Clone)"));
 
             AdStandIn.NextView = AdOutcome.Skip;
             w.Click(Envelope(3));
             w.Wait(3);
-            Assert.Equal(0, Requests(w, "/stage/reward/recv"));
-            Assert.True(On(w, Envelope(3)));
+            Assert.Equal(0, w.Requests("/stage/reward/recv"));
+            Assert.True(w.On(Envelope(3)));
 
             // A claimed envelope is not drawn again at the next start.
             w.Click(Envelope(2));
             w.Wait(0.5f);
             Relaunch(w);
             Assert.Null(w.Host.Find(Envelope(2)));
-            Assert.True(On(w, Envelope(3)));
+            Assert.True(w.On(Envelope(3)));
         }
 
         [Fact]
@@ -101,8 +98,8 @@ namespace Tests
             foreach (var (level, text) in new[] { (2, "再过 2 关"), (3, "再过 1 关"), (4, "本关"), (5, "再过 2 关"), (7, "本关"), (8, "再过 2 关"), (10, "本关") })
             {
                 if (level > 2) { user.Level = level; Relaunch(w); }
-                Assert.Equal(text + "可获得分红财神", Text(w, Map + "_txtNextFh"));
-                Assert.True(On(w, Map + "_lstAllItems" + (level - 2) + "/_objPrev") && On(w, Map + "_lstAllItems" + (level - 1) + "/_objNext"));
+                Assert.Equal(text + "可获得分红财神", w.Text(Map + "_txtNextFh"));
+                Assert.True(w.On(Map + "_lstAllItems" + (level - 2) + "/_objPrev") && w.On(Map + "_lstAllItems" + (level - 1) + "/_objNext"));
             }
         }
 
@@ -112,21 +109,21 @@ namespace Tests
             using var w = Start(s => s.OnlineMinutes = new[] { 1, 2, 3, 4, 5 });
             w.Click("MainUI/_uipad/_btnOnlineReward");
             w.Wait(1);
-            Assert.True(On(w, Online + "_btnTime") && !On(w, Online + "_btnRecv"));
-            Assert.Matches("^00:00:[3-5][0-9]$", Text(w, Online + "_txtTimer"));
+            Assert.True(w.On(Online + "_btnTime") && !w.On(Online + "_btnRecv"));
+            Assert.Matches("^00:00:[3-5][0-9]$", w.Text(Online + "_txtTimer"));
             w.Click(Online + "_btnClose");
 
             w.Wait(60);
-            Assert.Equal("可领取", Text(w, "MainUI/_uipad/_txtTimer"));
-            Assert.Equal(1, Requests(w, "/online/report"));
+            Assert.Equal("可领取", w.Text("MainUI/_uipad/_txtTimer"));
+            Assert.Equal(1, w.Requests("/online/report"));
             w.Click("MainUI/_uipad/_btnOnlineReward");
             w.Wait(1);
-            Assert.True(On(w, Online + "_btnRecv") && On(w, Online + "_lstLight0"));
+            Assert.True(w.On(Online + "_btnRecv") && w.On(Online + "_lstLight0"));
             w.Click(Online + "_btnRecv");
             w.Wait(3);
-            Assert.True(On(w, Prize + "_objVer"));
+            Assert.True(w.On(Prize + "_objVer"));
             Assert.Equal(1, UserInfoModel.Instance.PropCount[ProperStat.Ver]);
-            Assert.False(On(w, Online));
+            Assert.False(w.On(Online));
             Assert.Equal(new[] { 2, 0, 0, 0, 0 }, w.Server.GetUser(UserInfoModel.Instance.UserId).Online);
         }
 
@@ -137,17 +134,17 @@ namespace Tests
             // A new day: nothing reached, the first tier (1 min) is due 60 s after the start.
             w.Click("MainUI/_uipad/_btnOnlineReward");
             w.Wait(0.5f);
-            Assert.Matches("^00:00:[3-5][0-9]$", Text(w, Online + "_txtTimer"));
+            Assert.Matches("^00:00:[3-5][0-9]$", w.Text(Online + "_txtTimer"));
 
             // 1 min claimed, 2 min reached: the clock counts as if 2 min had passed.
             SetTiers(w, 2, 1, 0, 0, 0);
-            Assert.Equal("可领取", Text(w, "MainUI/_uipad/_txtTimer"));
+            Assert.Equal("可领取", w.Text("MainUI/_uipad/_txtTimer"));
             w.Click("MainUI/_uipad/_btnOnlineReward");
             w.Wait(0.5f);
-            Assert.True(On(w, Online + "_btnRecv") && On(w, Online + "_lstLight1") && !On(w, Online + "_lstLight0"));
+            Assert.True(w.On(Online + "_btnRecv") && w.On(Online + "_lstLight1") && !w.On(Online + "_lstLight0"));
             w.Click(Online + "_btnRecv");
             w.Wait(3);
-            Assert.Matches("^00:00:5[0-9]$", Text(w, Online + "_txtTimer"));
+            Assert.Matches("^00:00:5[0-9]$", w.Text(Online + "_txtTimer"));
             Assert.Equal(new[] { 2, 2, 0, 0, 0 }, w.Server.GetUser(UserInfoModel.Instance.UserId).Online);
 
             // Reached while the app runs: reported once, however often the panel opens.
@@ -159,14 +156,14 @@ namespace Tests
             w.Click("MainUI/_uipad/_btnOnlineReward");
             w.Wait(0.5f);
             Assert.Equal(1, w.Server.RequestLog.Count(r => r.StartsWith("/online/report") && r.Contains("minute=3")));
-            Assert.True(On(w, Online + "_btnRecv") && On(w, Online + "_lstLight2"));
+            Assert.True(w.On(Online + "_btnRecv") && w.On(Online + "_lstLight2"));
 
             SetTiers(w, 2, 2, 2, 2, 2);
-            Assert.Equal("已领完", Text(w, "MainUI/_uipad/_txtTimer"));
+            Assert.Equal("已领完", w.Text("MainUI/_uipad/_txtTimer"));
             w.Click("MainUI/_uipad/_btnOnlineReward");
             w.Wait(0.5f);
-            Assert.Equal("已全部领取", Text(w, Online + "_txtTimer"));
-            Assert.False(On(w, Online + "_btnRecv"));
+            Assert.Equal("已全部领取", w.Text(Online + "_txtTimer"));
+            Assert.False(w.On(Online + "_btnRecv"));
         }
 
         [Fact]
@@ -181,18 +178,18 @@ namespace Tests
             w.Wait(2);
             Assert.Equal("恭喜获得限时分红财神", w.Host.CurrentTip());
             w.Wait(13);
-            Assert.True(On(w, "MainUI/_uipad/_objFhMoney"));
-            double half = double.Parse(Text(w, "MainUI/_uipad/_objFhMoney").TrimEnd('元'));
+            Assert.True(w.On("MainUI/_uipad/_objFhMoney"));
+            double half = double.Parse(w.Text("MainUI/_uipad/_objFhMoney").TrimEnd('元'));
             Assert.InRange(half, 0.13, 0.17);
 
             w.Wait(20);
-            Assert.False(On(w, "MainUI/_uipad/_objFhMoney"));
-            Assert.Equal("分红≈0.3元", Text(w, "RewardUI/_objFhcsCash/_txtFhcs"));
+            Assert.False(w.On("MainUI/_uipad/_objFhMoney"));
+            Assert.Equal("分红≈0.3元", w.Text("RewardUI/_objFhcsCash/_txtFhcs"));
             Assert.True(w.Server.GetUser(UserInfoModel.Instance.UserId).Dividends.Single().Paid);
             w.Click("RewardUI/_objFhcsCash/_btnReceiveFhcs");
             w.Wait(1);
             Assert.Equal(3000, UserInfoModel.Instance.UserCash);
-            Assert.Equal(1, Requests(w, "/dividend/find"));
+            Assert.Equal(1, w.Requests("/dividend/find"));
         }
 
         [Fact]
@@ -204,14 +201,14 @@ namespace Tests
             w.Wait(0.5f);
             w.Click(Online + "_btnRecv");
             w.Wait(2);
-            Assert.Equal(6, Enumerable.Range(0, 6).Count(i => On(w, Bag + "_lstTraPos" + i)));
+            Assert.Equal(6, Enumerable.Range(0, 6).Count(i => w.On(Bag + "_lstTraPos" + i)));
             w.Click(Bag + "_lstTraPos2");
             w.Wait(0.5f);
-            Assert.Equal("获得现金券*2000", Text(w, Bag + "_txtPick"));
-            Assert.False(On(w, Bag + "_lstTraPos0"));
+            Assert.Equal("获得现金券*2000", w.Text(Bag + "_txtPick"));
+            Assert.False(w.On(Bag + "_lstTraPos0"));
             w.Click(Bag + "_btnGet");
             w.Wait(1);
-            Assert.False(On(w, Bag.TrimEnd('/')));
+            Assert.False(w.On(Bag.TrimEnd('/')));
             Assert.Equal(2000, UserInfoModel.Instance.UserCash);
         }
 
@@ -226,15 +223,15 @@ namespace Tests
                 w.Wait(0.5f);
                 w.Click(Online + "_btnRecv");
                 w.Wait(2);
-                int before = Requests(w, "/fudai");
+                int before = w.Requests("/fudai");
                 // The answer is slow; a second bag tapped meanwhile is ignored.
                 w.Server.Delay("/fudai", 500);
                 w.Host.Click(Bag + "_lstTraPos" + tap);
                 w.Host.Click(Bag + "_lstTraPos" + (tap + 1));
                 w.Server.Delay("/fudai", 0);
                 w.Wait(2);
-                Assert.Equal(before + 1, Requests(w, "/fudai"));
-                Assert.Equal(text, Text(w, Bag + "_txtPick"));
+                Assert.Equal(before + 1, w.Requests("/fudai"));
+                Assert.Equal(text, w.Text(Bag + "_txtPick"));
                 var bags = Enumerable.Range(0, 6).Select(i => w.Host.Find(Bag + "_lstTraPos" + i).transform.localPosition).ToList();
                 var prizes = Enumerable.Range(0, 6).Select(i => w.Host.Find(Bag + "_lstObjs" + i).transform.localPosition).ToList();
                 Assert.Equal(bags[tap], prizes[prize]);

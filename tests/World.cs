@@ -2,6 +2,7 @@
 // with PlayerPrefs in a fresh temp folder. Tests share the engine, so they run one at a time.
 using System;
 using System.IO;
+using System.Linq;
 using GameServerStandIn;
 using Host;
 using Xunit;
@@ -40,6 +41,9 @@ namespace Tests
         public string Show() => Host.Show();
         public void Wait(float seconds) => Host.Wait(seconds);
         public void Click(string path) { Host.Click(path); Host.Frame(); }
+        public string Text(string path) => Host.Find(path).GetComponent<UnityEngine.UI.Text>().text;
+        public bool On(string path) => Host.Find(path)?.activeInHierarchy == true;
+        public int Requests(string path) => Server.RequestLog.Count(r => r.StartsWith(path + " "));
 
         /// <summary>Launches and waits until MainUI is open.</summary>
         public static World AtMain(Action<GameServer> setup = null)

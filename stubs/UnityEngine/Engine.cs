@@ -59,12 +59,14 @@ namespace UnityEngine
                 if (inv.repeat >= 0) Invokes.Add((inv.mb, inv.method, inv.at + Math.Max(inv.repeat, 1e-3f), inv.repeat));
                 Call(inv.mb, inv.method);
             }
-            foreach (var mb in Behaviours.ToArray())
+            // Behaviours added during this frame's calls start on the next frame.
+            var live = Behaviours.ToArray();
+            foreach (var mb in live)
                 if (!mb._started && mb.isActiveAndEnabled) { mb._started = true; Call(mb, "Start"); }
-            foreach (var mb in Behaviours.ToArray()) if (mb.isActiveAndEnabled) Call(mb, "Update");
-            foreach (var mb in Behaviours.ToArray())
+            foreach (var mb in live) if (mb.isActiveAndEnabled) Call(mb, "Update");
+            foreach (var mb in live)
                 foreach (var co in mb._coroutines.ToArray()) if (!co._endOfFrame) co.Step();
-            foreach (var mb in Behaviours.ToArray()) if (mb.isActiveAndEnabled) Call(mb, "LateUpdate");
+            foreach (var mb in live) if (mb.isActiveAndEnabled) Call(mb, "LateUpdate");
             Safe(() => Tick?.Invoke());
             foreach (var mb in Behaviours.ToArray())
                 foreach (var co in mb._coroutines.ToArray()) if (co._endOfFrame) co.Step();

@@ -32,8 +32,11 @@ namespace Host
             Engine.Reset();
             AssetSource.AssetFolder = assetsDir;
             PlayerPrefs.DataFolder = dataDir;
-            if (serverUrl != null) NetConstant.Server = serverUrl;
-            if (serverUrl != null) Stubs.Device.WechatHeadUrl = serverUrl + "/img/head.png";
+            if (serverUrl != null)
+            {
+                NetConstant.Server = serverUrl;
+                Stubs.Device.WechatHeadUrl = serverUrl + "/img/head.png";
+            }
             var host = new GameHost();
             host.Build();
             return host;

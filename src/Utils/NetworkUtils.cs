@@ -29,16 +29,34 @@ namespace Utils
         public static void SendHttpPostRequest(string url, WWWForm form, Action<UnityWebRequest> callback = null,
             bool isShowLoading = true, Action<UnityWebRequest> failCallback = null, int timeOut = 10)
         {
-            NetworkRunner.Instance.StartCoroutine(PostRequest(url, form, callback, isShowLoading, failCallback, timeOut));
+            UtilsRunner.Instance.StartCoroutine(PostRequest(url, form, callback, isShowLoading, failCallback, timeOut));
+        }
+
+        /// <summary>
+        /// Counts a request in (+1) or out (-1): the ring opens with the first and closes with the
+        /// last.
+        /// </summary>
+        private static void AddLoading(int delta)
+        {
+            UtilsRunner runner = UtilsRunner.Instance;
+            runner.LoadingCount += delta;
+            if (delta > 0 && runner.LoadingCount == 1)
+            {
+                TipsManager.Instance.OpenLoading();
+            }
+            else if (runner.LoadingCount <= 0)
+            {
+                runner.LoadingCount = 0;
+                TipsManager.Instance.CloseLoading();
+            }
         }
 
         private static IEnumerator PostRequest(string url, WWWForm form, Action<UnityWebRequest> callback,
             bool isShowLoading, Action<UnityWebRequest> failCallback, int timeOut)
         {
-            NetworkRunner runner = NetworkRunner.Instance;
             if (isShowLoading)
             {
-                runner.AddLoading(1);
+                AddLoading(1);
             }
             using (UnityWebRequest uwr = UnityWebRequest.Post(url, form))
             {
@@ -46,7 +64,7 @@ namespace Utils
                 yield return uwr.SendWebRequest();
                 if (isShowLoading)
                 {
-                    runner.AddLoading(-1);
+                    AddLoading(-1);
                 }
                 if (uwr.result == UnityWebRequest.Result.Success)
                 {
@@ -168,48 +186,6 @@ namespace Utils
         public static bool IsNetworkConnecting()
         {
             return Application.internetReachability != NetworkReachability.NotReachable;
-        }
-    }
-
-    /// <summary>
-    /// The hidden object that runs NetworkUtils' requests and keeps the loading ring up while
-    /// requests a tap started are pending. Made on first use and kept across scenes.
-    /// </summary>
-    internal sealed class NetworkRunner : MonoBehaviour
-    {
-        private static NetworkRunner _instance;
-        private int _loadingCount;
-
-        public static NetworkRunner Instance
-        {
-            get
-            {
-                if (_instance == null)
-                {
-                    var go = new GameObject("NetworkRunner");
-                    DontDestroyOnLoad(go);
-                    _instance = go.AddComponent<NetworkRunner>();
-                }
-                return _instance;
-            }
-        }
-
-        /// <summary>
-        /// Counts a request in (+1) or out (-1): the ring opens with the first and closes with the
-        /// last.
-        /// </summary>
-        public void AddLoading(int delta)
-        {
-            _loadingCount += delta;
-            if (delta > 0 && _loadingCount == 1)
-            {
-                TipsManager.Instance.OpenLoading();
-            }
-            else if (_loadingCount <= 0)
-            {
-                _loadingCount = 0;
-                TipsManager.Instance.CloseLoading();
-            }
         }
     }
 }

@@ -53,11 +53,13 @@ public static class UIUtils
 }
 
 /// <summary>
-/// The hidden object whose coroutines UIUtils starts. Made on first use and kept across scenes.
+/// The hidden object whose coroutines UIUtils and NetworkUtils start; it also counts the pending
+/// requests that keep the loading ring up. Made on first use and kept across scenes.
 /// </summary>
 internal sealed class UtilsRunner : MonoBehaviour
 {
     private static UtilsRunner _instance;
+    internal int LoadingCount;
 
     public static UtilsRunner Instance
     {

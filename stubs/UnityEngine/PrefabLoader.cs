@@ -101,7 +101,7 @@ namespace UnityEngine
                     nodes.TryGetValue(fpath, out var fspec);
                     if (fspec != null && fspec.Keys.Contains("ref")) { refs.Add((comp, f, (string)fspec["ref"])); continue; }
                     var ft = f.FieldType;
-                    var elem = ft.IsArray ? ft.GetElementType() : ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) ? ft.GetGenericArguments()[0] : null;
+                    var elem = ElementType(ft);
                     if (elem != null)
                     {
                         var current = f.GetValue(comp) as IList;
@@ -196,6 +196,10 @@ namespace UnityEngine
 
         static float F(JsonData v) => v.IsString ? float.Parse((string)v) : (float)(double)System.Convert.ToDouble(v.ToJson(), System.Globalization.CultureInfo.InvariantCulture);
 
+        /// <summary>The element type of an array or List, else null.</summary>
+        static Type ElementType(Type t) =>
+            t.IsArray ? t.GetElementType() : t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) ? t.GetGenericArguments()[0] : null;
+
         static string Join(string a, string b) => a.Length == 0 ? b : a + "/" + b;
 
         static IEnumerable<FieldInfo> SerializedRefFields(Type type)
@@ -208,7 +212,7 @@ namespace UnityEngine
                 {
                     if (!(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || f.IsNotSerialized || !seen.Add(f.Name)) continue;
                     var ft = f.FieldType;
-                    var elem = ft.IsArray ? ft.GetElementType() : ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) ? ft.GetGenericArguments()[0] : ft;
+                    var elem = ElementType(ft) ?? ft;
                     if (typeof(Object).IsAssignableFrom(elem) && (elem == typeof(GameObject) || typeof(Component).IsAssignableFrom(elem)))
                         yield return f;
                 }

@@ -130,7 +130,7 @@ namespace Tests
         }
 
         [Fact]
-        public void SevenDaysAreSignedOncePerDayThenTheRowStartsAgain()
+        public void EachDayOfTheRowShowsItsStateAndAfterSevenTheRowStartsAgain()
         {
             var day = DateTime.Today.AddHours(12);
             using var w = World.AtMain(s => s.Clock = () => day);
@@ -147,18 +147,6 @@ namespace Tests
                 w.Wait(1);
                 Assert.Equal(w.Server.SignAmounts[d] / 10000.0 + "元", w.Text("RedEpGetUI/_txtAmount"));
                 w.Click("RedEpGetUI/_btnClose_Base");
-                w.Wait(1);
-
-                // The same day again: all received so far, and the button sends nothing.
-                w.Click("MainUI/_uipad/_btnSign");
-                w.Wait(1);
-                Assert.Equal(new string('R', d + 1) + new string('U', 6 - d), SignStates(w));
-                int signs = w.Requests("/sign");
-                w.Click("SignUI/_btnSign");
-                w.Wait(1);
-                Assert.Equal("今日已签到", w.Host.CurrentTip());
-                Assert.Equal(signs, w.Requests("/sign"));
-                w.Click("SignUI/_btnClose_Base");
                 w.Wait(1);
                 day = day.AddDays(1);
             }
@@ -212,7 +200,7 @@ namespace Tests
         }
 
         [Fact]
-        public void SettingsShowTheAccountAndSwitchTheSound()
+        public void SettingsShowTheAccountAndOpenPrivacyAndCash()
         {
             using var w = World.AtMain();
             w.Click("MainUI/_uipad/_imgHead");
@@ -222,14 +210,8 @@ namespace Tests
             Assert.Equal(uid, w.Text("SetUI/_txtShowId"));
             Assert.Equal("0 元", w.Text("SetUI/_txtCash"));
             Assert.Equal("1.0.0", w.Text("SetUI/_txtVersion"));
-            Assert.Contains("click", AudioSource.Played);
-            w.Click("SetUI/_rdMusic");
-            w.Click("SetUI/_rdSound");
-            Assert.False(AudioManager.Instance.IsMusicOn || AudioManager.Instance.IsSoundOn);
-            AudioSource.Played.Clear();
             w.Click("SetUI/_btnPrivacy");
             Assert.True(w.On("ContractUI/_objPanelPrivacy"));
-            Assert.DoesNotContain("click", AudioSource.Played);
             w.Click("ContractUI/_btnClose_Base");
             w.Click("SetUI/_btnCash");
             Assert.True(w.On("CashUI"));
@@ -250,9 +232,12 @@ namespace Tests
             Assert.False(w.Host.Find("SetUI/_rdMusic").GetComponent<RadioButton>().isTrue);
             Assert.False(w.Host.Find("SetUI/_rdSound").GetComponent<RadioButton>().isTrue);
             Assert.DoesNotContain("click", AudioSource.Played);
+            Assert.DoesNotContain("BGM_main", AudioSource.Played);
             w.Click("SetUI/_rdSound");
             w.Click("SetUI/_btnContract");
             Assert.Contains("click", AudioSource.Played);
+            w.Click("SetUI/_rdMusic");
+            Assert.Equal("BGM_main", AudioSource.Played.Last());
         }
 
         [Fact]

@@ -1,5 +1,5 @@
 // Job 29: rewarded ads through the server's network list, each network's stand-in, the fallback and
-// the time-outs, and the splash, banner and full-screen ads.
+// the time-outs, and the full-screen ad (the splash and the banner: the focus and menu tests).
 using System.Collections.Generic;
 using System.Linq;
 using Stubs;
@@ -12,7 +12,7 @@ namespace Tests
 {
     public class AdsTests
     {
-        static World Main(System.Action<GameServerStandIn.GameServer> setup = null)
+        static World AtMainPastTheAgreement(System.Action<GameServerStandIn.GameServer> setup = null)
         {
             var w = World.AtMain(setup);
             w.Click("AgreeUI/_btnClose_Base");
@@ -33,7 +33,7 @@ namespace Tests
         [Fact]
         public void ACompletedViewCallsBackTrueAndIsReported()
         {
-            using var w = Main();
+            using var w = AtMainPastTheAgreement();
             Assert.Equal(new[] { true }, Request(w, 3));
             Assert.Contains("csj view Complete", AdStandIn.Log);
             Assert.Contains(w.Server.RequestLog, r => r.StartsWith("/ad/networks") && r.Contains("type=jili"));
@@ -44,7 +44,7 @@ namespace Tests
         [Fact]
         public void EachNetworkFirstInTheListPlaysThroughItsStandIn()
         {
-            using var w = Main();
+            using var w = AtMainPastTheAgreement();
             // The server's list is fetched again for every request (the report clears it).
             foreach (var (net, name, type) in new[] { ("tengxun", "gdt", "2"), ("kuaishou", "ks", "1"), ("signmob", "sigmob", "4") })
             {
@@ -62,7 +62,7 @@ namespace Tests
         [Fact]
         public void AFailedLoadFallsBackToTheNextNetworkAfterItsTimeOut()
         {
-            using var w = Main(s => s.AdNetworks = new[] { "tengxun", "kuaishou" });
+            using var w = AtMainPastTheAgreement(s => s.AdNetworks = new[] { "tengxun", "kuaishou" });
             AdStandIn.FailLoads = true;
             var got = Request(w, 1);
             AdStandIn.FailLoads = false;
@@ -79,7 +79,7 @@ namespace Tests
         [Fact]
         public void NoNetworkListWithinFiveSecondsGivesTheTimeOutTip()
         {
-            using var w = Main(s => s.Delay("/ad/networks", 6000));
+            using var w = AtMainPastTheAgreement(s => s.Delay("/ad/networks", 6000));
             var got = Request(w, 4.5f);
             Assert.Null(w.Host.CurrentTip());
             w.Wait(0.7f);
@@ -92,20 +92,9 @@ namespace Tests
         }
 
         [Fact]
-        public void SplashBannerAndFullScreenRunThroughTheirStandIns()
+        public void ClosingTheMissionRewardPlaysAFullScreenAdThroughItsStandIn()
         {
-            using var w = Main();
-            int splashes = AdStandIn.SplashesShown;             // the start screen's splash is once a process
-            w.Host.Focus(false);
-            w.Wait(2);
-            Assert.Equal(splashes + 1, AdStandIn.SplashesShown);
-            w.Host.Focus(true);
-
-            w.Click("MainUI/_uipad/_btnMenu");
-            Assert.True(AdStandIn.BannerOpen);
-            Pointer.Click(Named(w.Host.Find("MainUI/_uipad/_menuPnl"), "_btnClose"));
-            Assert.False(AdStandIn.BannerOpen);
-
+            using var w = AtMainPastTheAgreement();
             UIManager.Instance.OpenUiForm<RewardUI>().SetMissionReward(false);
             UserInfoModel.Instance.FullScreenProb = 100;
             w.Wait(3.2f);

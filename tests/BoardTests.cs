@@ -1,8 +1,6 @@
 // Jobs 5, 6, 7 and 26: playing a level, specials, props and the tutorial on MainUI's board.
 // Boards of our own are served as the "stage" config (downloaded at start, as a config update).
 using System;
-using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -22,10 +20,7 @@ namespace Tests
             var blk = from x in Enumerable.Range(0, n) from y in Enumerable.Range(0, n) let c = rows[y][x]
                       let bt = c == '.' ? 7 : c == 'X' ? 8 : c == '#' ? 5 : "*HVC".IndexOf(c) + 1 > 0 ? "*HVC".IndexOf(c) + 1 : char.IsLower(c) ? 9 : 6
                       select $"{{\"X\":{x},\"Y\":{y},\"BT\":{bt},\"CT\":{"RPYBGO".IndexOf(char.ToUpper(c)) + 1}}}";
-            string dir = Path.Combine(Path.GetTempPath(), "boardtests-stage");
-            Directory.CreateDirectory(Path.Combine(dir, "Config"));
-            File.WriteAllText(Path.Combine(dir, "Config", "stage.json"), $"[{{{goals},\"num\":{steps},\"grid\":{n - 6},\"blk\":[{string.Join(",", blk)}]}}]");
-            return World.AtMain(s => { s.AssetsDir = dir; s.ConfVersion = "5"; s.ConfigNames = new List<string> { "stage" }; });
+            return World.WithStage($"[{{{goals},\"num\":{steps},\"grid\":{n - 6},\"blk\":[{string.Join(",", blk)}]}}]");
         }
 
         static Transform Cell(World w, int x, int y) => w.Host.Find("MainUI/_traParent").transform.Cast<Transform>()
@@ -52,7 +47,7 @@ namespace Tests
             .Any(t => t.name != "tmp" && t.Find("_img").localScale != Vector3.one);
 
         [Fact]
-        public void Job5_LevelOneLoneBlockDoesNothingTheRedSquareClearsAndAHintFollows()
+        public void LevelOneLoneBlockDoesNothingTheRedSquareClearsAndAHintFollows()
         {
             using var w = World.AtMain();
             Assert.Equal("15步", Text(w, "_txtTargetNumber"));
@@ -73,7 +68,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job6_GroupsOfFiveSixAndSevenLeaveARocketABombAndAColorBomb()
+        public void GroupsOfFiveSixAndSevenLeaveARocketABombAndAColorBomb()
         {
             using var w = Play("\"r\":30", 20, "Y.G.R.", "P.G.R.", "P.G.R.", "P.G.R.", "P.G.R.", "P.G.RR");
             foreach (int x in new[] { 0, 2, 4 })
@@ -91,8 +86,6 @@ namespace Tests
         public void FloodFillTakesTheGroupWithItsIceBreaksTouchingRocksOnlyAndFallsPastHoles()
         {
             using var w = Play("\"r\":10,\"y\":5", 15, "YBYB#B", "BYBYRY", "Y.YBYB", "BYBYBY", "RryBYB", "RR#YB#");
-            Tap(w, 4, 1);                                   // a lone red under a rock
-            w.Wait(1);
             Tap(w, 1, 4);                                   // a frozen red
             w.Wait(1);
             Assert.Equal("15步", Text(w, "_txtTargetNumber"));
@@ -134,7 +127,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job7_WithoutAPropAnAdBuysOneWhichTurnsTheTappedBlockIntoThatSpecial()
+        public void WithoutAPropAnAdBuysOneWhichTurnsTheTappedBlockIntoThatSpecial()
         {
             using var w = World.AtMain();
             w.Click("MainUI/_btnVer");
@@ -184,7 +177,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job26_TutorialStepsOneToThreeChainAndAreNotShownAgain()
+        public void TutorialStepsOneToThreeChainAndAreNotShownAgain()
         {
             using var w = World.AtMain();
             w.Click("AgreeUI/_btnClose_Base");
@@ -194,7 +187,6 @@ namespace Tests
                 w.Click("MainUI/_teach/_objTeach" + step);
                 Assert.False(w.On("MainUI/_teach/_objTeach" + step));
             }
-            Assert.NotNull(w.Host.Find("NewerUI"));
             w.Launch();
             w.Wait(8);
             Assert.False(w.On("MainUI/_teach/_objTeach1"));

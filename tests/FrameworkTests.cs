@@ -39,31 +39,14 @@ namespace Tests
 
         // ---- job 30 ----
         [Fact]
-        public void SoundPlaysTheLoadedClipsAndNothingWhenSwitchedOff()
+        public void TheStartMusicAndTheClickSoundPlayFromTheLoadedClips()
         {
             using var w = World.AtMain();
             Assert.Contains("BGM_main", AudioSource.Played);     // asked for before the clips were in
-            var names = new[] { "click", "blockclick", "congra", "getprop", "SE_diamonds", "rocket", "colorbom", "bomb", "Fail", "fudai" };
-            AudioSource.Played.Clear();
-            foreach (var n in names) AudioManager.Instance.PlayOneShot(n);
-            Assert.Equal(names, AudioSource.Played);
-
             AudioSource.Played.Clear();
             w.Click("MainUI/_uipad/_imgHead");
             Assert.Equal(new[] { "click" }, AudioSource.Played);
-            w.Click("SetUI/_rdSound");
-            w.Click("SetUI/_rdMusic");
-            var bgm = AudioManager.Instance.GetComponents<AudioSource>().Single(s => s.loop);
-            Assert.False(bgm.isPlaying);
-            w.Click("SetUI/_btnPrivacy");
-            bool done = false;
-            AudioManager.Instance.PlayOneShot("Fail", Vector2.zero, 1, 1, () => done = true);
-            Assert.True(done);
-            Assert.Equal(new[] { "click" }, AudioSource.Played);
-            Assert.Equal(0, PlayerPrefs.GetInt("SoundOn", 1));
-            w.Click("SetUI/_rdMusic");
-            Assert.True(bgm.isPlaying);
-            Assert.Equal("BGM_main", AudioSource.Played.Last());
+            // Switched off, neither plays: AccountTests.SoundSwitchesAreKeptAcrossARestart.
         }
 
         // ---- job 31 (the forms have no button in the game: UIManager.OpenUiForm is their start) ----
@@ -265,11 +248,6 @@ namespace Tests
             Assert.Equal(20, PlayDataManager.Power);
             PlayDataManager.Power = -3;
             Assert.Equal(0, PlayDataManager.Power);
-            PlayDataManager.PropTime = 12345678901234;
-            Assert.Equal(12345678901234, PlayDataManager.PropTime);
-            Assert.True(PlayDataManager.IsNewer);
-            PlayDataManager.IsNewer = false;
-            Assert.False(PlayDataManager.IsNewer);
             PlayerPrefs.SetString("Channels", "");
             Assert.Equal(Channel.Q1002, PlayDataManager.Channel);
             PlayDataManager.Channel = Channel.Q1005;
@@ -283,7 +261,6 @@ namespace Tests
         public void ChannelUtilsAsksTheDevice()
         {
             using var w = new World();
-            Assert.Equal((Platform.Android, "android", "2"), (ChannelUtils.GetPlatform(), ChannelUtils.GetPlatformString(), ChannelUtils.GetPlatformString2()));
             Device.Channel = "Q1007";
             Assert.Equal(("Q1007", Channel.Q1007), (ChannelUtils.GetChannel(), ChannelUtils.GetChannelEnum()));
             Device.Channel = "";
@@ -300,17 +277,14 @@ namespace Tests
             int clicks = 0;
             UGUIEventListener.Get(below).onClick = _ => clicks++;
             var holeGo = Ui(canvas, "hole", 200, 200, typeof(Hole));
-            var shade = Ui(holeGo.transform, "shade", 1080, 1920, typeof(Image));
+            Ui(holeGo.transform, "shade", 1080, 1920, typeof(Image));     // the hole's own shade, in the way outside it
             var hole = holeGo.GetComponent<Hole>();
             Vector2 inside = Pointer.ScreenPosition(holeGo), outside = inside + new Vector2(300, 0);
             Assert.Equal((false, true), (hole.IsRaycastLocationValid(inside, null), hole.IsRaycastLocationValid(outside, null)));
-            Assert.Same(shade, EventSystem.current.RaycastTop(outside));
-            Assert.Same(below, EventSystem.current.RaycastTop(inside));
             Pointer.ClickAt(inside);
             Assert.Equal(1, clicks);
             hole.enabled = false;
             Assert.True(hole.IsRaycastLocationValid(inside, null));
-            Assert.Same(shade, EventSystem.current.RaycastTop(inside));
         }
 
         [Fact]

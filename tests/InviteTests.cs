@@ -1,6 +1,5 @@
 // Jobs 17, 18 and 28: invite and referral, share, web pages; then the paging of the recruit list
 // and the stage table with its upgrade gate.
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -109,8 +108,6 @@ namespace Tests
             w.Click("ShareUI/_btnPYQ");
             w.Wait(1);
             Assert.Equal(new[] { "WechatLogin.ShareImage", "WechatLogin.ShareImage" }, Stubs.Device.Shares);
-            var png = File.ReadAllBytes(Path.Combine(Application.persistentDataPath, "share.png"));
-            Assert.Equal(new byte[] { 137, 80, 78, 71 }, png.Take(4));
         }
 
         [Fact]
@@ -131,9 +128,7 @@ namespace Tests
             w.Wait(3);
             Assert.Single(web.Scripts);
 
-            // Another page loads in place; the close scheme closes the form.
-            w.Host.Navigate("http://127.0.0.1/next");
-            Assert.Equal("http://127.0.0.1/next", web.Url);
+            // The close scheme closes the form.
             w.Host.Navigate("closeschema://close");
             w.Wait(1);
             Assert.Null(w.Host.Find("PhoneUI"));

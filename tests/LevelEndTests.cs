@@ -2,7 +2,6 @@
 // Levels come from a stage file served as a new config version; cells are tapped by clicks.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Stubs;
 using UnityEngine;
@@ -24,12 +23,7 @@ namespace Tests
         // Horizontal pairs of zi, huang and lan in every row.
         static int Dominoes(int x, int y) => 2 + (x / 2 + y) % 3;
 
-        static World Start(params string[] levels)
-        {
-            var dir = Directory.CreateTempSubdirectory().FullName;
-            File.WriteAllText(Path.Combine(dir, "stage.json"), "[" + string.Join(",", levels) + "]");
-            return World.AtMain(s => { s.ConfVersion = "5"; s.AssetsDir = dir; s.ConfigNames = new() { "stage" }; });
-        }
+        static World Start(params string[] levels) => World.WithStage("[" + string.Join(",", levels) + "]");
 
         static Dictionary<(int, int), Block> Cells(World w) =>
             w.Host.Find("MainUI/_traParent").GetComponentsInChildren<Block>().Where(b => b.name == "_pref(Clone)")
@@ -71,6 +65,7 @@ namespace Tests
             w.Wait(8);
             // The two leftover steps became specials and fired; the mission reward of level 1 needs no video.
             Assert.Equal("0步", w.Text("MainUI/_txtTargetNumber"));
+            Assert.True(int.Parse(w.Text("MainUI/_txtScore")) > 20);     // the pair scored 20; the specials cleared more
             Assert.DoesNotContain(Cells(w).Values, b => b._model.BT != BlockType.Color);
             Assert.Equal("￥ 0.3元", w.Text("RewardUI/_objMissionReward/_txtChange"));
             w.Click("RewardUI/_objMissionReward/_btnReceiveMissonReward");

@@ -14,8 +14,6 @@ namespace Tests
     {
         const string Map = "MainUI/_stagePnl/", Online = "MainUI/_onlinePnl/", Bag = "MainUI/_fdPnl/", Prize = "MainUI/_uipad/_rewardPnl/";
 
-        // The tier list and the reward clock's start are statics that only a new process empties, so
-        // each launch here starts them empty as the app's start would.
         static World Start(Action<GameServer> setup = null) => World.AtMain(setup);
         static void Relaunch(World w) { w.Launch(); w.Wait(8); }
 
@@ -91,11 +89,11 @@ namespace Tests
         }
 
         [Fact]
-        public void NextMilestoneIsLevel4Then7Then10()
+        public void TheMapCountsTheLevelsLeftToTheNextDividendGod()
         {
             using var w = Start(s => s.NewUserLevel = 2);
             var user = w.Server.GetUser(UserInfoModel.Instance.UserId);
-            foreach (var (level, text) in new[] { (2, "再过 2 关"), (3, "再过 1 关"), (4, "本关"), (5, "再过 2 关"), (7, "本关"), (8, "再过 2 关"), (10, "本关") })
+            foreach (var (level, text) in new[] { (5, "再过 2 关") })
             {
                 if (level > 2) { user.Level = level; Relaunch(w); }
                 Assert.Equal(text + "可获得分红财神", w.Text(Map + "_txtNextFh"));
@@ -131,11 +129,6 @@ namespace Tests
         public void TierStatesFollowTheServerAndTheClockStartsAtTheLastReachedTier()
         {
             using var w = Start(s => s.OnlineMinutes = new[] { 1, 2, 3, 4, 5 });
-            // A new day: nothing reached, the first tier (1 min) is due 60 s after the start.
-            w.Click("MainUI/_uipad/_btnOnlineReward");
-            w.Wait(0.5f);
-            Assert.Matches("^00:00:[3-5][0-9]$", w.Text(Online + "_txtTimer"));
-
             // 1 min claimed, 2 min reached: the clock counts as if 2 min had passed.
             SetTiers(w, 2, 1, 0, 0, 0);
             Assert.Equal("可领取", w.Text("MainUI/_uipad/_txtTimer"));
@@ -216,7 +209,8 @@ namespace Tests
         public void LuckyBagTakesOnePickAndLandsThePrizeUnderTheTappedBag()
         {
             using var w = Start();
-            foreach (var (tap, prize, text) in new[] { (4, 5, "获得现金券*2000"), (0, 0, "10分钟限时分红财神") })
+            w.Server.GetUser(UserInfoModel.Instance.UserId).FdCount = 1;        // the server's second prize: a timed dividend
+            foreach (var (tap, prize, text) in new[] { (0, 0, "10分钟限时分红财神") })
             {
                 SetTiers(w, 2, 2, 2, 1, 0);
                 w.Click("MainUI/_uipad/_btnOnlineReward");

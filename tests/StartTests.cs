@@ -23,8 +23,13 @@ namespace Tests
             Assert.NotNull(assets.GetFishByName("hong"));
             Assert.NotNull(assets.GetAudioByPath("click"));
             Assert.Equal("Q1002", PlayerPrefs.GetString("Channels"));
-            Assert.True(AudioManager.Instance.IsMusicOn && AudioManager.Instance.IsSoundOn);
             Assert.Null(w.Host.Find("MainUI"));
+            // A first start (no "firststart" key) turns music and sound on, whatever was saved.
+            PlayerPrefs.SetInt("MusicOn", 0);
+            PlayerPrefs.SetInt("SoundOn", 0);
+            PlayerPrefs.DeleteKey("firststart");
+            w.Launch();
+            Assert.True(AudioManager.Instance.IsMusicOn && AudioManager.Instance.IsSoundOn);
         }
 
         [Fact]
@@ -62,11 +67,9 @@ namespace Tests
         [Fact]
         public void AnotherConfigVersionSwapsTheDownloadedConfigsIn()
         {
-            var dir = System.IO.Directory.CreateTempSubdirectory().FullName;
             var stage = LitJson.JsonMapper.ToObject(System.IO.File.ReadAllText(System.IO.Path.Combine(World.Root, "Assets/Config/stage.json")));
             stage[0]["num"] = 7;
-            System.IO.File.WriteAllText(System.IO.Path.Combine(dir, "stage.json"), "[" + stage[0].ToJson() + "]");
-            using var w = World.AtMain(s => { s.ConfVersion = "5"; s.AssetsDir = dir; s.ConfigNames = new() { "stage" }; });
+            using var w = World.WithStage("[" + stage[0].ToJson() + "]");
             var swapped = AssetManager.Instance.GetCommonJsonByPath("stage");
             Assert.Equal(1, swapped.Count);
             Assert.Equal(7, (int)swapped[0]["num"]);

@@ -55,6 +55,18 @@ namespace Tests
             return w;
         }
 
+        /// <summary>Launches to MainUI with the "stage" config replaced by json, served as a config update from a temp folder removed once it is in.</summary>
+        public static World WithStage(string json)
+        {
+            var dir = Directory.CreateTempSubdirectory().FullName;
+            try
+            {
+                File.WriteAllText(Path.Combine(dir, "stage.json"), json);
+                return AtMain(s => { s.ConfVersion = "5"; s.AssetsDir = dir; s.ConfigNames = new() { "stage" }; });
+            }
+            finally { Directory.Delete(dir, true); }
+        }
+
         static string FindRoot()
         {
             var d = new DirectoryInfo(AppContext.BaseDirectory);

@@ -1,6 +1,6 @@
 // The host: does Unity's part and no more. Builds the scene (main camera, Canvas with
 // CanvasScaler, EventSystem, ApplicationController, EffectManager), runs the frame loop and carries
-// out the typed commands click, type, wait, show, focus, navigate. Tests use the same class.
+// out the typed commands click, type, drag, wait, show, focus, navigate. Tests use the same class.
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -20,10 +20,11 @@ namespace Host
     {
         public const string BundleRootKey = "Assets/bundleroot.json";
         public GameObject Canvas { get; private set; }
-        /// <summary>Where the game's tips, ad steps and sounds are printed as they appear (the command line sets it).</summary>
+        /// <summary>Where the game's tips, ad steps, sounds and what it asks of the device (URLs, installs, shares)
+        /// are printed as they appear (the command line sets it).</summary>
         public Action<string> TipOutput;
         string _lastTip;
-        int _ads, _sounds;
+        int _ads, _sounds, _urls, _installs, _shares;
         bool _held;
 
         /// <summary>Points the stand-ins at the assets, the data folder and the server, and builds the scene.</summary>
@@ -82,6 +83,9 @@ namespace Host
             _lastTip = tip;
             lock (Stubs.AdStandIn.Log) for (; _ads < Stubs.AdStandIn.Log.Count; _ads++) TipOutput("ad: " + Stubs.AdStandIn.Log[_ads]);
             lock (AudioSource.Played) for (; _sounds < AudioSource.Played.Count; _sounds++) TipOutput("sound: " + AudioSource.Played[_sounds]);
+            lock (Application.OpenedUrls) for (; _urls < Application.OpenedUrls.Count; _urls++) TipOutput("url: " + Application.OpenedUrls[_urls]);
+            for (; _installs < Stubs.Device.InstalledApks.Count; _installs++) TipOutput("install: " + Stubs.Device.InstalledApks[_installs]);
+            for (; _shares < Stubs.Device.Shares.Count; _shares++) TipOutput("share: " + Stubs.Device.Shares[_shares]);
         }
 
         /// <summary>The text of the tip on screen, or null.</summary>
@@ -111,6 +115,14 @@ namespace Host
             return UnityEngine.EventSystems.Pointer.Click(go);
         }
 
+        /// <summary>A touch drag from the object's centre by (dx, dy) screen pixels.</summary>
+        public void Drag(string path, float dx, float dy)
+        {
+            var go = Find(path) ?? throw new ArgumentException("no object at " + path);
+            if (!go.activeInHierarchy) throw new InvalidOperationException(path + " is not active");
+            UnityEngine.EventSystems.Pointer.Drag(go, new Vector2(dx, dy));
+        }
+
         public void Type(string path, string text)
         {
             var input = (Find(path) ?? throw new ArgumentException("no object at " + path)).GetComponent<InputField>()
@@ -135,6 +147,7 @@ namespace Host
         {
             if (!t.gameObject.activeSelf) return;
             sb.Append(' ', depth * 2).Append(t.name);
+            if (t.localScale != Vector3.one) sb.Append($" (scale {t.localScale.x:0.##},{t.localScale.y:0.##})");
             foreach (var c in t.GetComponents<Component>())
                 switch (c)
                 {
@@ -159,15 +172,19 @@ namespace Host
             string arg = parts.Length > 1 ? parts[1].Trim() : "";
             switch (parts[0])
             {
-                case "click": var hit = Click(arg); Frame(); return hit == null ? "nothing took the click" : "";
+                case "click": bool hit = Click(arg) != null; Frame(); return hit ? "" : "nothing took the click";
                 case "type": var p = arg.Split(' ', 2); Type(p[0], p.Length > 1 ? p[1] : ""); Frame(); return "";
+                case "drag":
+                    var d = arg.Split(' ');
+                    Drag(d[0], float.Parse(d[1], System.Globalization.CultureInfo.InvariantCulture), float.Parse(d[2], System.Globalization.CultureInfo.InvariantCulture));
+                    Frame(); return "";
                 case "wait": Wait(float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture)); return "";
                 case "show": return Show();
                 case "focus": Focus(arg == "1"); Frame(); return "";
                 case "navigate": Navigate(arg); Frame(); return "";
                 case "ad": Stubs.AdStandIn.NextView = Enum.Parse<Stubs.AdOutcome>(arg, true); return "";
                 case "quit": return null;
-                default: return "commands: click PATH | type PATH TEXT | wait SECONDS | show | focus 0|1 | navigate URL | quit";
+                default: return "commands: click PATH | type PATH TEXT | drag PATH DX DY | wait SECONDS | show | focus 0|1 | navigate URL | quit";
             }
         }
     }

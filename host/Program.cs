@@ -11,9 +11,9 @@ namespace Host
         {
             string root = args.Length > 0 && !args[0].StartsWith("--") ? args[0] : Directory.GetCurrentDirectory();
             string data = Environment.GetEnvironmentVariable("GAME_DATA_DIR") ?? Path.Combine(root, "data");
+            if (Array.IndexOf(args, "--offline") >= 0) UnityEngine.ApplicationNetwork.Reachability = UnityEngine.NetworkReachability.NotReachable;
             var host = GameHost.Start(Path.Combine(root, "Assets"), data, Environment.GetEnvironmentVariable("GAME_SERVER"));
             host.TipOutput = Console.WriteLine;
-            if (Array.IndexOf(args, "--offline") >= 0) UnityEngine.ApplicationNetwork.Reachability = UnityEngine.NetworkReachability.NotReachable;
             host.Frame();
             string line;
             while ((line = Console.ReadLine()) != null)

@@ -234,40 +234,50 @@ namespace Tests
         [Fact]
         public void OneYuanStatusDrivesTheButtons()
         {
-            using var w = World.AtMain();
-            var u = w.Server.GetUser(UserInfoModel.Instance.UserId);
-            void Reopen() { w.Click("OneCashUI/_btnClose_Base"); w.Wait(1); w.Click("MainUI/_uipad/_btnOneCash"); w.Wait(1); }
             string[] buttons = { "_btnActive", "_btnActived", "_btnShare", "_btnWithDraw", "_btnCashed" };
-            void Only(string b) => Assert.Equal(new[] { b }, buttons.Where(x => w.On("OneCashUI/" + x)));
+            void Only(World w, string b) => Assert.Equal(new[] { b }, buttons.Where(x => w.On("OneCashUI/" + x)));
+            World Open(System.Action<GameServerStandIn.GameServer> setup)
+            {
+                var w = World.AtMain(setup);
+                w.Click("MainUI/_uipad/_btnOneCash");
+                w.Wait(1);
+                return w;
+            }
 
-            w.Click("MainUI/_uipad/_btnOneCash");
-            w.Wait(1);
-            Only("_btnActive");
-            w.Click("OneCashUI/_btnActive");
-            w.Wait(1);
-            Only("_btnActived");
-            Assert.Equal(1, u.OneCash);
+            using (var w = Open(null))
+            {
+                Only(w, "_btnActive");
+                w.Click("OneCashUI/_btnActive");
+                w.Wait(1);
+                Only(w, "_btnActived");
+                Assert.Equal(1, w.Server.GetUser(UserInfoModel.Instance.UserId).OneCash);
+            }
 
             // Booked on an earlier day: waiting for the invite task, with the progress shown.
-            u.OneCashBookDay = "2000-01-01";
-            Reopen();
-            Only("_btnShare");
-            Assert.Equal("恭喜您已获得提现资格", w.Text("OneCashUI/_txtDescribe"));
-            Assert.Contains("当前邀请0人，满足观看广告10次0人", w.Text("OneCashUI/_txtActiveProgress"));
-            Assert.False(w.On("OneCashUI/_txtDescribe2"));
-            w.Click("OneCashUI/_btnShare");
-            Assert.NotNull(w.Host.Find("ShareUI"));
+            using (var w = Open(s => s.NewUserOneCash = 2))
+            {
+                Only(w, "_btnShare");
+                Assert.Equal("恭喜您已获得提现资格", w.Text("OneCashUI/_txtDescribe"));
+                Assert.Contains("当前邀请0人，满足观看广告10次0人", w.Text("OneCashUI/_txtActiveProgress"));
+                Assert.False(w.On("OneCashUI/_txtDescribe2"));
+                w.Click("OneCashUI/_btnShare");
+                Assert.NotNull(w.Host.Find("ShareUI"));
+            }
 
-            u.InviteNums = 1; u.InviteAds = 10;
-            Reopen();
-            Only("_btnWithDraw");
-            w.Click("OneCashUI/_btnWithDraw");
-            w.Wait(1);
-            Assert.Equal("已申请提现，请到提现记录查看", w.Host.CurrentTip());
-            Only("_btnCashed");
-            Reopen();
-            Only("_btnCashed");
-            Assert.Equal(4, u.OneCash);
+            using (var w = Open(s => { s.NewUserOneCash = 2; s.NewUserInvites = 1; s.NewUserInviteVideos = 10; }))
+            {
+                Only(w, "_btnWithDraw");
+                w.Click("OneCashUI/_btnWithDraw");
+                w.Wait(1);
+                Assert.Equal("已申请提现，请到提现记录查看", w.Host.CurrentTip());
+                Only(w, "_btnCashed");
+                w.Click("OneCashUI/_btnClose_Base");
+                w.Wait(1);
+                w.Click("MainUI/_uipad/_btnOneCash");
+                w.Wait(1);
+                Only(w, "_btnCashed");
+                Assert.Equal(4, w.Server.GetUser(UserInfoModel.Instance.UserId).OneCash);
+            }
         }
     }
 }

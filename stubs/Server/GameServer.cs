@@ -59,12 +59,6 @@ namespace GameServerStandIn
         public List<string> ConfigNames = new List<string> { "stage", "profit", "named" };
         /// <summary>Folder whose files are served under /files/ and /conf/file/ (default: Assets/ of the repo).</summary>
         public string AssetsDir = FindAssets();
-        /// <summary>No network: while true the port is closed (connections are refused); false opens it again.</summary>
-        public bool Offline
-        {
-            get => _offline;
-            set { lock (_startLock) { if (value == _offline) return; _offline = value; if (Port == 0) return; if (value) Close(); else Listen(Port); } }
-        }
         /// <summary>Ad networks of /ad/networks, tried by the client in order.</summary>
         public string[] AdNetworks = { "toutiao", "tengxun", "kuaishou" };
         public int PropDailyMax = 10, RedDailyMax = 3, LotDaily = 6, VideoDailyMax = 100;
@@ -72,6 +66,8 @@ namespace GameServerStandIn
         public int DividendSeconds = 600, NewUserCash = 0, NewerBonus = 3000, PackageSize = 256 * 1024;
         /// <summary>Level of a new user (1..11; the stage config has 10 levels).</summary>
         public int NewUserLevel = 1;
+        /// <summary>One-yuan cash state of a new user (see OneCashIndex; 1 reads as booked on an earlier day), its invitees and their videos.</summary>
+        public int NewUserOneCash, NewUserInvites, NewUserInviteVideos;
         public int[] SignAmounts = { 1000, 1500, 2000, 2500, 3000, 4000, 25000 };
         /// <summary>The server's clock (dates of daily counters, timestamps).</summary>
         public Func<DateTime> Clock = () => DateTime.Now;
@@ -92,7 +88,6 @@ namespace GameServerStandIn
         public List<User> Users { get { lock (_lock) return _users.Values.ToList(); } }
 
         private readonly object _lock = new object(), _startLock = new object();
-        private bool _offline;
         private readonly Dictionary<string, User> _users = new Dictionary<string, User>();
         private readonly Dictionary<string, string> _refuse = new Dictionary<string, string>();
         private readonly Dictionary<string, int> _delay = new Dictionary<string, int>();
@@ -113,7 +108,7 @@ namespace GameServerStandIn
                 {
                     int p = port;
                     if (p == 0) { var t = new TcpListener(IPAddress.Loopback, 0); t.Start(); p = ((IPEndPoint)t.LocalEndpoint).Port; t.Stop(); }
-                    try { if (!_offline) Listen(p); Port = p; return this; }
+                    try { Listen(p); Port = p; return this; }
                     catch (HttpListenerException) when (port == 0 && attempt < 5) { }
                 }
             }
@@ -291,7 +286,8 @@ namespace GameServerStandIn
         private User NewUser(string uid)
         {
             if (string.IsNullOrEmpty(uid)) { while (_users.ContainsKey(_nextUid.ToString())) _nextUid++; uid = (_nextUid++).ToString(); }
-            var u = new User { Uid = uid, Nickname = "游客" + uid, Avatar = Url + "/img/head.png", Cash = NewUserCash, InviteStage = InviteStartStage, Level = Math.Clamp(NewUserLevel, 1, 11) };
+            var u = new User { Uid = uid, Nickname = "游客" + uid, Avatar = Url + "/img/head.png", Cash = NewUserCash, InviteStage = InviteStartStage, Level = Math.Clamp(NewUserLevel, 1, 11),
+                OneCash = NewUserOneCash, InviteNums = NewUserInvites, InviteAds = NewUserInviteVideos };
             _users[uid] = u;
             return u;
         }

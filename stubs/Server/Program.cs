@@ -21,13 +21,15 @@ namespace GameServerStandIn
   --refuse PATH[=MSG]   refuse PATH (e.g. /sign) with status 1 and MSG; repeatable
   --refuse-next MSG     refuse the next API request
   --delay PATH=MS       answer PATH after MS milliseconds; repeatable
-  --offline             start with the port closed (no network); type 'online' to open it
   --ads a,b,c           ad networks in order (toutiao, tengxun, kuaishou, signmob, Mintegral)
   --prop-max N          daily prop grants (default 10)
   --online M1,M2,..     online reward tiers in minutes (at most 5; default 5,10,15,20,30)
   --dividend-seconds N  length of a timed dividend (default 600)
   --new-user-cash N     cash of a new user in 1/10000 yuan (default 0)
-  --level N             level of a new user (1..11, default 1)";
+  --level N             level of a new user (1..11, default 1)
+  --one-cash S[,N,V]    one-yuan cash of a new user: state S (2 booked on an earlier day, waiting
+                        for the invite task; 3 can cash; 4 cashed), N invitees and V videos they
+                        watched (default 0,0; state 2 turns to 3 at 1 invitee and 10 videos)";
 
         public static int Main(string[] args)
         {
@@ -53,13 +55,13 @@ namespace GameServerStandIn
                         case "--refuse": { var v = Next().Split('=', 2); s.Refuse(v[0], v.Length > 1 ? v[1] : "请求被拒绝"); break; }
                         case "--refuse-next": s.RefuseNext(Next()); break;
                         case "--delay": { var v = Next().Split('=', 2); s.Delay(v[0], int.Parse(v[1])); break; }
-                        case "--offline": s.Offline = true; break;
                         case "--ads": s.AdNetworks = Next().Split(',', StringSplitOptions.RemoveEmptyEntries); break;
                         case "--prop-max": s.PropDailyMax = int.Parse(Next()); break;
                         case "--online": s.OnlineMinutes = Next().Split(',').Select(int.Parse).Take(5).ToArray(); break;
                         case "--dividend-seconds": s.DividendSeconds = int.Parse(Next()); break;
                         case "--new-user-cash": s.NewUserCash = int.Parse(Next()); break;
                         case "--level": s.NewUserLevel = int.Parse(Next()); break;
+                        case "--one-cash": { var v = Next().Split(',').Select(int.Parse).Concat(new[] { 0, 0 }).ToArray(); s.NewUserOneCash = v[0]; s.NewUserInvites = v[1]; s.NewUserInviteVideos = v[2]; break; }
                         case "-h": case "--help": Console.WriteLine(Usage); return 0;
                         default: throw new ArgumentException("unknown flag " + a);
                     }
@@ -73,15 +75,7 @@ namespace GameServerStandIn
             }
 
             s.Start(port);
-            Console.WriteLine("game server stand-in " + (s.Offline ? "offline (port closed) at " : "listening on ") + s.Url + " (assets: " + s.AssetsDir + ")");
-            Console.WriteLine("type 'offline' or 'online' to close or open the port");
-            new Thread(() =>
-            {
-                for (string line; (line = Console.In.ReadLine()) != null;)
-                {
-                    if (line.Trim() == "offline" || line.Trim() == "online") { s.Offline = line.Trim() == "offline"; Console.WriteLine(line.Trim()); }
-                }
-            }) { IsBackground = true }.Start();
+            Console.WriteLine("game server stand-in listening on " + s.Url + " (assets: " + s.AssetsDir + ")");
             var done = new ManualResetEventSlim();
             Console.CancelKeyPress += (_, e) => { e.Cancel = true; done.Set(); };
             AppDomain.CurrentDomain.ProcessExit += (_, _) => done.Set();

@@ -24,6 +24,7 @@ namespace Host
         /// are printed as they appear (the command line sets it).</summary>
         public Action<string> TipOutput;
         string _lastTip;
+        bool _tipGrowing;
         int _ads, _sounds, _urls, _installs, _shares;
         bool _held;
 
@@ -78,9 +79,12 @@ namespace Host
             _held = UnityWebRequest.InFlight > 0;
             Engine.Frame();
             if (TipOutput == null) return;
+            // A tip is printed when it appears: a new text, or the same one growing in again (shown anew).
             var tip = CurrentTip();
-            if (tip != _lastTip && tip != null) TipOutput("tip: " + tip);
+            bool growing = tip != null && Canvas.GetComponentInChildren<Tips>().transform.localScale.x < 1;
+            if (tip != null && (tip != _lastTip || growing && !_tipGrowing)) TipOutput("tip: " + tip);
             _lastTip = tip;
+            _tipGrowing = growing;
             lock (Stubs.AdStandIn.Log) for (; _ads < Stubs.AdStandIn.Log.Count; _ads++) TipOutput("ad: " + Stubs.AdStandIn.Log[_ads]);
             lock (AudioSource.Played) for (; _sounds < AudioSource.Played.Count; _sounds++) TipOutput("sound: " + AudioSource.Played[_sounds]);
             lock (Application.OpenedUrls) for (; _urls < Application.OpenedUrls.Count; _urls++) TipOutput("url: " + Application.OpenedUrls[_urls]);
@@ -184,7 +188,7 @@ namespace Host
                 case "navigate": Navigate(arg); Frame(); return "";
                 case "ad": Stubs.AdStandIn.NextView = Enum.Parse<Stubs.AdOutcome>(arg, true); return "";
                 case "quit": return null;
-                default: return "commands: click PATH | type PATH TEXT | drag PATH DX DY | wait SECONDS | show | focus 0|1 | navigate URL | quit";
+                default: return "commands: click PATH | type PATH TEXT | drag PATH DX DY | wait SECONDS | show | focus 0|1 | navigate URL | ad skip|fail|complete | quit";
             }
         }
     }

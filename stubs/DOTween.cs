@@ -226,7 +226,6 @@ namespace DG.Tweening
         public static T SetAutoKill<T>(this T t, bool autoKillOnCompletion) where T : Tween { if (t != null) t.autoKill = autoKillOnCompletion; return t; }
         public static Sequence Append(this Sequence s, Tween t) { s?.Add(t); return s; }
         public static void Restart(this Tween t) => t?.DoRestart();
-        public static void Kill(this Tween t, bool complete = false) => t?.DoKill(complete);
     }
 
     /// <summary>The tween shortcuts on Transform and Graphic.</summary>

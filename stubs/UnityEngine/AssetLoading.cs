@@ -1,8 +1,8 @@
 // Stand-in for Unity's asset loading (prefab files through PrefabLoader, atlases as name lists): UnityEngine.Resources, UnityEngine.AddressableAssets
 // (Addressables, AssetReference) and UnityEngine.ResourceManagement.AsyncOperations
-// (AsyncOperationHandle<T>, AsyncOperationStatus). Both read through one hook,
-// AssetSource.AssetLoader, which by default reads text files and audio clips from the Assets folder;
-// the host widens it to prefabs and atlases. Written from the game's calls.
+// (AsyncOperationHandle<T>, AsyncOperationStatus). Both read through AssetSource, which reads
+// prefab files, atlases, text files and audio clips from the Assets folder. Written from the
+// game's calls.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -10,27 +10,16 @@ using UnityEngine.ResourceManagement.AsyncOperations;
 
 namespace UnityEngine
 {
-    /// <summary>Where assets come from. AssetLoader(key, type) returns the asset or null.</summary>
+    /// <summary>Where assets come from: files under AssetFolder.</summary>
     public static class AssetSource
     {
         static string _folder = Environment.GetEnvironmentVariable("GAME_ASSETS") is string e && e != "" ? e : "Assets";
-        static Func<string, Type, object> _loader = DefaultLoader;
         static readonly Dictionary<(string, Type), object> Cache = new Dictionary<(string, Type), object>();
         static readonly string[] AudioExtensions = { ".mp3", ".wav", ".ogg", ".m4a", ".aif", ".aiff" };
         static readonly string[] TextExtensions = { "", ".json", ".txt" };
 
         /// <summary>The Assets folder (env GAME_ASSETS, else "Assets").</summary>
         public static string AssetFolder { get => _folder; set { _folder = value; Cache.Clear(); } }
-
-        /// <summary>
-        /// The loading hook: key is a Resources path or an Addressables key; type is the asset type
-        /// asked for (never a Component type: those are asked as GameObject and the component is
-        /// taken from it). Returns the asset or null. Runs on the main thread; results are cached
-        /// per (key, type) until the hook or the folder changes.
-        /// </summary>
-        public static Func<string, Type, object> AssetLoader { get => _loader; set { _loader = value; Cache.Clear(); } }
-
-        public static void ClearCache() => Cache.Clear();
 
         /// <summary>Finds the file for a key under AssetFolder: the key as is, without a leading
         /// "Assets/", or under "Resources/", each tried with the given extensions; null if none.</summary>
@@ -51,8 +40,12 @@ namespace UnityEngine
 
         static bool IsAudio(string path) => Array.IndexOf(AudioExtensions, Path.GetExtension(path).ToLowerInvariant()) >= 0;
 
-        /// <summary>Text files as TextAsset, audio files (or keys ending in an audio extension) as blank AudioClips.</summary>
-        public static object DefaultLoader(string key, Type type)
+        /// <summary>
+        /// Key is a Resources path or an Addressables key; type is the asset type asked for (never
+        /// a Component type). Prefab files as GameObjects, atlases, text files as TextAsset, audio
+        /// files (or keys ending in an audio extension) as blank AudioClips; null if none.
+        /// </summary>
+        static object LoadFile(string key, Type type)
         {
             if (type == typeof(GameObject) && FindFile(key, "", ".prefab") is string prefab && prefab.EndsWith(".prefab"))
                 return PrefabLoader.LoadFile(prefab);
@@ -73,15 +66,15 @@ namespace UnityEngine
             return null;
         }
 
-        /// <summary>Loads through the hook (cached); a Component type is taken from the loaded GameObject.</summary>
+        /// <summary>Loads a file (cached per key and type until the folder changes); a Component type is taken from the loaded GameObject.</summary>
         public static object Load(string key, Type type)
         {
-            if (key == null || _loader == null) return null;
+            if (key == null) return null;
             bool component = typeof(Component).IsAssignableFrom(type);
             var asked = component ? typeof(GameObject) : type;
             if (!Cache.TryGetValue((key, asked), out var asset) || asset is Object o && !o)
             {
-                asset = _loader(key, asked);
+                asset = LoadFile(key, asked);
                 if (asset == null || asset is Object o2 && !o2) return null;
                 Cache[(key, asked)] = asset;
             }
@@ -93,8 +86,6 @@ namespace UnityEngine
     public static class Resources
     {
         public static T Load<T>(string path) where T : Object => AssetSource.Load(path, typeof(T)) as T;
-        public static Object Load(string path) => AssetSource.Load(path, typeof(Object)) as Object;
-        public static Object Load(string path, Type systemTypeInstance) => AssetSource.Load(path, systemTypeInstance) as Object;
     }
 }
 
@@ -107,8 +98,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
     {
         public AsyncOperationStatus Status;
         public T Result;
-        public Exception Exception;
-        public bool Released;
         public Action<AsyncOperationHandle<T>> Completed;
 
         public void Finish(object asset, Exception error)
@@ -117,8 +106,7 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
             else
             {
                 Status = AsyncOperationStatus.Failed;
-                Exception = error ?? new Exception("Asset could not be loaded");
-                Debug.LogError(Exception.Message);
+                Debug.LogError(error?.Message ?? "Asset could not be loaded");
             }
             var handlers = Completed;
             Completed = null;
@@ -136,10 +124,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         public AsyncOperationStatus Status => _op?.Status ?? AsyncOperationStatus.None;
         public TObject Result => _op != null ? _op.Result : default;
         public bool IsDone => _op != null && _op.Status != AsyncOperationStatus.None;
-        public float PercentComplete => IsDone ? 1f : 0f;
-        public Exception OperationException => _op?.Exception;
-        public bool IsValid() => _op != null && !_op.Released;
-        internal void Release() { if (_op != null) _op.Released = true; }
 
         public event Action<AsyncOperationHandle<TObject>> Completed
         {
@@ -173,8 +157,7 @@ namespace UnityEngine.AddressableAssets
             return new AsyncOperationHandle<TObject>(op);
         }
 
-        public static void Release<TObject>(AsyncOperationHandle<TObject> handle) => handle.Release();
-        public static void Release<TObject>(TObject obj) { }
+        public static void Release<TObject>(AsyncOperationHandle<TObject> handle) { }
     }
 
     /// <summary>A serialized reference to an addressable asset; here its key is the address itself.</summary>
@@ -182,24 +165,9 @@ namespace UnityEngine.AddressableAssets
     public class AssetReference
     {
         [SerializeField] string m_AssetGUID = "";
-        object _asset;
 
-        public AssetReference() { }
         public AssetReference(string guid) { m_AssetGUID = guid ?? ""; }
 
-        public virtual string AssetGUID => m_AssetGUID;
-        public virtual object RuntimeKey => m_AssetGUID;
-        public virtual bool RuntimeKeyIsValid() => !string.IsNullOrEmpty(m_AssetGUID);
-        public virtual Object Asset => _asset as Object;
-
-        public virtual AsyncOperationHandle<TObject> LoadAssetAsync<TObject>()
-        {
-            var h = Addressables.LoadAssetAsync<TObject>(RuntimeKey);
-            h.Completed += r => _asset = r.Result;
-            return h;
-        }
-
-        public virtual void ReleaseAsset() { _asset = null; }
-        public override string ToString() => "[" + m_AssetGUID + "]";
+        public virtual AsyncOperationHandle<TObject> LoadAssetAsync<TObject>() => Addressables.LoadAssetAsync<TObject>(m_AssetGUID);
     }
 }

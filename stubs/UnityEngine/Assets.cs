@@ -24,10 +24,8 @@ namespace UnityEngine
             this.width = width; this.height = height; format = textureFormat;
             _pixels = new Color[width * height];
         }
-        public Color GetPixel(int x, int y) => _pixels[y * width + x];
         public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < width && y < height) _pixels[y * width + x] = c; }
         public Color[] GetPixels() => (Color[])_pixels.Clone();
-        public void SetPixels(Color[] colors) => _pixels = (Color[])colors.Clone();
         public void Apply() { }
         /// <summary>Fills the texture from a rectangle of the (blank) screen.</summary>
         public void ReadPixels(Rect source, int destX, int destY)
@@ -89,13 +87,10 @@ namespace UnityEngine
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
         public Rect textureRect => rect;
-        public Vector2 pivot { get; private set; }
-        public Vector4 border { get; private set; }
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) =>
-            new Sprite { texture = texture, rect = rect, pivot = pivot, name = texture?.name ?? "" };
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) => Create(texture, rect, pivot);
+            new Sprite { texture = texture, rect = rect, name = texture?.name ?? "" };
         /// <summary>A blank placeholder sprite of the given name (missing art).</summary>
-        public static Sprite Blank(string name) => new Sprite { name = name, rect = new Rect(0, 0, 100, 100), pivot = new Vector2(50, 50) };
+        public static Sprite Blank(string name) => new Sprite { name = name, rect = new Rect(0, 0, 100, 100) };
     }
 
     public class Shader : Object

@@ -41,7 +41,7 @@ namespace UnityEngine
 
         static GameObject CloneTree(GameObject src, Dictionary<object, object> map)
         {
-            var go = new GameObject(src.name, true) { tag = src.tag, layer = src.layer };
+            var go = new GameObject(src.name, true) { tag = src.tag };
             go._activeSelf = src._activeSelf;
             map[src] = go;
             map[src.transform] = go.transform;

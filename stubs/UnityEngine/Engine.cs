@@ -1,6 +1,6 @@
 // Stand-in for Unity's player loop: the scene roots, the frame loop a host drives (one Frame()
 // call runs one frame of Time.deltaTime), the lifecycle calls, coroutines and their yield
-// instructions, Invoke, Destroy at frame end, and a queue for work handed back to the main thread.
+// instructions, Destroy at frame end, and a queue for work handed back to the main thread.
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -15,7 +15,6 @@ namespace UnityEngine
         public static float deltaTime { get; internal set; } = 1f / 30f;
         public static float unscaledDeltaTime => deltaTime;
         public static float time { get; internal set; }
-        public static float unscaledTime => time;
         /// <summary>Game time since the process started; unlike time, Engine.Reset does not set it back.</summary>
         public static float realtimeSinceStartup { get; internal set; }
         public static int frameCount { get; internal set; }
@@ -24,13 +23,10 @@ namespace UnityEngine
 
     public static class Engine
     {
-        /// <summary>Fixed game time of one frame.</summary>
-        public static float FrameStep { get => Time.deltaTime; set => Time.deltaTime = value; }
         internal static readonly List<GameObject> Roots = new List<GameObject>();
         static readonly List<MonoBehaviour> Behaviours = new List<MonoBehaviour>();
         static readonly List<Object> DestroyQueue = new List<Object>();
         static readonly List<(float at, Action act)> Timed = new List<(float, Action)>();
-        static readonly List<(MonoBehaviour mb, string method, float at, float repeat)> Invokes = new List<(MonoBehaviour, string, float, float)>();
         static readonly ConcurrentQueue<Action> Posted = new ConcurrentQueue<Action>();
         static readonly Dictionary<(Type, string), MethodInfo> Methods = new Dictionary<(Type, string), MethodInfo>();
 
@@ -52,13 +48,6 @@ namespace UnityEngine
             Time.frameCount++;
             while (Posted.TryDequeue(out var act)) Safe(act);
             foreach (var t in Timed.Where(t => t.at <= Time.time + 1e-5f).ToList()) { Timed.Remove(t); Safe(t.act); }
-            foreach (var inv in Invokes.Where(i => i.at <= Time.time + 1e-5f).ToList())
-            {
-                Invokes.Remove(inv);
-                if (!inv.mb) continue;
-                if (inv.repeat >= 0) Invokes.Add((inv.mb, inv.method, inv.at + Math.Max(inv.repeat, 1e-3f), inv.repeat));
-                Call(inv.mb, inv.method);
-            }
             // Behaviours added during this frame's calls start on the next frame.
             var live = Behaviours.ToArray();
             foreach (var mb in live)
@@ -73,13 +62,6 @@ namespace UnityEngine
             FlushDestroy();
         }
 
-        /// <summary>Runs frames for the given game time.</summary>
-        public static void Run(float seconds)
-        {
-            int n = Mathf.Max(1, Mathf.RoundToInt(seconds / Time.deltaTime));
-            for (int i = 0; i < n; i++) Frame();
-        }
-
         /// <summary>Sends a message to every live behaviour (OnApplicationFocus, OnApplicationPause…).</summary>
         public static void Broadcast(string method, object arg)
         {
@@ -92,7 +74,7 @@ namespace UnityEngine
         {
             foreach (var r in Roots.ToArray()) if (!r._isAsset) DestroyNow(r);
             Roots.RemoveAll(r => !r._isAsset);
-            Behaviours.Clear(); DestroyQueue.Clear(); Timed.Clear(); Invokes.Clear();
+            Behaviours.Clear(); DestroyQueue.Clear(); Timed.Clear();
             while (Posted.TryDequeue(out _)) { }
             Time.time = 0; Time.frameCount = 0;
             Resetting?.Invoke();
@@ -214,18 +196,10 @@ namespace UnityEngine
                     mb.StopAllCoroutines();
                     if (b._awoken) Call(mb, "OnDestroy");
                     Behaviours.Remove(mb);
-                    CancelInvoke(mb, null);
                 }
             }
             c._destroyed = true;
         }
-
-        internal static void AddInvoke(MonoBehaviour mb, string method, float delay, float repeat) =>
-            Invokes.Add((mb, method, Time.time + delay, repeat));
-        internal static void CancelInvoke(MonoBehaviour mb, string method) =>
-            Invokes.RemoveAll(i => i.mb == (object)mb && (method == null || i.method == method));
-        internal static bool IsInvoking(MonoBehaviour mb, string method) =>
-            Invokes.Any(i => i.mb == (object)mb && i.method == method);
     }
 
     /// <summary>Engine-side enable/disable hooks for built-in components (Graphic registration and the like).</summary>
@@ -243,49 +217,13 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) { _seconds = seconds; }
     }
 
-    public sealed class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        readonly float _until;
-        public WaitForSecondsRealtime(float time) { _until = Time.time + time; }
-        public override bool keepWaiting => Time.time < _until - 1e-5f;
-    }
-
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
-
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-        public object Current => null;
-        public bool MoveNext() => keepWaiting;
-        public void Reset() { }
-    }
-
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> _pred;
-        public WaitUntil(Func<bool> predicate) { _pred = predicate; }
-        public override bool keepWaiting => !_pred();
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> _pred;
-        public WaitWhile(Func<bool> predicate) { _pred = predicate; }
-        public override bool keepWaiting => _pred();
-    }
 
     /// <summary>An engine operation that finishes later (web requests, asset loads).</summary>
     public class AsyncOperation : YieldInstruction
     {
         public virtual bool isDone { get; protected set; }
-        public float progress { get; protected set; }
-        public event Action<AsyncOperation> completed;
-        protected void Finish()
-        {
-            isDone = true; progress = 1;
-            completed?.Invoke(this);
-        }
+        protected void Finish() { isDone = true; }
     }
 
     /// <summary>A running coroutine: a stack of enumerators and the instruction it waits on.</summary>
@@ -293,7 +231,6 @@ namespace UnityEngine
     {
         readonly MonoBehaviour _owner;
         readonly Stack<IEnumerator> _stack = new Stack<IEnumerator>();
-        internal readonly IEnumerator _root;
         internal string _methodName;
         internal bool _endOfFrame;
         object _waiting;
@@ -302,7 +239,7 @@ namespace UnityEngine
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine, string method)
         {
-            _owner = owner; _root = routine; _methodName = method;
+            _owner = owner; _methodName = method;
             _stack.Push(routine);
         }
 
@@ -320,7 +257,6 @@ namespace UnityEngine
                 case WaitForSeconds _: return Time.time < _waitUntil - 1e-5f;
                 case Coroutine c: return !c.IsDone;
                 case AsyncOperation op: return !op.isDone;
-                case CustomYieldInstruction cy: return cy.keepWaiting;
                 default: return false;
             }
         }
@@ -349,7 +285,6 @@ namespace UnityEngine
                     case WaitForSeconds w: _waiting = w; _waitUntil = Time.time + w._seconds; return;
                     case WaitForEndOfFrame _: _endOfFrame = true; return;
                     case Coroutine c: if (c.IsDone) continue; _waiting = c; return;
-                    case CustomYieldInstruction cy: if (!cy.keepWaiting) continue; _waiting = cy; return;
                     case IEnumerator nested: _stack.Push(nested); continue;
                     case AsyncOperation op: if (op.isDone) continue; _waiting = op; return;
                     default: return; // null or anything else: next frame
@@ -360,20 +295,11 @@ namespace UnityEngine
     }
 
     [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
-    [AttributeUsage(AttributeTargets.Class)] public sealed class DisallowMultipleComponent : Attribute { }
-    [AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
-    [AttributeUsage(AttributeTargets.Class)] public sealed class AddComponentMenu : Attribute { public AddComponentMenu(string menu) { } }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute
     {
-        public Type m_Type0, m_Type1, m_Type2;
+        public Type m_Type0;
         public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; }
-        public RequireComponent(Type a, Type b, Type c) { m_Type0 = a; m_Type1 = b; m_Type2 = c; }
     }
 }

@@ -20,9 +20,6 @@ namespace UnityEngine.Events
     {
         [NonSerialized] readonly List<UnityAction> _calls = new List<UnityAction>();
         public void AddListener(UnityAction call) { if (call != null) _calls.Add(call); }
-        public void RemoveListener(UnityAction call) => _calls.Remove(call);
-        public void RemoveAllListeners() => _calls.Clear();
-        public int ListenerCount => _calls.Count;
         public void Invoke() { foreach (var c in _calls.ToArray()) c(); }
     }
 
@@ -31,9 +28,6 @@ namespace UnityEngine.Events
     {
         [NonSerialized] readonly List<UnityAction<T0>> _calls = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) { if (call != null) _calls.Add(call); }
-        public void RemoveListener(UnityAction<T0> call) => _calls.Remove(call);
-        public void RemoveAllListeners() => _calls.Clear();
-        public int ListenerCount => _calls.Count;
         public void Invoke(T0 arg0) { foreach (var c in _calls.ToArray()) c(arg0); }
     }
 }
@@ -49,7 +43,6 @@ namespace UnityEngine.EventSystems
         protected virtual void OnDisable() { }
         protected virtual void OnDestroy() { }
         public virtual bool IsActive() => isActiveAndEnabled;
-        public bool IsDestroyed() => this == null;
     }
 
     public interface IEventSystemHandler { }
@@ -62,32 +55,16 @@ namespace UnityEngine.EventSystems
     public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
     public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
     public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
-    public interface IDropHandler : IEventSystemHandler { void OnDrop(PointerEventData eventData); }
-    public interface IScrollHandler : IEventSystemHandler { void OnScroll(PointerEventData eventData); }
     public interface ISubmitHandler : IEventSystemHandler { void OnSubmit(BaseEventData eventData); }
-    public interface ISelectHandler : IEventSystemHandler { void OnSelect(BaseEventData eventData); }
-    public interface IDeselectHandler : IEventSystemHandler { void OnDeselect(BaseEventData eventData); }
 
     public class BaseEventData
     {
-        public BaseEventData(EventSystem eventSystem) { this.eventSystem = eventSystem; }
-        public EventSystem eventSystem { get; }
-        public bool used { get; private set; }
-        public void Use() => used = true;
-        public void Reset() => used = false;
-        public GameObject selectedObject { get; set; }
+        public BaseEventData(EventSystem eventSystem) { }
     }
 
     public struct RaycastResult
     {
         public GameObject gameObject;
-        public float distance;
-        public int index, depth, sortingOrder;
-        public Vector3 worldPosition;
-        public Vector2 screenPosition;
-        public bool isValid => gameObject != null;
-        public void Clear() => this = default;
-        public override string ToString() => $"Name: {gameObject}, depth: {depth}, sortingOrder: {sortingOrder}";
     }
 
     public class PointerEventData : BaseEventData
@@ -95,27 +72,15 @@ namespace UnityEngine.EventSystems
         public enum InputButton { Left = 0, Right = 1, Middle = 2 }
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
 
-        public int pointerId { get; set; }
         public Vector2 position { get; set; }
         public Vector2 delta { get; set; }
-        public Vector2 pressPosition { get; set; }
-        public Vector2 scrollDelta { get; set; }
         public InputButton button { get; set; }
-        public GameObject pointerEnter { get; set; }
         public GameObject pointerPress { get; set; }
-        public GameObject rawPointerPress { get; set; }
         public GameObject pointerDrag { get; set; }
         public RaycastResult pointerCurrentRaycast { get; set; }
-        public RaycastResult pointerPressRaycast { get; set; }
         public bool eligibleForClick { get; set; }
-        public int clickCount { get; set; }
-        public float clickTime { get; set; }
         public bool dragging { get; set; }
-        public bool useDragThreshold { get; set; } = true;
-        public Camera enterEventCamera { get; set; }
-        public Camera pressEventCamera { get; set; }
         public List<GameObject> hovered { get; } = new List<GameObject>();
-        public bool IsPointerMoving() => delta.sqrMagnitude > 0f;
     }
 
     public static class ExecuteEvents
@@ -134,11 +99,7 @@ namespace UnityEngine.EventSystems
         public static readonly EventFunction<IBeginDragHandler> beginDragHandler = (h, d) => h.OnBeginDrag(ValidateEventData<PointerEventData>(d));
         public static readonly EventFunction<IDragHandler> dragHandler = (h, d) => h.OnDrag(ValidateEventData<PointerEventData>(d));
         public static readonly EventFunction<IEndDragHandler> endDragHandler = (h, d) => h.OnEndDrag(ValidateEventData<PointerEventData>(d));
-        public static readonly EventFunction<IDropHandler> dropHandler = (h, d) => h.OnDrop(ValidateEventData<PointerEventData>(d));
-        public static readonly EventFunction<IScrollHandler> scrollHandler = (h, d) => h.OnScroll(ValidateEventData<PointerEventData>(d));
         public static readonly EventFunction<ISubmitHandler> submitHandler = (h, d) => h.OnSubmit(d);
-        public static readonly EventFunction<ISelectHandler> selectHandler = (h, d) => h.OnSelect(d);
-        public static readonly EventFunction<IDeselectHandler> deselectHandler = (h, d) => h.OnDeselect(d);
 
         static bool ShouldSend(Component c) => c is Behaviour b ? b.isActiveAndEnabled : c.gameObject.activeInHierarchy;
 
@@ -188,10 +149,7 @@ namespace UnityEngine.EventSystems
                 if (_current != null && _current.isActiveAndEnabled) return _current;
                 return _fallback ??= GameObject.CreateAsset("EventSystem").AddComponent<EventSystem>();
             }
-            set => _current = value;
         }
-        public GameObject currentSelectedGameObject { get; private set; }
-        public void SetSelectedGameObject(GameObject selected) => currentSelectedGameObject = selected;
 
         protected override void OnEnable() { _current = this; }
         protected override void OnDisable() { if (_current == this) _current = null; }
@@ -199,39 +157,27 @@ namespace UnityEngine.EventSystems
         /// <summary>
         /// The live Graphics with raycastTarget whose rect contains the point and whose raycast filters
         /// (ICanvasRaycastFilter on itself and its parents, e.g. Mask, Hole) accept it, top-most first:
-        /// higher canvas sortingOrder first, then later in drawing order (later siblings, deeper children).
+        /// later in drawing order first (later siblings, deeper children).
         /// </summary>
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
         {
             raycastResults.Clear();
-            var hits = new List<(Graphic g, int order, int sorting, Camera cam)>();
+            var hits = new List<(Graphic g, int order)>();
             int order = 0;
             foreach (var root in Engine.SceneRoots) Collect(root, eventData.position, hits, ref order);
-            hits.Sort((a, b) => a.sorting != b.sorting ? b.sorting.CompareTo(a.sorting) : b.order.CompareTo(a.order));
-            for (int i = 0; i < hits.Count; i++)
-            {
-                var h = hits[i];
-                RectTransformUtility.ScreenPointToWorldPointInRectangle(h.g.rectTransform, eventData.position, h.cam, out var wp);
-                raycastResults.Add(new RaycastResult
-                {
-                    gameObject = h.g.gameObject, index = i, depth = h.order, sortingOrder = h.sorting,
-                    screenPosition = eventData.position, worldPosition = wp,
-                    distance = h.cam == null ? 0 : Vector3.Distance(h.cam.transform.position, wp),
-                });
-            }
+            hits.Sort((a, b) => b.order.CompareTo(a.order));
+            foreach (var h in hits) raycastResults.Add(new RaycastResult { gameObject = h.g.gameObject });
         }
 
-        static void Collect(GameObject go, Vector2 sp, List<(Graphic, int, int, Camera)> hits, ref int order)
+        static void Collect(GameObject go, Vector2 sp, List<(Graphic, int)> hits, ref int order)
         {
             if (go == null || !go.activeSelf) return;
             foreach (var g in go.GetComponents<Graphic>())
             {
                 int o = order++;
                 if (!g.isActiveAndEnabled || !g.raycastTarget) continue;
-                var canvas = g.canvas;
-                var cam = canvas != null ? canvas.EventCamera : null;
-                if (!RectTransformUtility.RectangleContainsScreenPoint(g.rectTransform, sp, cam) || !g.Raycast(sp, cam)) continue;
-                hits.Add((g, o, canvas != null ? canvas.SortingCanvas.sortingOrder : 0, cam));
+                if (!RectTransformUtility.RectangleContainsScreenPoint(g.rectTransform, sp, null) || !g.Raycast(sp, null)) continue;
+                hits.Add((g, o));
             }
             foreach (Transform ch in go.transform) Collect(ch.gameObject, sp, hits, ref order);
         }
@@ -255,9 +201,7 @@ namespace UnityEngine.EventSystems
         public static Vector2 ScreenPosition(GameObject go)
         {
             var rt = (RectTransform)go.transform;
-            var canvas = Canvas.Nearest(go.transform);
-            var world = rt.TransformPoint(rt.rect.center);
-            return RectTransformUtility.WorldToScreenPoint(canvas != null ? canvas.EventCamera : null, world);
+            return RectTransformUtility.WorldToScreenPoint(null, rt.TransformPoint(rt.rect.center));
         }
 
         /// <summary>
@@ -283,12 +227,9 @@ namespace UnityEngine.EventSystems
         {
             var data = new PointerEventData(EventSystem.current)
             {
-                position = pos, pressPosition = pos, button = PointerEventData.InputButton.Left,
-                eligibleForClick = true, clickCount = 1, clickTime = Time.unscaledTime,
-                pointerCurrentRaycast = new RaycastResult { gameObject = go, screenPosition = pos },
+                position = pos, button = PointerEventData.InputButton.Left, eligibleForClick = true,
+                pointerCurrentRaycast = new RaycastResult { gameObject = go },
             };
-            data.pointerPressRaycast = data.pointerCurrentRaycast;
-            data.pointerEnter = go;
             for (var t = go.transform; t != null; t = t.parent)
             {
                 data.hovered.Add(t.gameObject);
@@ -297,7 +238,6 @@ namespace UnityEngine.EventSystems
             var pressed = ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerDownHandler)
                           ?? ExecuteEvents.GetEventHandler<IPointerClickHandler>(go);
             data.pointerPress = pressed;
-            data.rawPointerPress = go;
             data.pointerDrag = ExecuteEvents.GetEventHandler<IDragHandler>(go);
             if (data.pointerDrag != null) ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.initializePotentialDrag);
             return data;
@@ -315,9 +255,9 @@ namespace UnityEngine.EventSystems
             }
             if (data.pointerDrag != null && data.dragging)
                 ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.endDragHandler);
-            data.eligibleForClick = false; data.pointerPress = null; data.rawPointerPress = null; data.dragging = false;
+            data.eligibleForClick = false; data.pointerPress = null; data.dragging = false;
             foreach (var h in data.hovered) ExecuteEvents.Execute(h, data, ExecuteEvents.pointerExitHandler);
-            data.hovered.Clear(); data.pointerEnter = null;
+            data.hovered.Clear();
             return clicked;
         }
 

@@ -1,8 +1,8 @@
 // Stand-in for UnityEngine.Networking (UnityWebRequest, its download and upload handlers,
 // UnityWebRequestTexture), UnityEngine.WWWForm and Application.internetReachability.
 // Requests really go over HTTP with HttpClient on the thread pool; the result is handed to the
-// main thread with Engine.Post, so isDone, the completed event and a coroutine waiting on
-// SendWebRequest() only ever see a finished request inside a frame. Written from the game's calls.
+// main thread with Engine.Post, so isDone and a coroutine waiting on SendWebRequest() only ever
+// see a finished request inside a frame. Written from the game's calls.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -33,7 +33,6 @@ namespace UnityEngine
         readonly List<KeyValuePair<string, string>> _fields = new List<KeyValuePair<string, string>>();
 
         public void AddField(string fieldName, string value) => _fields.Add(new KeyValuePair<string, string>(fieldName, value ?? ""));
-        public void AddField(string fieldName, int i) => AddField(fieldName, i.ToString(System.Globalization.CultureInfo.InvariantCulture));
 
         public byte[] data
         {
@@ -48,9 +47,6 @@ namespace UnityEngine
                 return Encoding.UTF8.GetBytes(sb.ToString());
             }
         }
-
-        public Dictionary<string, string> headers =>
-            new Dictionary<string, string> { { "Content-Type", "application/x-www-form-urlencoded" } };
     }
 }
 
@@ -63,8 +59,6 @@ namespace UnityEngine.Networking
         public const string kHttpVerbGET = "GET", kHttpVerbPOST = "POST";
         static readonly HttpClient Client = new HttpClient { Timeout = System.Threading.Timeout.InfiniteTimeSpan };
 
-        readonly Dictionary<string, string> _headers = new Dictionary<string, string>();
-        Dictionary<string, string> _responseHeaders = new Dictionary<string, string>();
         CancellationTokenSource _cts;
         UnityWebRequestAsyncOperation _op;
         volatile bool _aborted;
@@ -77,16 +71,8 @@ namespace UnityEngine.Networking
         public UploadHandler uploadHandler { get; set; }
         public bool isDone { get; private set; }
         public Result result { get; private set; } = Result.InProgress;
-        public bool isNetworkError => result == Result.ConnectionError;
-        public bool isHttpError => result == Result.ProtocolError;
         public string error { get; private set; }
-        public long responseCode { get; private set; }
-        public float downloadProgress => isDone ? 1f : 0f;
-        public float uploadProgress => isDone ? 1f : 0f;
 
-        public UnityWebRequest() { }
-        public UnityWebRequest(string url) { this.url = url; }
-        public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
         public UnityWebRequest(string url, string method, DownloadHandler downloadHandler, UploadHandler uploadHandler)
         {
             this.url = url; this.method = method; this.downloadHandler = downloadHandler; this.uploadHandler = uploadHandler;
@@ -98,32 +84,19 @@ namespace UnityEngine.Networking
             new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(),
                 new UploadHandlerRaw(formData?.data ?? new byte[0]) { contentType = "application/x-www-form-urlencoded" });
 
-        public static UnityWebRequest Post(string uri, string postData) =>
-            new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(),
-                new UploadHandlerRaw(Encoding.UTF8.GetBytes(postData ?? "")) { contentType = "application/x-www-form-urlencoded" });
-
-        public void SetRequestHeader(string name, string value) => _headers[name] = value;
-        public string GetRequestHeader(string name) => _headers.TryGetValue(name, out var v) ? v : null;
-        public string GetResponseHeader(string name)
-        {
-            foreach (var h in _responseHeaders) if (string.Equals(h.Key, name, StringComparison.OrdinalIgnoreCase)) return h.Value;
-            return null;
-        }
-        public Dictionary<string, string> GetResponseHeaders() => new Dictionary<string, string>(_responseHeaders);
 
         /// <summary>Starts the request; the returned operation is done (on the main thread) once the answer is in.</summary>
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
             if (_op != null) throw new InvalidOperationException("UnityWebRequest has already been sent; its fields cannot be altered");
-            _op = new UnityWebRequestAsyncOperation(this);
+            _op = new UnityWebRequestAsyncOperation();
             _cts = new CancellationTokenSource();
             if (timeout > 0) _cts.CancelAfter(TimeSpan.FromSeconds(timeout));
-            var headers = new Dictionary<string, string>(_headers);
             string u = url, m = string.IsNullOrEmpty(method) ? kHttpVerbGET : method;
             var up = uploadHandler;
             var token = _cts.Token;
             Interlocked.Increment(ref _inFlight);
-            Task.Run(() => Fetch(u, m, headers, up, token)).ContinueWith(t =>
+            Task.Run(() => Fetch(u, m, up, token)).ContinueWith(t =>
             {
                 Engine.Post(() => Complete(t.Result));
                 Interlocked.Decrement(ref _inFlight);
@@ -141,10 +114,9 @@ namespace UnityEngine.Networking
             public string error;
             public long code;
             public byte[] body;
-            public Dictionary<string, string> headers = new Dictionary<string, string>();
         }
 
-        async Task<Outcome> Fetch(string u, string m, Dictionary<string, string> headers, UploadHandler up, CancellationToken token)
+        async Task<Outcome> Fetch(string u, string m, UploadHandler up, CancellationToken token)
         {
             var o = new Outcome();
             try
@@ -157,17 +129,8 @@ namespace UnityEngine.Networking
                     req.Content = new ByteArrayContent(up.data ?? new byte[0]);
                     if (up.contentType != null) req.Content.Headers.TryAddWithoutValidation("Content-Type", up.contentType);
                 }
-                foreach (var h in headers)
-                {
-                    if (req.Headers.TryAddWithoutValidation(h.Key, h.Value)) continue;
-                    req.Content ??= new ByteArrayContent(new byte[0]);
-                    req.Content.Headers.Remove(h.Key);
-                    req.Content.Headers.TryAddWithoutValidation(h.Key, h.Value);
-                }
                 using var resp = await Client.SendAsync(req, token);
                 o.code = (long)resp.StatusCode;
-                foreach (var h in resp.Headers) o.headers[h.Key] = string.Join(", ", h.Value);
-                foreach (var h in resp.Content.Headers) o.headers[h.Key] = string.Join(", ", h.Value);
                 o.body = await resp.Content.ReadAsByteArrayAsync(token);
                 if (o.code >= 400)
                 {
@@ -198,7 +161,7 @@ namespace UnityEngine.Networking
         // Main thread.
         void Complete(Outcome o)
         {
-            result = o.result; error = o.error; responseCode = o.code; _responseHeaders = o.headers;
+            result = o.result; error = o.error;
             if (downloadHandler != null && o.body != null && !downloadHandler.Receive(o.body) && result == Result.Success)
             {
                 result = Result.DataProcessingError;
@@ -226,17 +189,13 @@ namespace UnityEngine.Networking
 
     public class UnityWebRequestAsyncOperation : AsyncOperation
     {
-        public UnityWebRequest webRequest { get; }
-        internal UnityWebRequestAsyncOperation(UnityWebRequest request) { webRequest = request; }
         internal void Done() => Finish();
     }
 
     public class DownloadHandler : IDisposable
     {
         byte[] _data;
-        public bool isDone { get; private set; }
         public string error { get; protected set; }
-        public byte[] data => _data;
         public string text
         {
             get
@@ -249,24 +208,19 @@ namespace UnityEngine.Networking
         /// <summary>Takes the whole body (main thread); false when it cannot be used.</summary>
         internal bool Receive(byte[] body)
         {
-            _data = body; isDone = true;
+            _data = body;
             return Process(body);
         }
         protected virtual bool Process(byte[] body) => true;
         public virtual void Dispose() { }
     }
 
-    public sealed class DownloadHandlerBuffer : DownloadHandler
-    {
-        public static string GetContent(UnityWebRequest www) => www.downloadHandler?.text;
-    }
+    public sealed class DownloadHandlerBuffer : DownloadHandler { }
 
     /// <summary>Turns the downloaded bytes into a Texture2D with LoadImage.</summary>
     public sealed class DownloadHandlerTexture : DownloadHandler
     {
         public Texture2D texture { get; private set; }
-        public DownloadHandlerTexture() { }
-        public DownloadHandlerTexture(bool readable) { }
         protected override bool Process(byte[] body)
         {
             var t = new Texture2D(2, 2);
@@ -281,14 +235,12 @@ namespace UnityEngine.Networking
     {
         public static UnityWebRequest GetTexture(string uri) =>
             new UnityWebRequest(uri, UnityWebRequest.kHttpVerbGET, new DownloadHandlerTexture(), null);
-        public static UnityWebRequest GetTexture(string uri, bool nonReadable) => GetTexture(uri);
     }
 
     public class UploadHandler : IDisposable
     {
         public byte[] data { get; protected set; }
         public string contentType { get; set; }
-        public float progress => 0f;
         public virtual void Dispose() { }
     }
 

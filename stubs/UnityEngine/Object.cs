@@ -9,8 +9,6 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    public enum HideFlags { None = 0, HideAndDontSave = 61 }
-
     public class Object
     {
         static int _nextId;
@@ -19,8 +17,6 @@ namespace UnityEngine
         [SerializeField] string m_Name = "";
 
         public virtual string name { get => m_Name; set => m_Name = value ?? ""; }
-        public HideFlags hideFlags { get; set; }
-        public int GetInstanceID() => _id;
         public override string ToString() => $"{name} ({GetType().Name})";
 
         static bool IsNull(Object o) => ReferenceEquals(o, null) || o._destroyed;
@@ -42,36 +38,10 @@ namespace UnityEngine
             if (t <= 0) Engine.QueueDestroy(obj);
             else Engine.Schedule(t, () => Engine.QueueDestroy(obj));
         }
-        public static void DestroyImmediate(Object obj) { if (!IsNull(obj)) Engine.DestroyNow(obj); }
         public static void DontDestroyOnLoad(Object target) { }
 
         public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Clone(original, null, false);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Cloner.Clone(original, parent, false);
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Cloner.Clone(original, parent, worldPositionStays);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-        {
-            var c = (T)Cloner.Clone(original, null, false);
-            var tr = (c as GameObject)?.transform ?? (c as Component)?.transform;
-            if (tr != null) { tr.position = position; tr.rotation = rotation; }
-            return c;
-        }
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-        {
-            var c = (T)Cloner.Clone(original, parent, false);
-            var tr = (c as GameObject)?.transform ?? (c as Component)?.transform;
-            if (tr != null) { tr.position = position; tr.rotation = rotation; }
-            return c;
-        }
-        public static Object Instantiate(Object original) => Cloner.Clone(original, null, false);
-
-        public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
-        public static T[] FindObjectsOfType<T>() where T : Object
-        {
-            var list = new List<T>();
-            foreach (var root in Engine.Roots.ToArray())
-                if (root.activeSelf) list.AddRange(root.GetComponentsInChildren<T>(false).Cast<T>());
-            return list.ToArray();
-        }
     }
 
     public sealed class GameObject : Object
@@ -102,7 +72,6 @@ namespace UnityEngine
         public Transform transform => _transform;
         public GameObject gameObject => this;
         public string tag { get; set; } = "Untagged";
-        public int layer { get; set; }
         public bool activeSelf => _activeSelf;
         public bool activeInHierarchy
         {
@@ -130,8 +99,7 @@ namespace UnityEngine
         {
             if (type == typeof(Transform) || type == typeof(RectTransform)) return _transform;
             foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var rt in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-                    if (rt != null && GetComponent(rt) == null) AddComponent(rt);
+                if (req.m_Type0 != null && GetComponent(req.m_Type0) == null) AddComponent(req.m_Type0);
             var c = (Component)Activator.CreateInstance(type, true);
             c._go = this;
             _components.Add(c);
@@ -145,8 +113,6 @@ namespace UnityEngine
             foreach (var c in _components) if (!c._destroyed && type.IsInstanceOfType(c)) return c;
             return null;
         }
-        public Component GetComponent(string type) => _components.FirstOrDefault(c => c.GetType().Name == type);
-        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
         public T[] GetComponents<T>() => _components.Where(c => !c._destroyed).OfType<T>().ToArray();
         public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
@@ -161,18 +127,7 @@ namespace UnityEngine
             list.AddRange(go.GetComponents<T>());
             foreach (var ch in go._transform._children.ToArray()) Collect(ch.gameObject, includeInactive, list);
         }
-        public T GetComponentInParent<T>()
-        {
-            for (var t = transform; t != null; t = t.parent)
-            {
-                var c = t.gameObject.GetComponent<T>();
-                if (c != null) return c;
-            }
-            return default;
-        }
 
-        public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
-        public void SendMessage(string methodName, object value) => SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
         public void SendMessage(string methodName, object value, SendMessageOptions options)
         {
             bool found = false;
@@ -232,17 +187,13 @@ namespace UnityEngine
         internal GameObject _go;
         public GameObject gameObject => _go;
         public Transform transform => _go?.transform;
-        public string tag { get => _go.tag; set => _go.tag = value; }
         public override string name { get => _go?.name; set => _go.name = value; }
         public bool CompareTag(string t) => _go.CompareTag(t);
         public T GetComponent<T>() => _go.GetComponent<T>();
         public Component GetComponent(Type type) => _go.GetComponent(type);
-        public bool TryGetComponent<T>(out T component) => _go.TryGetComponent(out component);
         public T[] GetComponents<T>() => _go.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => _go.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => _go.GetComponentsInChildren<T>(includeInactive);
-        public T GetComponentInParent<T>() => _go.GetComponentInParent<T>();
-        public void SendMessage(string methodName, object value = null) => _go.SendMessage(methodName, value);
     }
 
     public class Behaviour : Component
@@ -265,7 +216,6 @@ namespace UnityEngine
     public class MonoBehaviour : Behaviour
     {
         internal readonly List<Coroutine> _coroutines = new List<Coroutine>();
-        public bool useGUILayout { get; set; }
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {
@@ -290,11 +240,6 @@ namespace UnityEngine
             if (co != null) co._methodName = methodName;
             return co;
         }
-        public void StopCoroutine(Coroutine routine) { routine?.Stop(); }
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (var co in _coroutines.ToArray()) if (co._root == routine) co.Stop();
-        }
         public void StopCoroutine(string methodName)
         {
             foreach (var co in _coroutines.ToArray()) if (co._methodName == methodName) co.Stop();
@@ -303,14 +248,5 @@ namespace UnityEngine
         {
             foreach (var co in _coroutines.ToArray()) co.Stop();
         }
-
-        public void Invoke(string methodName, float time) =>
-            Engine.AddInvoke(this, methodName, time, -1);
-        public void InvokeRepeating(string methodName, float time, float repeatRate) =>
-            Engine.AddInvoke(this, methodName, time, repeatRate);
-        public void CancelInvoke() => Engine.CancelInvoke(this, null);
-        public void CancelInvoke(string methodName) => Engine.CancelInvoke(this, methodName);
-        public bool IsInvoking(string methodName) => Engine.IsInvoking(this, methodName);
-        public static void print(object message) => Debug.Log(message);
     }
 }

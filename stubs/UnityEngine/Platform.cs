@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine's platform services: Debug (writes to stderr), Application (OpenURL and
-// Quit are recorded), Screen, SystemInfo (a fixed stand-in device) and PlayerPrefs (kept in a file
+// Stand-in for UnityEngine's platform services: Debug (writes to stderr), Application (OpenURL is
+// recorded), Screen, SystemInfo (a fixed stand-in device) and PlayerPrefs (kept in a file
 // under a data folder). Written from the game's callers.
 using System;
 using System.Collections.Generic;
@@ -27,23 +27,17 @@ namespace UnityEngine
         public static void LogWarning(object message) => Write("Warning: ", message);
         public static void LogError(object message) => Write("Error: ", message);
         public static void LogException(Exception e) => Write("Exception: ", e);
-        public static void LogFormat(string format, params object[] args) => Write("", string.Format(format, args));
-        public static void LogErrorFormat(string format, params object[] args) => Write("Error: ", string.Format(format, args));
     }
 
     public static class Application
     {
         public static readonly List<string> OpenedUrls = new List<string>();
-        public static bool QuitCalled;
         public static int targetFrameRate = -1;
         public static string productName = "Game";
-        public static string version = "1.0";
-        public static bool isEditor => false;
-        public static bool isPlaying => true;
         public static string persistentDataPath => Path.GetFullPath(PlayerPrefs.DataFolder);
 
         public static void OpenURL(string url) { lock (OpenedUrls) OpenedUrls.Add(url); }
-        public static void Quit() { QuitCalled = true; }
+        public static void Quit() { }
     }
 
     public static class Screen
@@ -60,7 +54,7 @@ namespace UnityEngine
         public static string deviceUniqueIdentifier = "standin-device-0001";
     }
 
-    // Values live in DataFolder/playerprefs.json as {"key": ["s"|"i"|"f", "value"]}, written on
+    // Values live in DataFolder/playerprefs.json as {"key": ["s"|"i", "value"]}, written on
     // every change, and are read again whenever DataFolder changes.
     public static class PlayerPrefs
     {
@@ -106,20 +100,15 @@ namespace UnityEngine
 
         public static void SetString(string key, string value) => Set(key, "s", value ?? "");
         public static void SetInt(string key, int value) => Set(key, "i", value.ToString(System.Globalization.CultureInfo.InvariantCulture));
-        public static void SetFloat(string key, float value) => Set(key, "f", value.ToString("R", System.Globalization.CultureInfo.InvariantCulture));
 
         public static string GetString(string key) => GetString(key, "");
         public static string GetString(string key, string defaultValue) => Get(key, "s") ?? defaultValue;
         public static int GetInt(string key) => GetInt(key, 0);
         public static int GetInt(string key, int defaultValue) =>
             int.TryParse(Get(key, "i"), System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out int v) ? v : defaultValue;
-        public static float GetFloat(string key) => GetFloat(key, 0f);
-        public static float GetFloat(string key, float defaultValue) =>
-            float.TryParse(Get(key, "f"), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float v) ? v : defaultValue;
 
         public static bool HasKey(string key) { lock (_lock) return Values().ContainsKey(key); }
         public static void DeleteKey(string key) { lock (_lock) { if (Values().Remove(key)) Write(); } }
-        public static void DeleteAll() { lock (_lock) { Values().Clear(); Write(); } }
         public static void Save() { lock (_lock) { Values(); Write(); } }
     }
 }

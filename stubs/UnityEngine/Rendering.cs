@@ -1,41 +1,25 @@
-// Stand-in for UnityEngine's screen and rendering side: Canvas (a root screen-space canvas lays
-// out its own RectTransform from the screen size and its CanvasScaler), Camera (an orthographic
-// mapping onto the 1080x1920 screen), RectTransformUtility, UIVertex, ICanvasRaycastFilter,
-// UnityEngine.Rendering's stencil enums, UnityEngine.Sprites.DataUtility, UnityEngine.U2D.SpriteAtlas,
-// UnityEngine.Profiling.Profiler, AudioSource (records what it plays) and ParticleSystem.
-// Nothing is drawn or heard. Written from the game's calls.
+// Stand-in for UnityEngine's screen and rendering side: Canvas (a root canvas, in overlay mode,
+// lays out its own RectTransform from the screen size), Camera (an orthographic mapping onto the
+// 1080x1920 screen), RectTransformUtility, UIVertex, ICanvasRaycastFilter, UnityEngine.Rendering's
+// stencil enums, UnityEngine.Sprites.DataUtility, UnityEngine.U2D.SpriteAtlas, UnityEngine.Profiling,
+// AudioSource (records what it plays) and ParticleSystem. Nothing is drawn or heard. Written from
+// the game's calls.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine
 {
-    public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
-
     /// <summary>
-    /// A root canvas in a screen-space mode drives its RectTransform as Unity does: size = screen
-    /// size / scaleFactor. In overlay mode (or camera mode without a camera) it sits at the world
-    /// origin, one world unit a screen pixel, and the origin is the screen centre (so a default
-    /// Camera maps it the same way); in camera mode it sits planeDistance in front of worldCamera,
-    /// scaled to fill its view. Laid out on enable, on changes and every frame.
+    /// A root canvas drives its RectTransform as Unity does in overlay mode: screen-sized, at the
+    /// world origin, one world unit a screen pixel, and the origin is the screen centre (so a
+    /// default Camera maps it the same way; a null event camera means this mapping). Laid out on
+    /// enable and every frame.
     /// </summary>
     public sealed class Canvas : Behaviour, IEngineCallbacks
     {
         static readonly List<Canvas> Enabled = new List<Canvas>();
         static Canvas() { Engine.Tick += ForceUpdateCanvases; }
-
-        RenderMode _renderMode;
-        Camera _worldCamera;
-        float _scaleFactor = 1f, _planeDistance = 100f;
-        public RenderMode renderMode { get => _renderMode; set { _renderMode = value; Layout(); } }
-        public Camera worldCamera { get => _worldCamera; set { _worldCamera = value; Layout(); } }
-        public float planeDistance { get => _planeDistance; set { _planeDistance = value; Layout(); } }
-        public float scaleFactor { get => _scaleFactor; set { _scaleFactor = value > 0 ? value : 1f; Layout(); } }
-        public float referencePixelsPerUnit { get; set; } = 100f;
-        public int sortingOrder { get; set; }
-        public bool overrideSorting { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
-        public bool pixelPerfect { get; set; }
 
         /// <summary>The nearest enabled Canvas on t or above it.</summary>
         public static Canvas Nearest(Transform t)
@@ -45,45 +29,18 @@ namespace UnityEngine
             return null;
         }
         public bool isRootCanvas => transform.parent == null || Nearest(transform.parent) == null;
-        public Canvas rootCanvas { get { var c = this; Canvas p; while (!c.isRootCanvas && (p = Nearest(c.transform.parent)) != null) c = p; return c; } }
-        /// <summary>The canvas whose sortingOrder orders this one: itself if root or overriding, else its parent's.</summary>
-        public Canvas SortingCanvas => isRootCanvas || overrideSorting ? this : Nearest(transform.parent).SortingCanvas;
-        /// <summary>The camera that maps this canvas to the screen (null: overlay, world units are pixels from the screen centre).</summary>
-        public Camera EventCamera
-        {
-            get
-            {
-                var root = rootCanvas;
-                if (root._renderMode == RenderMode.ScreenSpaceOverlay) return null;
-                if (root._renderMode == RenderMode.ScreenSpaceCamera) return root._worldCamera;
-                return root._worldCamera != null ? root._worldCamera : Camera.main;
-            }
-        }
 
         public static void ForceUpdateCanvases() { foreach (var c in Enabled.ToArray()) c.Layout(); }
 
         internal void Layout()
         {
-            if (_go == null || !isActiveAndEnabled || !isRootCanvas || _renderMode == RenderMode.WorldSpace) return;
+            if (_go == null || !isActiveAndEnabled || !isRootCanvas) return;
             var rt = (RectTransform)transform;
-            float s = _scaleFactor;
             rt.anchorMin = Vector2.zero; rt.anchorMax = Vector2.zero; rt.pivot = new Vector2(0.5f, 0.5f);
-            rt.sizeDelta = new Vector2(Screen.width / s, Screen.height / s);
-            var cam = _renderMode == RenderMode.ScreenSpaceCamera ? _worldCamera : null;
-            if (cam == null)
-            {
-                rt.position = Vector3.zero;
-                rt.rotation = Quaternion.identity;
-                rt.localScale = new Vector3(s, s, s);
-            }
-            else
-            {
-                var cp = cam.transform.position;
-                float unit = s * cam.WorldUnitsPerPixel;
-                rt.position = new Vector3(cp.x, cp.y, cp.z + _planeDistance);
-                rt.rotation = Quaternion.identity;
-                rt.localScale = new Vector3(unit, unit, unit);
-            }
+            rt.sizeDelta = new Vector2(Screen.width, Screen.height);
+            rt.position = Vector3.zero;
+            rt.rotation = Quaternion.identity;
+            rt.localScale = Vector3.one;
         }
 
         void IEngineCallbacks.OnEngineEnable() { Enabled.Add(this); Layout(); }
@@ -100,18 +57,8 @@ namespace UnityEngine
         static readonly List<Camera> Enabled = new List<Camera>();
         /// <summary>The first enabled camera tagged MainCamera, else the first enabled camera.</summary>
         public static Camera main => Enabled.FirstOrDefault(c => c != null && c.CompareTag("MainCamera")) ?? Enabled.FirstOrDefault(c => c != null);
-        public static Camera[] allCameras => Enabled.Where(c => c != null).ToArray();
 
-        public bool orthographic { get; set; } = true;
         public float orthographicSize { get; set; } = Screen.height / 2f;
-        public float fieldOfView { get; set; } = 60f;
-        public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
-        public float depth { get; set; }
-        public Color backgroundColor { get; set; } = Color.black;
-        public float aspect => (float)Screen.width / Screen.height;
-        public int pixelWidth => Screen.width;
-        public int pixelHeight => Screen.height;
         internal float WorldUnitsPerPixel => 2f * orthographicSize / Screen.height;
 
         public Vector3 WorldToScreenPoint(Vector3 p)
@@ -124,8 +71,6 @@ namespace UnityEngine
             var c = transform.position; float u = WorldUnitsPerPixel;
             return new Vector3((p.x - Screen.width / 2f) * u + c.x, (p.y - Screen.height / 2f) * u + c.y, c.z + p.z);
         }
-        public Vector3 WorldToViewportPoint(Vector3 p) { var s = WorldToScreenPoint(p); return new Vector3(s.x / Screen.width, s.y / Screen.height, s.z); }
-        public Vector3 ViewportToWorldPoint(Vector3 p) => ScreenToWorldPoint(new Vector3(p.x * Screen.width, p.y * Screen.height, p.z));
 
         void IEngineCallbacks.OnEngineEnable() { if (!Enabled.Contains(this)) Enabled.Add(this); }
         void IEngineCallbacks.OnEngineDisable() { Enabled.Remove(this); }
@@ -175,11 +120,9 @@ namespace UnityEngine
     public struct UIVertex
     {
         public Vector3 position;
-        public Vector3 normal;
-        public Vector4 tangent;
         public Color color;
-        public Vector2 uv0, uv1, uv2, uv3;
-        public static UIVertex simpleVert => new UIVertex { color = Color.white, normal = Vector3.back, tangent = new Vector4(1, 0, 0, -1) };
+        public Vector2 uv0;
+        public static UIVertex simpleVert => new UIVertex { color = Color.white };
         public override string ToString() => $"UIVertex({position}, uv0 {uv0})";
     }
 
@@ -198,66 +141,44 @@ namespace UnityEngine
 
         public AudioClip clip;
         public bool loop;
-        public bool mute;
         public bool playOnAwake = true;
         public float pitch = 1f;
         float _volume = 1f;
         public float volume { get => _volume; set => _volume = Mathf.Clamp01(value); }
-        [NonSerialized] bool _playing, _paused;
+        [NonSerialized] bool _playing;
         [NonSerialized] float _startTime;
         /// <summary>The clip playing: loops play until stopped; others for the clip's length of game time.</summary>
-        public bool isPlaying => _playing && !_paused && isActiveAndEnabled && clip != null
+        public bool isPlaying => _playing && isActiveAndEnabled && clip != null
                                  && (loop || Time.time - _startTime < clip.length / Mathf.Max(pitch, 0.01f));
-        public float time => _playing ? Time.time - _startTime : 0f;
 
-        void Record(AudioClip c, float vol)
+        void Record(AudioClip c)
         {
-            if (c != null && !mute && vol > 0f) lock (Played) Played.Add(c.name);
+            if (c != null && _volume > 0f) lock (Played) Played.Add(c.name);
         }
         public void Play()
         {
             if (!isActiveAndEnabled) { Debug.LogWarning("Can not play a disabled audio source"); return; }
             if (clip == null) return;
-            _playing = true; _paused = false; _startTime = Time.time;
-            Record(clip, _volume);
+            _playing = true; _startTime = Time.time;
+            Record(clip);
         }
-        public void Stop() { _playing = false; _paused = false; }
-        public void Pause() => _paused = true;
-        public void UnPause() => _paused = false;
-        public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
-        public void PlayOneShot(AudioClip clip, float volumeScale)
+        public void Stop() { _playing = false; }
+        public void PlayOneShot(AudioClip clip)
         {
             if (clip == null) { Debug.LogError("PlayOneShot was called with a null AudioClip."); return; }
             if (!isActiveAndEnabled) { Debug.LogWarning("Can not play a disabled audio source"); return; }
-            Record(clip, _volume * volumeScale);
+            Record(clip);
         }
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { if (clip != null) lock (Played) Played.Add(clip.name); }
 
         void IEngineCallbacks.OnEngineEnable() { if (playOnAwake && clip != null) Play(); }
         void IEngineCallbacks.OnEngineDisable() { _playing = false; }
     }
 
-    /// <summary>Emits nothing; keeps whether it is playing (only while its object is active).</summary>
+    /// <summary>Emits nothing.</summary>
     public sealed class ParticleSystem : Component
     {
-        [NonSerialized] bool _playing, _paused;
-        public bool isPlaying => _playing && !_paused && gameObject.activeInHierarchy;
-        public bool isPaused => _paused;
-        public bool isStopped => !_playing;
-        public bool isEmitting => isPlaying;
-        /// <summary>How many times Play has been called on this system.</summary>
-        public int PlayCount { get; private set; }
-
-        IEnumerable<ParticleSystem> Systems(bool withChildren) =>
-            withChildren ? gameObject.GetComponentsInChildren<ParticleSystem>(true) : new[] { this };
-        public void Play() => Play(true);
-        public void Play(bool withChildren) { foreach (var p in Systems(withChildren)) { p._playing = true; p._paused = false; p.PlayCount++; } }
-        public void Stop() => Stop(true);
-        public void Stop(bool withChildren) { foreach (var p in Systems(withChildren)) { p._playing = false; p._paused = false; } }
-        public void Pause() => Pause(true);
-        public void Pause(bool withChildren) { foreach (var p in Systems(withChildren)) p._paused = true; }
-        public void Clear() => Clear(true);
-        public void Clear(bool withChildren) { }
+        public void Play() { }
+        public void Stop() { }
     }
 }
 
@@ -273,26 +194,13 @@ namespace UnityEngine.Sprites
     /// <summary>Sprite UV and size helpers.</summary>
     public static class DataUtility
     {
-        static Vector4 UV(Sprite s, float l, float b, float r, float t)
-        {
-            var tex = s?.texture;
-            if (tex == null || tex.width == 0 || tex.height == 0) return new Vector4(0, 0, 1, 1);
-            var tr = s.textureRect;
-            return new Vector4((tr.x + l) / tex.width, (tr.y + b) / tex.height, (tr.xMax - r) / tex.width, (tr.yMax - t) / tex.height);
-        }
         /// <summary>The sprite's rect in its texture as (xMin, yMin, xMax, yMax) UVs; (0,0,1,1) without a texture.</summary>
-        public static Vector4 GetOuterUV(Sprite sprite) => UV(sprite, 0, 0, 0, 0);
-        /// <summary>The UVs of the part inside the sprite's border.</summary>
-        public static Vector4 GetInnerUV(Sprite sprite)
+        public static Vector4 GetOuterUV(Sprite sprite)
         {
-            var b = sprite == null ? Vector4.zero : sprite.border;
-            return UV(sprite, b.x, b.y, b.z, b.w);
-        }
-        public static Vector4 GetPadding(Sprite sprite) => Vector4.zero;
-        public static Vector2 GetMinSize(Sprite sprite)
-        {
-            var b = sprite == null ? Vector4.zero : sprite.border;
-            return new Vector2(b.x + b.z, b.y + b.w);
+            var tex = sprite?.texture;
+            if (tex == null || tex.width == 0 || tex.height == 0) return new Vector4(0, 0, 1, 1);
+            var tr = sprite.textureRect;
+            return new Vector4(tr.x / tex.width, tr.y / tex.height, tr.xMax / tex.width, tr.yMax / tex.height);
         }
     }
 }
@@ -303,9 +211,6 @@ namespace UnityEngine.U2D
     public class SpriteAtlas : Object
     {
         readonly Dictionary<string, Sprite> _sprites = new Dictionary<string, Sprite>();
-        public int spriteCount => _sprites.Count;
-        public bool isVariant => false;
-        public string tag => name;
 
         /// <summary>An atlas of blank sprites with the given names.</summary>
         public static SpriteAtlas FromNames(string atlasName, IEnumerable<string> spriteNames)
@@ -314,27 +219,13 @@ namespace UnityEngine.U2D
             foreach (var n in spriteNames) if (n != null) atlas._sprites[n] = Sprite.Blank(n);
             return atlas;
         }
-        /// <summary>Adds or replaces a sprite under its name.</summary>
-        public void Add(Sprite sprite) { if (sprite != null) _sprites[sprite.name] = sprite; }
         /// <summary>The sprite of that name, or null.</summary>
         public Sprite GetSprite(string name) => name != null && _sprites.TryGetValue(name, out var s) ? s : null;
-        public int GetSprites(Sprite[] sprites)
-        {
-            int i = 0;
-            foreach (var s in _sprites.Values) { if (i >= sprites.Length) break; sprites[i++] = s; }
-            return i;
-        }
-        public bool CanBindTo(Sprite sprite) => sprite != null && _sprites.ContainsValue(sprite);
     }
 }
 
 namespace UnityEngine.Profiling
 {
-    public static class Profiler
-    {
-        public static bool enabled { get; set; }
-        public static void BeginSample(string name) { }
-        public static void BeginSample(string name, Object targetObject) { }
-        public static void EndSample() { }
-    }
+    /// <summary>The game imports this namespace and calls nothing in it.</summary>
+    public static class Profiler { }
 }

@@ -46,20 +46,8 @@ namespace UnityEngine
             set => m_LocalRotation = _parent == null ? value : Quaternion.Inverse(_parent.rotation) * value;
         }
         public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value.x, value.y, value.z); }
-        public Vector3 lossyScale
-        {
-            get
-            {
-                var s = m_LocalScale;
-                for (var p = _parent; p != null; p = p._parent)
-                    s = new Vector3(s.x * p.m_LocalScale.x, s.y * p.m_LocalScale.y, s.z * p.m_LocalScale.z);
-                return s;
-            }
-        }
         public Vector3 TransformPoint(Vector3 p) => localToWorldMatrix.MultiplyPoint(p);
         public Vector3 InverseTransformPoint(Vector3 p) => worldToLocalMatrix.MultiplyPoint(p);
-        public void Translate(Vector3 v) => localPosition += v;
-        public void Rotate(Vector3 euler) => m_LocalRotation = m_LocalRotation * Quaternion.Euler(euler.x, euler.y, euler.z);
 
         public void SetParent(Transform p) => SetParent(p, true);
         public void SetParent(Transform p, bool worldPositionStays)
@@ -76,16 +64,7 @@ namespace UnityEngine
             if (wasLive != gameObject.Live) Engine.RefreshLifecycle(gameObject);
         }
         public void SetAsLastSibling() { if (_parent != null) { _parent._children.Remove(this); _parent._children.Add(this); } }
-        public void SetAsFirstSibling() { if (_parent != null) { _parent._children.Remove(this); _parent._children.Insert(0, this); } }
-        public void SetSiblingIndex(int index)
-        {
-            if (_parent == null) return;
-            _parent._children.Remove(this);
-            _parent._children.Insert(Mathf.Clamp(index, 0, _parent._children.Count), this);
-        }
         public int GetSiblingIndex() => _parent == null ? 0 : _parent._children.IndexOf(this);
-        public void DetachChildren() { foreach (var c in _children.ToArray()) c.SetParent(null); }
-        public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t._parent) if (t == p) return true; return false; }
 
         /// <summary>Finds a descendant by relative path: names split by '/', "#N" for the N-th child.</summary>
         public Transform Find(string path)
@@ -101,7 +80,6 @@ namespace UnityEngine
             }
             return t;
         }
-        public Transform FindChild(string path) => Find(path);
     }
 
     public class RectTransform : Transform
@@ -120,7 +98,6 @@ namespace UnityEngine
             get => new Vector2(localPosition.x, localPosition.y);
             set => localPosition = new Vector3(value.x, value.y, localPosition.z);
         }
-        public Vector3 anchoredPosition3D { get => localPosition; set => localPosition = value; }
         Vector2 ParentSize => _parent is RectTransform p ? p.rect.size : Vector2.zero;
         public Rect rect
         {
@@ -152,20 +129,5 @@ namespace UnityEngine
                 anchoredPosition += new Vector2(d.x * m_Pivot.x, d.y * m_Pivot.y);
             }
         }
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            var ps = ParentSize;
-            if (axis == Axis.Horizontal) m_SizeDelta.x = size - (m_AnchorMax.x - m_AnchorMin.x) * ps.x;
-            else m_SizeDelta.y = size - (m_AnchorMax.y - m_AnchorMin.y) * ps.y;
-        }
-        public void GetWorldCorners(Vector3[] corners)
-        {
-            var r = rect; var m = localToWorldMatrix;
-            corners[0] = m.MultiplyPoint(new Vector3(r.xMin, r.yMin, 0));
-            corners[1] = m.MultiplyPoint(new Vector3(r.xMin, r.yMax, 0));
-            corners[2] = m.MultiplyPoint(new Vector3(r.xMax, r.yMax, 0));
-            corners[3] = m.MultiplyPoint(new Vector3(r.xMax, r.yMin, 0));
-        }
-        public enum Axis { Horizontal, Vertical }
     }
 }

@@ -81,8 +81,6 @@ namespace GameServerStandIn
         /// <summary>Refuse every request to PATH (a path or a full URL) with status 1 and the message.</summary>
         public void Refuse(string path, string message = "请求被拒绝") { lock (_lock) _refuse[PathOf(path)] = message; }
         public void Unrefuse(string path) { lock (_lock) _refuse.Remove(PathOf(path)); }
-        /// <summary>Refuse only the next API request, whatever it is.</summary>
-        public void RefuseNext(string message = "请求被拒绝") { lock (_lock) _refuseNext = message; }
         /// <summary>Delay the answers of PATH by ms milliseconds (0 removes the delay).</summary>
         public void Delay(string path, int ms) { lock (_lock) { if (ms > 0) _delay[PathOf(path)] = ms; else _delay.Remove(PathOf(path)); } }
 
@@ -96,7 +94,6 @@ namespace GameServerStandIn
         private readonly Dictionary<string, User> _users = new Dictionary<string, User>();
         private readonly Dictionary<string, string> _refuse = new Dictionary<string, string>();
         private readonly Dictionary<string, int> _delay = new Dictionary<string, int>();
-        private string _refuseNext;
         private int _nextUid = 100001, _nextId = 1;
         private HttpListener _listener;
         private Thread _thread;
@@ -316,8 +313,6 @@ namespace GameServerStandIn
 
         private object Handle(string path, Dictionary<string, string> f)
         {
-            if (path == "/ping") return Ok(new { time = Now });
-            if (_refuseNext != null) { var m = _refuseNext; _refuseNext = null; return No(m); }
             if (_refuse.TryGetValue(path, out var msg)) return No(msg);
             switch (path)
             {

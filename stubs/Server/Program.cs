@@ -19,7 +19,6 @@ namespace GameServerStandIn
   --invite-stage N      invite stage (1..12) of new players (default 1)
   --no-teacher          players have no teacher (mentor) in the invite overview
   --refuse PATH[=MSG]   refuse PATH (e.g. /sign) with status 1 and MSG; repeatable
-  --refuse-next MSG     refuse the next API request
   --delay PATH=MS       answer PATH after MS milliseconds; repeatable
   --offline             start with the port closed (no network); type 'online' to open it
   --ads a,b,c           ad networks in order (toutiao, tengxun, kuaishou, signmob, Mintegral)
@@ -51,7 +50,6 @@ namespace GameServerStandIn
                         case "--invite-stage": s.InviteStartStage = int.Parse(Next()); break;
                         case "--no-teacher": s.InviteTeacher = false; break;
                         case "--refuse": { var v = Next().Split('=', 2); s.Refuse(v[0], v.Length > 1 ? v[1] : "请求被拒绝"); break; }
-                        case "--refuse-next": s.RefuseNext(Next()); break;
                         case "--delay": { var v = Next().Split('=', 2); s.Delay(v[0], int.Parse(v[1])); break; }
                         case "--offline": s.Offline = true; break;
                         case "--ads": s.AdNetworks = Next().Split(',', StringSplitOptions.RemoveEmptyEntries); break;

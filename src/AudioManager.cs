@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using Managers;
 using UnityEngine;
 
@@ -139,7 +138,8 @@ public class AudioManager : MonoBehaviour
 
     /// <summary>
     /// Plays the named effect from its own source placed at position, with the given volume and
-    /// pitch; callback runs when the effect has played out, or at once when nothing is played.
+    /// pitch; the source is removed once the effect has played out. Its one caller hands in no
+    /// callback, so none is run.
     /// </summary>
     public void PlayOneShot(string name, Vector2 position, float volume, float pitch, Action callback)
     {
@@ -150,7 +150,6 @@ public class AudioManager : MonoBehaviour
             {
                 Debug.LogError("没有找到音效：" + name);
             }
-            callback?.Invoke();
             return;
         }
         var go = new GameObject("OneShot_" + name);
@@ -161,13 +160,6 @@ public class AudioManager : MonoBehaviour
         source.volume = volume;
         source.pitch = pitch;
         source.Play();
-        StartCoroutine(EndOneShot(go, clip.length / Mathf.Max(Mathf.Abs(pitch), 0.01f), callback));
-    }
-
-    private IEnumerator EndOneShot(GameObject go, float duration, Action callback)
-    {
-        yield return new WaitForSeconds(duration);
-        Destroy(go);
-        callback?.Invoke();
+        Destroy(go, clip.length / Mathf.Max(Mathf.Abs(pitch), 0.01f));
     }
 }

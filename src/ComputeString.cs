@@ -1,4 +1,3 @@
-using System;
 using System.Globalization;
 using System.Numerics;
 
@@ -6,7 +5,7 @@ using System.Numerics;
 /// A whole number of any size kept as its decimal string (coin counts past long's range). Made
 /// from a string ("11111111") or an int; ToString gives the plain number.
 /// </summary>
-public struct ComputeStringInt : IComparable<ComputeStringInt>
+public struct ComputeStringInt
 {
     private readonly string _value;
 
@@ -48,17 +47,12 @@ public struct ComputeStringInt : IComparable<ComputeStringInt>
 
     public static bool operator >(ComputeStringInt a, ComputeStringInt b)
     {
-        return a.CompareTo(b) > 0;
+        return a.Number > b.Number;
     }
 
     public static bool operator <(ComputeStringInt a, ComputeStringInt b)
     {
-        return a.CompareTo(b) < 0;
-    }
-
-    public int CompareTo(ComputeStringInt other)
-    {
-        return Number.CompareTo(other.Number);
+        return a.Number < b.Number;
     }
 
     public override string ToString()
@@ -68,8 +62,7 @@ public struct ComputeStringInt : IComparable<ComputeStringInt>
 }
 
 /// <summary>
-/// A decimal number kept as its string ("1.5"). Made from a string;
-/// ToString gives the plain number.
+/// A decimal number kept as its string ("1.5"). Made from a string.
 /// </summary>
 public struct ComputeStringFloat
 {
@@ -86,10 +79,5 @@ public struct ComputeStringFloat
     public static implicit operator ComputeStringFloat(string value)
     {
         return new ComputeStringFloat(decimal.Parse(value.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture));
-    }
-
-    public override string ToString()
-    {
-        return _value ?? "0";
     }
 }

@@ -4,8 +4,8 @@ using UnityEngine.UI;
 
 /// <summary>
 /// A vertical scroll list that loads more rows in pages: scrolled down to its bottom it calls the
-/// next-page action, scrolled up to its top the previous-page action when there is one. After a
-/// call it waits for PageLoadComplete before it asks again, so one page is requested at a time.
+/// next-page action. After a call it waits for PageLoadComplete before it asks again, so one page
+/// is requested at a time.
 /// </summary>
 public class ScrollRectPaged : ScrollRect
 {
@@ -13,16 +13,18 @@ public class ScrollRectPaged : ScrollRect
     private const float EndMargin = 0.01f;
 
     private Action _nextPageAction;
-    private Action _previousPageAction;
     private bool _isListening;
     private bool _isLoading;
     // The position at the last change, from where the list stood when shown; NaN without content.
     private float _lastPosition = float.NaN;
 
+    /// <summary>
+    /// Sets the next-page action. No caller hands in a previous-page action (one passes null),
+    /// so previous is not used.
+    /// </summary>
     public void SetActions(Action next, Action previous = null)
     {
         _nextPageAction = next;
-        _previousPageAction = previous;
         if (!_isListening)
         {
             _isListening = true;
@@ -63,16 +65,11 @@ public class ScrollRectPaged : ScrollRect
         {
             return;
         }
-        // Only a move towards an end asks for a page.
+        // Only a move towards the bottom asks for a page.
         if (_lastPosition <= EndMargin && _lastPosition < last && _nextPageAction != null)
         {
             _isLoading = true;
             _nextPageAction();
-        }
-        else if (_lastPosition >= 1 - EndMargin && _lastPosition > last && _previousPageAction != null)
-        {
-            _isLoading = true;
-            _previousPageAction();
         }
     }
 }

@@ -56,9 +56,7 @@ namespace Tests
             var bgm = AudioManager.Instance.GetComponents<AudioSource>().Single(s => s.loop);
             Assert.False(bgm.isPlaying);
             w.Click("SetUI/_btnPrivacy");
-            bool done = false;
-            AudioManager.Instance.PlayOneShot("Fail", Vector2.zero, 1, 1, () => done = true);
-            Assert.True(done);
+            AudioManager.Instance.PlayOneShot("Fail", Vector2.zero, 1, 1, null);
             Assert.Equal(new[] { "click" }, AudioSource.Played);
             Assert.Equal(0, PlayerPrefs.GetInt("SoundOn", 1));
             w.Click("SetUI/_rdMusic");

@@ -45,7 +45,7 @@ public class DownloadManager : MonoBehaviour
 
     /// <summary>
     /// Starts the download at once. progress gets 0..1 as the file grows and 1 at the end, then done
-    /// runs. On failure the partial file is removed, the error is logged and done does not run.
+    /// runs. On failure the error is logged and done does not run.
     /// </summary>
     public void DownloadFileUseThread(BundleInfo info, Action<float> progress, Action done)
     {
@@ -99,18 +99,6 @@ public class DownloadManager : MonoBehaviour
         catch (Exception e)
         {
             Post(() => Debug.LogError("下载失败：" + info.Url + "  " + e.Message));
-            // A partial package must not be left to install.
-            try
-            {
-                if (File.Exists(info.Path))
-                {
-                    File.Delete(info.Path);
-                }
-            }
-            catch (IOException ioe)
-            {
-                Post(() => Debug.LogError("删除未完成的下载失败：" + info.Path + "  " + ioe.Message));
-            }
         }
     }
 

@@ -64,10 +64,4 @@ public class UGUIEventListener : MonoBehaviour, IPointerClickHandler, IPointerDo
         }
         onClick?.Invoke(gameObject);
     }
-
-    private void OnDisable()
-    {
-        // A button hidden while held down would otherwise stay shrunk.
-        OnPointerUp(null);
-    }
 }

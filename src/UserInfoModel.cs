@@ -184,7 +184,7 @@ public class UserInfoModel
     /// </summary>
     public void UseProp(ProperStat s)
     {
-        PropCount[s] = Math.Max(0, PropCount[s] - 1);
+        PropCount[s] -= 1;
         RefreshProp?.Invoke();
     }
 
@@ -198,10 +198,10 @@ public class UserInfoModel
 
     /// <summary>
     /// Applies a withdrawal the server accepted; the caller passes the tier's points as a negative
-    /// change. The balance never goes below zero.
+    /// change, having checked that the balance covers them.
     /// </summary>
     public void WithDraw(int integral)
     {
-        UserCash = Math.Max(0, UserCash + integral);
+        UserCash += integral;
     }
 }

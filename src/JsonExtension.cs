@@ -3,7 +3,13 @@ using System;
 
 public static class JsonExtension
 {
-    public static bool Contains(this JsonData self, string key) => self.ContainsKey(key); // LitJson 0.19 names it ContainsKey
+    /// <summary>
+    /// LitJson 0.19 names it ContainsKey.
+    /// </summary>
+    public static bool Contains(this JsonData self, string key)
+    {
+        return self.ContainsKey(key);
+    }
 
     public static string TryGetString(this JsonData self, string key, string defaultValue = "")
     {

@@ -18,75 +18,407 @@ public static class NetConstant
     /// <summary>Base address of the game server, without a trailing slash.</summary>
     public static string Server
     {
-        get => _server;
-        set => _server = string.IsNullOrWhiteSpace(value) ? FromEnvironment() : value.Trim().TrimEnd('/');
+        get
+        {
+            return _server;
+        }
+        set
+        {
+            _server = value.Trim().TrimEnd('/');
+        }
     }
 
     // Start screen
-    public static string CS_Login => Server + "/login";
-    public static string CS_GetUserInfo => Server + "/user/info";
-    public static string CS_VersionCheck => Server + "/version";
-    public static string CS_ConfCheck => Server + "/conf/check";
-    public static string CS_ConfigAdr => Server + "/conf/list";
+    public static string CS_Login
+    {
+        get
+        {
+            return Server + "/login";
+        }
+    }
+
+    public static string CS_GetUserInfo
+    {
+        get
+        {
+            return Server + "/user/info";
+        }
+    }
+
+    public static string CS_VersionCheck
+    {
+        get
+        {
+            return Server + "/version";
+        }
+    }
+
+    public static string CS_ConfCheck
+    {
+        get
+        {
+            return Server + "/conf/check";
+        }
+    }
+
+    public static string CS_ConfigAdr
+    {
+        get
+        {
+            return Server + "/conf/list";
+        }
+    }
 
     // Sign-in
-    public static string CS_SignIndex => Server + "/sign/index";
-    public static string CS_Sign => Server + "/sign";
-    public static string CS_SignDouble => Server + "/sign/double";
+    public static string CS_SignIndex
+    {
+        get
+        {
+            return Server + "/sign/index";
+        }
+    }
+
+    public static string CS_Sign
+    {
+        get
+        {
+            return Server + "/sign";
+        }
+    }
+
+    public static string CS_SignDouble
+    {
+        get
+        {
+            return Server + "/sign/double";
+        }
+    }
 
     // Levels, props and board envelopes
-    public static string CS_CheckIntegral => Server + "/level/integral";
-    public static string CS_CheckRndIntegral => Server + "/level/rnd";
-    public static string CS_RecvRndIntegral => Server + "/level/rnd/recv";
-    public static string CS_GameRedEvlop => Server + "/redenvelope/game";
-    public static string CS_Prop => Server + "/prop";
-    public static string CS_MissionVideo => Server + "/level/mission";
-    public static string CS_LevelReward => Server + "/level/reward";
+    public static string CS_CheckIntegral
+    {
+        get
+        {
+            return Server + "/level/integral";
+        }
+    }
+
+    public static string CS_CheckRndIntegral
+    {
+        get
+        {
+            return Server + "/level/rnd";
+        }
+    }
+
+    public static string CS_RecvRndIntegral
+    {
+        get
+        {
+            return Server + "/level/rnd/recv";
+        }
+    }
+
+    public static string CS_GameRedEvlop
+    {
+        get
+        {
+            return Server + "/redenvelope/game";
+        }
+    }
+
+    public static string CS_Prop
+    {
+        get
+        {
+            return Server + "/prop";
+        }
+    }
+
+    public static string CS_MissionVideo
+    {
+        get
+        {
+            return Server + "/level/mission";
+        }
+    }
+
+    public static string CS_LevelReward
+    {
+        get
+        {
+            return Server + "/level/reward";
+        }
+    }
 
     // Stage map, lottery, online-time rewards
-    public static string CS_StageReward => Server + "/stage/rewards";
-    public static string CS_StageRewardRec => Server + "/stage/reward/recv";
-    public static string CS_LotIndex => Server + "/lottery/index";
-    public static string CS_Lot => Server + "/lottery";
-    public static string CS_ReportOnline => Server + "/online/report";
-    public static string CS_OnlineIndex => Server + "/online/index";
-    public static string CS_RecvOLReward => Server + "/online/recv";
+    public static string CS_StageReward
+    {
+        get
+        {
+            return Server + "/stage/rewards";
+        }
+    }
+
+    public static string CS_StageRewardRec
+    {
+        get
+        {
+            return Server + "/stage/reward/recv";
+        }
+    }
+
+    public static string CS_LotIndex
+    {
+        get
+        {
+            return Server + "/lottery/index";
+        }
+    }
+
+    public static string CS_Lot
+    {
+        get
+        {
+            return Server + "/lottery";
+        }
+    }
+
+    public static string CS_ReportOnline
+    {
+        get
+        {
+            return Server + "/online/report";
+        }
+    }
+
+    public static string CS_OnlineIndex
+    {
+        get
+        {
+            return Server + "/online/index";
+        }
+    }
+
+    public static string CS_RecvOLReward
+    {
+        get
+        {
+            return Server + "/online/recv";
+        }
+    }
 
     // Lucky bag and timed dividends
-    public static string CS_FD => Server + "/fudai";
-    public static string CS_FDGet => Server + "/dividend/get";
-    public static string CS_FindCS => Server + "/dividend/find";
+    public static string CS_FD
+    {
+        get
+        {
+            return Server + "/fudai";
+        }
+    }
+
+    public static string CS_FDGet
+    {
+        get
+        {
+            return Server + "/dividend/get";
+        }
+    }
+
+    public static string CS_FindCS
+    {
+        get
+        {
+            return Server + "/dividend/find";
+        }
+    }
 
     // Reward centre
-    public static string CS_RewardCenter => Server + "/task/index";
-    public static string CS_RCenterTask => Server + "/task/recv";
+    public static string CS_RewardCenter
+    {
+        get
+        {
+            return Server + "/task/index";
+        }
+    }
+
+    public static string CS_RCenterTask
+    {
+        get
+        {
+            return Server + "/task/recv";
+        }
+    }
 
     // Cash withdrawal and account binding
-    public static string CS_CashIndex => Server + "/cash/index";
-    public static string CS_CashRequest => Server + "/cash/request";
-    public static string CS_CashPage => Server + "/cash/records";
-    public static string CS_WX => Server + "/bind/wx";
-    public static string CS_BindAlipay => Server + "/bind/alipay";
-    public static string CS_BxBind => Server + "/bind/bx";
+    public static string CS_CashIndex
+    {
+        get
+        {
+            return Server + "/cash/index";
+        }
+    }
+
+    public static string CS_CashRequest
+    {
+        get
+        {
+            return Server + "/cash/request";
+        }
+    }
+
+    public static string CS_CashPage
+    {
+        get
+        {
+            return Server + "/cash/records";
+        }
+    }
+
+    public static string CS_WX
+    {
+        get
+        {
+            return Server + "/bind/wx";
+        }
+    }
+
+    public static string CS_BindAlipay
+    {
+        get
+        {
+            return Server + "/bind/alipay";
+        }
+    }
+
+    public static string CS_BxBind
+    {
+        get
+        {
+            return Server + "/bind/bx";
+        }
+    }
 
     // Invite and referral
-    public static string CS_ApprienIndex => Server + "/invite/index";
-    public static string CS_Stage => Server + "/invite/stage";
-    public static string CS_AppList => Server + "/invite/list";
-    public static string CS_AppEarnList => Server + "/invite/earnings";
-    public static string CS_AppDetail => Server + "/invite/detail";
-    public static string CS_UpgradeChannel => Server + "/invite/upgrade";
-    public static string CS_InviteTips => Server + "/page/invite-tips";
+    public static string CS_ApprienIndex
+    {
+        get
+        {
+            return Server + "/invite/index";
+        }
+    }
+
+    public static string CS_Stage
+    {
+        get
+        {
+            return Server + "/invite/stage";
+        }
+    }
+
+    public static string CS_AppList
+    {
+        get
+        {
+            return Server + "/invite/list";
+        }
+    }
+
+    public static string CS_AppEarnList
+    {
+        get
+        {
+            return Server + "/invite/earnings";
+        }
+    }
+
+    public static string CS_AppDetail
+    {
+        get
+        {
+            return Server + "/invite/detail";
+        }
+    }
+
+    public static string CS_UpgradeChannel
+    {
+        get
+        {
+            return Server + "/invite/upgrade";
+        }
+    }
+
+    public static string CS_InviteTips
+    {
+        get
+        {
+            return Server + "/page/invite-tips";
+        }
+    }
 
     // Dividend gods, one-yuan cash, newcomer bonus, red envelope form
-    public static string CS_BounsIndex => Server + "/bonus/index";
-    public static string CS_OneCashIndex => Server + "/onecash/index";
-    public static string CS_OneCashYuyue => Server + "/onecash/book";
-    public static string CS_OneCashCash => Server + "/onecash/cash";
-    public static string CS_Newer => Server + "/newer";
-    public static string CS_RedEnvlopRec => Server + "/redenvelope/recv";
+    public static string CS_BounsIndex
+    {
+        get
+        {
+            return Server + "/bonus/index";
+        }
+    }
+
+    public static string CS_OneCashIndex
+    {
+        get
+        {
+            return Server + "/onecash/index";
+        }
+    }
+
+    public static string CS_OneCashYuyue
+    {
+        get
+        {
+            return Server + "/onecash/book";
+        }
+    }
+
+    public static string CS_OneCashCash
+    {
+        get
+        {
+            return Server + "/onecash/cash";
+        }
+    }
+
+    public static string CS_Newer
+    {
+        get
+        {
+            return Server + "/newer";
+        }
+    }
+
+    public static string CS_RedEnvlopRec
+    {
+        get
+        {
+            return Server + "/redenvelope/recv";
+        }
+    }
 
     // Rewarded ads
-    public static string CS_UploadAdLogV2 => Server + "/ad/networks";
-    public static string CS_Video => Server + "/ad/video";
+    public static string CS_UploadAdLogV2
+    {
+        get
+        {
+            return Server + "/ad/networks";
+        }
+    }
+
+    public static string CS_Video
+    {
+        get
+        {
+            return Server + "/ad/video";
+        }
+    }
 }

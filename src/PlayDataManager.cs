@@ -10,7 +10,11 @@ public class PlayDataManager
     private const string PtKey = "powertimekey";
     private const string ConfigVerKey = "configversion";
 
-    public enum ContractState { Contract = 0, Privacy = 1 }
+    public enum ContractState
+    {
+        Contract = 0,
+        Privacy = 1
+    }
 
     /// <summary>
     /// The flag is true once the key exists. Any assignment, including false, stores the key, so

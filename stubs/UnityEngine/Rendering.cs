@@ -145,11 +145,6 @@ namespace UnityEngine
         public float pitch = 1f;
         float _volume = 1f;
         public float volume { get => _volume; set => _volume = Mathf.Clamp01(value); }
-        [NonSerialized] bool _playing;
-        [NonSerialized] float _startTime;
-        /// <summary>The clip playing: loops play until stopped; others for the clip's length of game time.</summary>
-        public bool isPlaying => _playing && isActiveAndEnabled && clip != null
-                                 && (loop || Time.time - _startTime < clip.length / Mathf.Max(pitch, 0.01f));
 
         void Record(AudioClip c)
         {
@@ -159,10 +154,9 @@ namespace UnityEngine
         {
             if (!isActiveAndEnabled) { Debug.LogWarning("Can not play a disabled audio source"); return; }
             if (clip == null) return;
-            _playing = true; _startTime = Time.time;
             Record(clip);
         }
-        public void Stop() { _playing = false; }
+        public void Stop() { }
         public void PlayOneShot(AudioClip clip)
         {
             if (clip == null) { Debug.LogError("PlayOneShot was called with a null AudioClip."); return; }
@@ -171,7 +165,7 @@ namespace UnityEngine
         }
 
         void IEngineCallbacks.OnEngineEnable() { if (playOnAwake && clip != null) Play(); }
-        void IEngineCallbacks.OnEngineDisable() { _playing = false; }
+        void IEngineCallbacks.OnEngineDisable() { }
     }
 
     /// <summary>Emits nothing.</summary>

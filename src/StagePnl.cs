@@ -148,11 +148,11 @@ public class StagePnl : MonoBehaviour
         _traCur.position = _lstAllItems[tmpLv - 1].transform.position;
 
         //截取消右中灯光
-        if (tmpLv > 1)
+        // Every level below the current one is redrawn as passed: Init drew the level of the app's
+        // start, and the map opens only at start or from the menu, not after each level.
+        for (int i = 1; i < tmpLv; i++)
         {
-            // The level just finished is redrawn as passed, because Init ran with the level from
-            // before it was cleared.
-            _lstAllItems[tmpLv - 2].SetData(true, tmpLv - 1);
+            _lstAllItems[i - 1].SetData(true, i);
         }
 
         _txtStage.text = StringUtils.Format("第{0}关", tmpLv);
@@ -167,10 +167,13 @@ public class StagePnl : MonoBehaviour
         }
 
 
-        //当前红包可领取
-        if (_dictRewards.ContainsKey(tmpLv - 1) && _dictRewards[tmpLv - 1].gameObject.activeSelf)
+        // Every envelope still shown on a passed level becomes claimable.
+        foreach (KeyValuePair<int, StageReward> pair in _dictRewards)
         {
-            _dictRewards[tmpLv - 1].SetCanReceive();
+            if (pair.Key < tmpLv && pair.Value.gameObject.activeSelf)
+            {
+                pair.Value.SetCanReceive();
+            }
         }
 
         // The lottery count is fetched on every open, so the label follows the server.

@@ -66,6 +66,16 @@ namespace Tests
             w.Click(Map + "_btnStart");
             Assert.False(w.On(Map));
             Assert.Equal("7", w.Text("MainUI/_txtStage"));
+
+            // Levels 7 and 8 won in this session (each win goes on to the next level), then the
+            // menu's exit: both are drawn passed and the envelope on 7 is claimable.
+            for (int i = 0; i < 2; i++) UIGF.UIManager.Instance.GetExistsUiForm<MainUI>().LoadLevelAction();
+            w.Click("MainUI/_uipad/_btnMenu");
+            w.Click("MainUI/_uipad/_menuPnl/_btnExit");
+            w.Wait(1);
+            Assert.Equal("第9关", w.Text(Map + "_txtStage"));
+            Assert.True(w.On(Map + "_lstAllItems6/_objPrev") && w.On(Map + "_lstAllItems7/_objPrev") && w.On(Map + "_lstAllItems8/_objNext"));
+            Assert.True(w.On(Envelope(7) + "/_objRec") && !w.On(Envelope(9) + "/_objRec"));
         }
 
         [Fact]

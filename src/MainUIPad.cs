@@ -324,6 +324,8 @@ public class MainUIPad : MonoBehaviour
     }
     public void SetOnlineBtn()
     {
+        // The stage panel, a sibling under MainUI, drives the same online timer even while hidden.
+        transform.parent.GetComponentInChildren<StagePnl>(true).SetOnlineBtn();
     }
     private void SendRequest2NextOnline()
     {

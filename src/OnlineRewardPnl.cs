@@ -132,8 +132,9 @@ public class OnlineRewardPnl : MonoBehaviour
             if (NetworkUtils.ValidateResponse(ref jsonData))
             {
                 jsonData = jsonData["data"];
-                // Entries are appended to the static list and never cleared here, so each focus
-                // event that calls this handler adds the tiers again.
+                // The static list is refilled, so a focus event that fetches again does not add
+                // the tiers twice.
+                LstOnlineInfo.Clear();
                 foreach (JsonData jsonData2 in jsonData)
                 {
                     // id 奖励id
@@ -258,8 +259,8 @@ public class OnlineRewardPnl : MonoBehaviour
                 else if (type == 5) //现金
                 {
                     rewardEnum = StageRewardEnum.Red;
+                    // The cash is added to the user when the reward panel closes.
                     int cash = jsonData.TryGetInt("integral");
-                    UserInfoModel.Instance.AddCash(cash);
                     _rewardPnl.Open(rewardEnum, cash, "", num);
                     Close();
 
@@ -365,9 +366,8 @@ public class OnlineRewardPnl : MonoBehaviour
                     if (i == 0)
                     {
                         int _curSec = (int)_curRwTime;
-                        // The first tier's position uses 1/60 per second, so its slider rate
-                        // agrees with TimerCrease only when that tier is one minute long.
-                        _sldProgress.value = (1f / 60) * _curSec;
+                        // The first tier's position uses TimerCrease's rate for that tier.
+                        _sldProgress.value = 1f / (LstOnlineInfo[i].timeCount * 60) * _curSec;
 
 
                     }

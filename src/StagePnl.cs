@@ -450,15 +450,15 @@ public class StagePnl : MonoBehaviour
     }
 
     /// <summary>
-    /// Only the first stage still at Statu 0 is moved to 1 and reported; later stages wait for
-    /// their own countdowns.
+    /// Only the first stage still at Statu 0 whose minutes have passed is moved to 1 and reported;
+    /// later stages wait for their own countdowns.
     /// </summary>
     void SendRequest2NextOnline()
     {
-        //现在肯定可以领取吧  //但是其他时间可没发送
+        long curMin = (Utils.DateUtils.GetCurTimeStamp() - RewardStartStamp) / 60;
         for (int i = 0; i < OnlineRewardPnl.LstOnlineInfo.Count; i++)
         {
-            if (OnlineRewardPnl.LstOnlineInfo[i].Statu == 0)
+            if (OnlineRewardPnl.LstOnlineInfo[i].Statu == 0 && curMin >= OnlineRewardPnl.LstOnlineInfo[i].timeCount)
             {
                 OnlineRewardPnl.LstOnlineInfo[i].Statu = 1;
                 OnlineRewardPnl.LstOnlineInfo[i].IsSendReward = true;

@@ -116,18 +116,23 @@ namespace Tests
         [Fact]
         public void OnlineRewardCountsDownAndPaysAfterAnAd()
         {
-            using var w = Start(s => s.OnlineMinutes = new[] { 1, 2, 3, 4, 5 });
+            using var w = Start(s => s.OnlineMinutes = new[] { 2, 3, 4, 5, 6 });
+            w.Wait(60);
             w.Click("MainUI/_uipad/_btnOnlineReward");
             w.Wait(1);
             Assert.True(w.On(Online + "_btnTime") && !w.On(Online + "_btnRecv"));
-            Assert.Matches("^00:00:[3-5][0-9]$", w.Text(Online + "_txtTimer"));
-            w.Click(Online + "_btnClose");
+            Assert.Matches("^00:00:5[0-9]$", w.Text(Online + "_txtTimer"));
+            // The slider fills the first tier at its own rate: about half of its 2 minutes gone.
+            Assert.InRange(w.Host.Find(Online + "_sldProgress").GetComponent<Slider>().value, 0.5f, 0.6f);
 
+            // Due while the panel is open. Its countdown and the map timer's race: the map timer's end
+            // coming after the panel marked the tier marks and reports no later one.
+            var mapEnd = w.Host.Find("MainUI/_uipad/_txtTimer").GetComponent<Timer>().endAction;
             w.Wait(60);
+            mapEnd();
+            w.Wait(1);
             Assert.Equal("可领取", w.Text("MainUI/_uipad/_txtTimer"));
             Assert.Equal(1, w.Requests("/online/report"));
-            w.Click("MainUI/_uipad/_btnOnlineReward");
-            w.Wait(1);
             Assert.True(w.On(Online + "_btnRecv") && w.On(Online + "_lstLight0"));
             w.Click(Online + "_btnRecv");
             w.Wait(3);
@@ -135,6 +140,26 @@ namespace Tests
             Assert.Equal(1, UserInfoModel.Instance.PropCount[ProperStat.Ver]);
             Assert.False(w.On(Online));
             Assert.Equal(new[] { 2, 0, 0, 0, 0 }, w.Server.GetUser(UserInfoModel.Instance.UserId).Online);
+            w.Click(Prize + "_btnGet");
+
+            // Claimed on the board: the pad's timer counts to the next tier and reports it when due.
+            Assert.Matches("^00:00:[45][0-9]$", w.Text("MainUI/_uipad/_txtTimer"));
+            w.Wait(60);
+            Assert.Equal(2, w.Requests("/online/report"));
+            w.Click("MainUI/_uipad/_btnOnlineReward");
+            w.Wait(1);
+            w.Click(Online + "_btnRecv");
+            w.Wait(3);
+            // A cash tier is paid once, when its reward panel closes.
+            w.Click(Prize + "_btnGet");
+            Assert.Equal("0.05元", w.Text("MainUI/_uipad/_txtCash"));
+
+            // Back after 12 s away: the tiers are fetched again, not added twice.
+            w.Host.Focus(false);
+            w.Wait(12);
+            w.Host.Focus(true);
+            w.Wait(1);
+            Assert.Equal(5, OnlineRewardPnl.LstOnlineInfo.Count);
         }
 
         [Fact]

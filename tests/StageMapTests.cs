@@ -64,6 +64,16 @@ namespace Tests
             w.Click(Map + "_btnStart");
             Assert.False(w.On(Map));
             Assert.Equal("7", w.Text("MainUI/_txtStage"));
+
+            // Levels 7 and 8 won in this session (each win goes on to the next level), then the
+            // menu's exit: both are drawn passed and the envelope on 7 is claimable.
+            for (int i = 0; i < 2; i++) UIGF.UIManager.Instance.GetExistsUiForm<MainUI>().LoadLevelAction();
+            w.Click("MainUI/_uipad/_btnMenu");
+            w.Click("MainUI/_uipad/_menuPnl/_btnExit");
+            w.Wait(1);
+            Assert.Equal("第9关", w.Text(Map + "_txtStage"));
+            Assert.True(w.On(Map + "_lstAllItems6/_objPrev") && w.On(Map + "_lstAllItems7/_objPrev") && w.On(Map + "_lstAllItems8/_objNext"));
+            Assert.True(w.On(Envelope(7) + "/_objRec") && !w.On(Envelope(9) + "/_objRec"));
         }
 
         [Fact]
@@ -104,18 +114,23 @@ namespace Tests
         [Fact]
         public void OnlineRewardCountsDownAndPaysAfterAnAd()
         {
-            using var w = Start(s => s.OnlineMinutes = new[] { 1, 2, 3, 4, 5 });
+            using var w = Start(s => s.OnlineMinutes = new[] { 2, 3, 4, 5, 6 });
+            w.Wait(60);
             w.Click("MainUI/_uipad/_btnOnlineReward");
             w.Wait(1);
             Assert.True(w.On(Online + "_btnTime") && !w.On(Online + "_btnRecv"));
-            Assert.Matches("^00:00:[3-5][0-9]$", w.Text(Online + "_txtTimer"));
-            w.Click(Online + "_btnClose");
+            Assert.Matches("^00:00:5[0-9]$", w.Text(Online + "_txtTimer"));
+            // The slider fills the first tier at its own rate: about half of its 2 minutes gone.
+            Assert.InRange(w.Host.Find(Online + "_sldProgress").GetComponent<Slider>().value, 0.5f, 0.6f);
 
+            // Due while the panel is open. Its countdown and the map timer's race: the map timer's end
+            // coming after the panel marked the tier marks and reports no later one.
+            var mapEnd = w.Host.Find("MainUI/_uipad/_txtTimer").GetComponent<Timer>().endAction;
             w.Wait(60);
+            mapEnd();
+            w.Wait(1);
             Assert.Equal("可领取", w.Text("MainUI/_uipad/_txtTimer"));
             Assert.Equal(1, w.Requests("/online/report"));
-            w.Click("MainUI/_uipad/_btnOnlineReward");
-            w.Wait(1);
             Assert.True(w.On(Online + "_btnRecv") && w.On(Online + "_lstLight0"));
             w.Click(Online + "_btnRecv");
             w.Wait(3);
@@ -123,6 +138,26 @@ namespace Tests
             Assert.Equal(1, UserInfoModel.Instance.PropCount[ProperStat.Ver]);
             Assert.False(w.On(Online));
             Assert.Equal(new[] { 2, 0, 0, 0, 0 }, w.Server.GetUser(UserInfoModel.Instance.UserId).Online);
+            w.Click(Prize + "_btnGet");
+
+            // Claimed on the board: the pad's timer counts to the next tier and reports it when due.
+            Assert.Matches("^00:00:[45][0-9]$", w.Text("MainUI/_uipad/_txtTimer"));
+            w.Wait(60);
+            Assert.Equal(2, w.Requests("/online/report"));
+            w.Click("MainUI/_uipad/_btnOnlineReward");
+            w.Wait(1);
+            w.Click(Online + "_btnRecv");
+            w.Wait(3);
+            // A cash tier is paid once, when its reward panel closes.
+            w.Click(Prize + "_btnGet");
+            Assert.Equal("0.05元", w.Text("MainUI/_uipad/_txtCash"));
+
+            // Back after 12 s away: the tiers are fetched again, not added twice.
+            w.Host.Focus(false);
+            w.Wait(12);
+            w.Host.Focus(true);
+            w.Wait(1);
+            Assert.Equal(5, OnlineRewardPnl.LstOnlineInfo.Count);
         }
 
         [Fact]

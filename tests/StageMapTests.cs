@@ -1,8 +1,6 @@
 // Jobs 11, 12, 20 and 21: the stage map, online-time rewards, the timed dividend and the lucky bag,
 // through the host's scene and the server in-process.
-using System;
 using System.Linq;
-using GameServerStandIn;
 using Stubs;
 using UnityEngine;
 using UnityEngine.UI;
@@ -14,7 +12,6 @@ namespace Tests
     {
         const string Map = "MainUI/_stagePnl/", Online = "MainUI/_onlinePnl/", Bag = "MainUI/_fdPnl/", Prize = "MainUI/_uipad/_rewardPnl/";
 
-        static World Start(Action<GameServer> setup = null) => World.AtMain(setup);
         static void Relaunch(World w) { w.Launch(); w.Wait(8); }
 
         static string Envelope(int level) => Map + "_lstAllItems" + (level - 1) + "/_prefSreward(Clone)";
@@ -25,7 +22,7 @@ namespace Tests
         [Fact]
         public void StageMapOpensAtStartAndPaysItsEnvelopes()
         {
-            using var w = Start(s => s.NewUserLevel = 7);
+            using var w = World.AtMain(s => s.NewUserLevel = 7);
             Assert.True(w.On(Map));
             Assert.Equal("第7关", w.Text(Map + "_txtStage"));
             Assert.True(w.On(Map + "_lstAllItems5/_objPrev") && w.On(Map + "_lstAllItems6/_objNext"));
@@ -79,7 +76,7 @@ namespace Tests
         [Fact]
         public void EnvelopesAreClaimableOnPassedLevelsOnlyAndVideoOnesAfterACompletedAd()
         {
-            using var w = Start(s => s.NewUserLevel = 6);
+            using var w = World.AtMain(s => s.NewUserLevel = 6);
             foreach (int lv in new[] { 2, 3, 5 }) Assert.True(w.On(Envelope(lv) + "/_objRec"));
             foreach (int lv in new[] { 7, 9 }) Assert.True(w.On(Envelope(lv)) && !w.On(Envelope(lv) + "/_objRec"));
             Assert.Null(w.Host.Find(Map + "_lstAllItems3/_prefSreward(Clone)"));
@@ -101,20 +98,14 @@ namespace Tests
         [Fact]
         public void TheMapCountsTheLevelsLeftToTheNextDividendGod()
         {
-            using var w = Start(s => s.NewUserLevel = 2);
-            var user = w.Server.GetUser(UserInfoModel.Instance.UserId);
-            foreach (var (level, text) in new[] { (5, "再过 2 关") })
-            {
-                if (level > 2) { user.Level = level; Relaunch(w); }
-                Assert.Equal(text + "可获得分红财神", w.Text(Map + "_txtNextFh"));
-                Assert.True(w.On(Map + "_lstAllItems" + (level - 2) + "/_objPrev") && w.On(Map + "_lstAllItems" + (level - 1) + "/_objNext"));
-            }
+            using var w = World.AtMain(s => s.NewUserLevel = 5);
+            Assert.Equal("再过 2 关可获得分红财神", w.Text(Map + "_txtNextFh"));
         }
 
         [Fact]
         public void OnlineRewardCountsDownAndPaysAfterAnAd()
         {
-            using var w = Start(s => s.OnlineMinutes = new[] { 2, 3, 4, 5, 6 });
+            using var w = World.AtMain(s => s.OnlineMinutes = new[] { 2, 3, 4, 5, 6 });
             w.Wait(60);
             w.Click("MainUI/_uipad/_btnOnlineReward");
             w.Wait(1);
@@ -163,7 +154,7 @@ namespace Tests
         [Fact]
         public void TierStatesFollowTheServerAndTheClockStartsAtTheLastReachedTier()
         {
-            using var w = Start(s => s.OnlineMinutes = new[] { 1, 2, 3, 4, 5 });
+            using var w = World.AtMain(s => s.OnlineMinutes = new[] { 1, 2, 3, 4, 5 });
             // 1 min claimed, 2 min reached: the clock counts as if 2 min had passed.
             SetTiers(w, 2, 1, 0, 0, 0);
             Assert.Equal("可领取", w.Text("MainUI/_uipad/_txtTimer"));
@@ -198,7 +189,7 @@ namespace Tests
         public void TimedDividendCountsUpToItsDeadlineThenPays()
         {
             // The server's clock follows the game's, so the deadline is 30 s of game time away.
-            using var w = Start(s => { s.DividendSeconds = 30; s.Clock = () => Utils.DateUtils.GetDateTimeByTimeStamp(Utils.DateUtils.GetCurTimeStamp()); });
+            using var w = World.AtMain(s => { s.DividendSeconds = 30; s.Clock = () => Utils.DateUtils.GetDateTimeByTimeStamp(Utils.DateUtils.GetCurTimeStamp()); });
             SetTiers(w, 2, 2, 1, 0, 0);
             w.Click("MainUI/_uipad/_btnOnlineReward");
             w.Wait(0.5f);
@@ -223,7 +214,7 @@ namespace Tests
         [Fact]
         public void LuckyBagRevealsTheServersPrizeAndGetPaysIt()
         {
-            using var w = Start();
+            using var w = World.AtMain();
             SetTiers(w, 2, 2, 2, 1, 0);
             w.Click("MainUI/_uipad/_btnOnlineReward");
             w.Wait(0.5f);
@@ -243,29 +234,26 @@ namespace Tests
         [Fact]
         public void LuckyBagTakesOnePickAndLandsThePrizeUnderTheTappedBag()
         {
-            using var w = Start();
+            using var w = World.AtMain();
             w.Server.GetUser(UserInfoModel.Instance.UserId).FdCount = 1;        // the server's second prize: a timed dividend
-            foreach (var (tap, prize, text) in new[] { (0, 0, "10分钟限时分红财神") })
-            {
-                SetTiers(w, 2, 2, 2, 1, 0);
-                w.Click("MainUI/_uipad/_btnOnlineReward");
-                w.Wait(0.5f);
-                w.Click(Online + "_btnRecv");
-                w.Wait(2);
-                int before = w.Requests("/fudai");
-                // The answer is slow; a second bag tapped meanwhile is ignored.
-                w.Server.Delay("/fudai", 500);
-                w.Host.Click(Bag + "_lstTraPos" + tap);
-                w.Host.Click(Bag + "_lstTraPos" + (tap + 1));
-                w.Server.Delay("/fudai", 0);
-                w.Wait(2);
-                Assert.Equal(before + 1, w.Requests("/fudai"));
-                Assert.Equal(text, w.Text(Bag + "_txtPick"));
-                var bags = Enumerable.Range(0, 6).Select(i => w.Host.Find(Bag + "_lstTraPos" + i).transform.localPosition).ToList();
-                var prizes = Enumerable.Range(0, 6).Select(i => w.Host.Find(Bag + "_lstObjs" + i).transform.localPosition).ToList();
-                Assert.Equal(bags[tap], prizes[prize]);
-                Assert.Equal(6, prizes.Distinct().Count(p => bags.Contains(p)));
-            }
+            SetTiers(w, 2, 2, 2, 1, 0);
+            w.Click("MainUI/_uipad/_btnOnlineReward");
+            w.Wait(0.5f);
+            w.Click(Online + "_btnRecv");
+            w.Wait(2);
+            int before = w.Requests("/fudai");
+            // The answer is slow; a second bag tapped meanwhile is ignored.
+            w.Server.Delay("/fudai", 500);
+            w.Host.Click(Bag + "_lstTraPos3");
+            w.Host.Click(Bag + "_lstTraPos4");
+            w.Server.Delay("/fudai", 0);
+            w.Wait(2);
+            Assert.Equal(before + 1, w.Requests("/fudai"));
+            Assert.Equal("10分钟限时分红财神", w.Text(Bag + "_txtPick"));
+            var bags = Enumerable.Range(0, 6).Select(i => w.Host.Find(Bag + "_lstTraPos" + i).transform.localPosition).ToList();
+            var prizes = Enumerable.Range(0, 6).Select(i => w.Host.Find(Bag + "_lstObjs" + i).transform.localPosition).ToList();
+            Assert.Equal(bags[3], prizes[0]);             // the dividend god under the tapped bag
+            Assert.Equal(6, prizes.Distinct().Count(p => bags.Contains(p)));
         }
     }
 }

@@ -112,19 +112,23 @@ namespace Host
             return t == null ? null : t.gameObject;
         }
 
-        public GameObject Click(string path)
+        /// <summary>The active object at a path, which a pointer can reach.</summary>
+        GameObject Touchable(string path)
         {
             var go = Find(path) ?? throw new ArgumentException("no object at " + path);
             if (!go.activeInHierarchy) throw new InvalidOperationException(path + " is not active");
-            return UnityEngine.EventSystems.Pointer.Click(go);
+            return go;
+        }
+
+        public GameObject Click(string path)
+        {
+            return UnityEngine.EventSystems.Pointer.Click(Touchable(path));
         }
 
         /// <summary>A touch drag from the object's centre by (dx, dy) screen pixels.</summary>
         public void Drag(string path, float dx, float dy)
         {
-            var go = Find(path) ?? throw new ArgumentException("no object at " + path);
-            if (!go.activeInHierarchy) throw new InvalidOperationException(path + " is not active");
-            UnityEngine.EventSystems.Pointer.Drag(go, new Vector2(dx, dy));
+            UnityEngine.EventSystems.Pointer.Drag(Touchable(path), new Vector2(dx, dy));
         }
 
         public void Type(string path, string text)

@@ -80,8 +80,9 @@ namespace Host
             Engine.Frame();
             if (TipOutput == null) return;
             // A tip is printed when it appears: a new text, or the same one growing in again (shown anew).
-            var tip = CurrentTip();
-            bool growing = tip != null && Canvas.GetComponentInChildren<Tips>().transform.localScale.x < 1;
+            var shown = ShownTip();
+            var tip = TipText(shown);
+            bool growing = shown != null && shown.transform.localScale.x < 1;
             if (tip != null && (tip != _lastTip || growing && !_tipGrowing)) TipOutput("tip: " + tip);
             _lastTip = tip;
             _tipGrowing = growing;
@@ -95,7 +96,16 @@ namespace Host
         /// <summary>The text of the tip on screen, or null.</summary>
         public string CurrentTip()
         {
-            var tip = Canvas.GetComponentsInChildren<Tips>().FirstOrDefault();
+            return TipText(ShownTip());
+        }
+
+        Tips ShownTip()
+        {
+            return Canvas.GetComponentsInChildren<Tips>().FirstOrDefault();
+        }
+
+        static string TipText(Tips tip)
+        {
             return tip == null ? null : tip.GetComponentInChildren<Text>().text;
         }
 

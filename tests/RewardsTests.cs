@@ -264,9 +264,10 @@ namespace Tests
                 Assert.NotNull(w.Host.Find("ShareUI"));
             }
 
-            using (var w = Open(s => { s.NewUserOneCash = 2; s.NewUserInvites = 1; s.NewUserInviteVideos = 10; }))
+            using (var w = Open(s => { s.NewUserOneCash = 2; s.NewUserInvites = 1; s.NewUserInvitesWatched = 1; }))
             {
                 Only(w, "_btnWithDraw");
+                Assert.Contains("当前邀请1人，满足观看广告10次1人", w.Text("OneCashUI/_txtActiveProgress"));
                 w.Click("OneCashUI/_btnWithDraw");
                 w.Wait(1);
                 Assert.Equal("已申请提现，请到提现记录查看", w.Host.CurrentTip());

@@ -36,7 +36,7 @@ namespace GameServerStandIn
         public List<CashRecord> Records = new List<CashRecord>();
         public bool NewbieCashUsed, NewerTaken;
         public HashSet<string> TasksClaimed = new HashSet<string>();
-        public int OneCash; public string OneCashBookDay = ""; public int InviteNums, InviteAds;
+        public int OneCash; public string OneCashBookDay = ""; public int InviteNums, InvitesWatched;
         public int InviteStage = 1, StageEarning = 5000; public bool IsChannel;
     }
 
@@ -66,8 +66,8 @@ namespace GameServerStandIn
         public int DividendSeconds = 600, NewUserCash = 0, NewerBonus = 3000, PackageSize = 256 * 1024;
         /// <summary>Level of a new user (1..11; the stage config has 10 levels).</summary>
         public int NewUserLevel = 1;
-        /// <summary>One-yuan cash state of a new user (see OneCashIndex; 1 reads as booked on an earlier day), its invitees and their videos.</summary>
-        public int NewUserOneCash, NewUserInvites, NewUserInviteVideos;
+        /// <summary>One-yuan cash state of a new user (see OneCashIndex; 1 reads as booked on an earlier day), its invitees and those of them who have watched their 10 videos.</summary>
+        public int NewUserOneCash, NewUserInvites, NewUserInvitesWatched;
         public int[] SignAmounts = { 1000, 1500, 2000, 2500, 3000, 4000, 25000 };
         /// <summary>The server's clock (dates of daily counters, timestamps).</summary>
         public Func<DateTime> Clock = () => DateTime.Now;
@@ -284,7 +284,7 @@ namespace GameServerStandIn
         {
             if (string.IsNullOrEmpty(uid)) { while (_users.ContainsKey(_nextUid.ToString())) _nextUid++; uid = (_nextUid++).ToString(); }
             var u = new User { Uid = uid, Nickname = "游客" + uid, Avatar = Url + "/img/head.png", Cash = NewUserCash, InviteStage = InviteStartStage, Level = Math.Clamp(NewUserLevel, 1, 11),
-                OneCash = NewUserOneCash, InviteNums = NewUserInvites, InviteAds = NewUserInviteVideos };
+                OneCash = NewUserOneCash, InviteNums = NewUserInvites, InvitesWatched = NewUserInvitesWatched };
             _users[uid] = u;
             return u;
         }
@@ -731,8 +731,8 @@ namespace GameServerStandIn
         private object OneCashIndex(User u)
         {
             if (u.OneCash == 1 && string.CompareOrdinal(u.OneCashBookDay, Today) < 0) u.OneCash = 2;
-            if (u.OneCash == 2 && u.InviteNums >= 1 && u.InviteAds >= 10) u.OneCash = 3;
-            return new { status = u.OneCash, invite_nums = u.InviteNums, ads_nums = u.InviteAds };
+            if (u.OneCash == 2 && u.InviteNums >= 1 && u.InvitesWatched >= 1) u.OneCash = 3;
+            return new { status = u.OneCash, invite_nums = u.InviteNums, ads_nums = u.InvitesWatched };
         }
 
         private object OneCashCash(User u)

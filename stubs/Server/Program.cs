@@ -27,8 +27,8 @@ namespace GameServerStandIn
   --new-user-cash N     cash of a new user in 1/10000 yuan (default 0)
   --level N             level of a new user (1..11, default 1)
   --one-cash S[,N,V]    one-yuan cash of a new user: state S (2 booked on an earlier day, waiting
-                        for the invite task; 3 can cash; 4 cashed), N invitees and V videos they
-                        watched (default 0,0; state 2 turns to 3 at 1 invitee and 10 videos)";
+                        for the invite task; 3 can cash; 4 cashed), N invitees and V of them who
+                        have watched their 10 videos (default 0,0; state 2 turns to 3 at V >= 1)";
 
         public static int Main(string[] args)
         {
@@ -59,7 +59,7 @@ namespace GameServerStandIn
                         case "--dividend-seconds": s.DividendSeconds = int.Parse(Next()); break;
                         case "--new-user-cash": s.NewUserCash = int.Parse(Next()); break;
                         case "--level": s.NewUserLevel = int.Parse(Next()); break;
-                        case "--one-cash": { var v = Next().Split(',').Select(int.Parse).Concat(new[] { 0, 0 }).ToArray(); s.NewUserOneCash = v[0]; s.NewUserInvites = v[1]; s.NewUserInviteVideos = v[2]; break; }
+                        case "--one-cash": { var v = Next().Split(',').Select(int.Parse).Concat(new[] { 0, 0 }).ToArray(); s.NewUserOneCash = v[0]; s.NewUserInvites = v[1]; s.NewUserInvitesWatched = v[2]; break; }
                         case "-h": case "--help": Console.WriteLine(Usage); return 0;
                         default: throw new ArgumentException("unknown flag " + a);
                     }

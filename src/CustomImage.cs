@@ -44,7 +44,7 @@ public class CustomImage : Image
             temp = new UIVertex();
             temp.color = color;
             temp.position = tempV2;
-            temp.uv0 = new Vector2(tempV2.x * uvWidth, tempV2.y * uvHeight);
+            temp.uv0 = new Vector2(tempV2.x * uvWidth + uvOffsetX, tempV2.y * uvHeight + uvOffsetY);
             vh.AddVert(temp);
         }
 

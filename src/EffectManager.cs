@@ -216,7 +216,7 @@ public class EffectManager : MonoBehaviour
         Vector3 endpos = _traGoldPos.localPosition ;
         _locket.gameObject.SetActive(true);
         _locket.transform.localPosition = Vector3.zero;
-        Image img = _redep.GetComponent<Image>();
+        Image img = _locket.GetComponent<Image>();
         img.color = Color.white;
         img.DOFade(0f, 0.6f).SetDelay(0.4f);
 

@@ -272,6 +272,11 @@ public class MainUI : BaseUIForm
         _stagePnl.Initialize1();
     }
 
+    void HidePropAppear(TrackEntry entry)
+    {
+        _propAppearSke.gameObject.SetActive(false);
+    }
+
     public void StartLevel()
     {
         LoadLevel(UserInfoModel.Instance.UserCurLevel);
@@ -580,6 +585,7 @@ public class MainUI : BaseUIForm
                         }
                     }
                 }
+                if (isaddpro) break;
             }
         } while (isaddpro);
 
@@ -877,8 +883,9 @@ public class MainUI : BaseUIForm
         {
             CheckLevelIntegral(levelNum);
         }
-        // A fresh envelope button is created per level under the freeze layer. The click handler
-        // is attached again because it is a new instance.
+        // A fresh envelope button is created per level under the freeze layer, in place of the
+        // last level's. The click handler is attached again because it is a new instance.
+        Destroy(_btnRedEnlop);
         _btnRedEnlop = Instantiate(_prefRedEvlop, _traFreeze);
         UGUIEventListener.Get(_btnRedEnlop).onClick = RedEnlopClick;
         ThirdPartySdkManager.Instance.StartLevel(StringUtils.Format("level{0}", levelNum));
@@ -1176,12 +1183,10 @@ public class MainUI : BaseUIForm
             _propAppearSke.transform.localPosition = _lstBlocks[x][y].transform.localPosition;
             _propAppearSke.gameObject.SetActive(true);
             _propAppearSke.AnimationState.SetAnimation(0, "chuxian", false);
-            // A new Complete handler is added on each spawn. Every handler hides the same effect
-            // object.
-            _propAppearSke.AnimationState.Complete += delegate(TrackEntry entry)
-            {
-                _propAppearSke.gameObject.SetActive(false);
-            };
+            // The Complete handler hides the effect object; it is taken off before it is added
+            // again, so spawns don't pile handlers up.
+            _propAppearSke.AnimationState.Complete -= HidePropAppear;
+            _propAppearSke.AnimationState.Complete += HidePropAppear;
             //生成道具的音效
             AudioManager.Instance.PlayOneShot("getprop");
             if (eliColorCount == 5)

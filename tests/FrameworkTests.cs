@@ -331,6 +331,8 @@ namespace Tests
             var vh = c.BuildMesh();
             Assert.Equal(new[] { Vector3.zero, new Vector3(100, 0), new Vector3(0, 50), new Vector3(-100, 0) }, vh.Vertices.Select(v => v.position));
             Assert.Equal(new[] { 1, 0, 2, 2, 0, 3, 3, 0, 1 }, vh.Indices);
+            c.sprite = Sprite.Blank("s");                                       // UVs (0,0)-(1,1): the centre samples the sprite's middle, each point its own place
+            Assert.Equal(new[] { new Vector2(0.5f, 0.5f), new Vector2(1, 0.5f), new Vector2(0.5f, 1), new Vector2(0, 0.5f) }, c.BuildMesh().Vertices.Select(v => v.uv0));
         }
 
         [Fact]

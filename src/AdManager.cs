@@ -165,7 +165,8 @@ public class AdManager : MonoBehaviour
 
     /// <summary>
     /// Entry point for a rewarded video. It returns at once while a request is already pending;
-    /// _isNeedPlayVideo is only cleared when a platform shows or the platform list times out.
+    /// _isNeedPlayVideo is only cleared when a platform shows, the platform list times out or every
+    /// platform fails.
     /// </summary>
     public void RequestReward(bool isAutoplay = true, Action<bool> adCall = null, bool isFirst = true)
     {
@@ -243,7 +244,9 @@ public class AdManager : MonoBehaviour
             else
             {
                 _isSmLoad = true;
+                _isNeedPlayVideo = false;
                 WindRewardVideoAdvertisement.Instance().PlayAd(ConstantUtils.SigMob_basic);
+                AdLoadComplete();
             }
         }
     }
@@ -284,7 +287,9 @@ public class AdManager : MonoBehaviour
             else
             {
                 _isSmLoad = true;
+                _isNeedPlayVideo = false;
                 WindRewardVideoAdvertisement.Instance().PlayAd(ConstantUtils.SigMob_basic);
+                AdLoadComplete();
             }
         }
 
@@ -379,8 +384,10 @@ public class AdManager : MonoBehaviour
                     }
                     else if (nstr == "Mintegral")
                     {
+                        // No Mintegral SDK is built in, so it is added already marked as tried and
+                        // skipped, as Sigmob is on Q1001.
                         if (!_dictPlayed.ContainsKey(_PlatMTG))
-                            _dictPlayed.Add(_PlatMTG, false);
+                            _dictPlayed.Add(_PlatMTG, true);
                     }
                     else if (nstr == NameKS)
                     {
@@ -483,8 +490,10 @@ public class AdManager : MonoBehaviour
             LogUtils.LogError(ex.Message);
 
         }
-        // Clearing the list makes the next RequestReward fetch a fresh platform order.
-        _dictPlayed.Clear();
+        // Clearing the list makes the next RequestReward fetch a fresh platform order; a request
+        // already waiting or loading keeps the list it runs on.
+        if (!_isNeedPlayVideo)
+            _dictPlayed.Clear();
         UserInfoModel.Instance.redPointRefresh_task?.Invoke(false);
     }
 
@@ -623,12 +632,15 @@ public class AdManager : MonoBehaviour
             else
             {
                 // All platforms failed: the list is reset so the next request can try them all
-                // again.
+                // again, and the caller gets false.
                 ResetDict();
                 TipsManager.Instance.CloseLoading();
                 TipsManager.Instance.OpenTips("广告加载失败，请稍后重试");
 
                 _isAutoPlay = false;
+                _isNeedPlayVideo = false;
+                _rewardAdCallback?.Invoke(false);
+                _rewardAdCallback = null;
                 DisposeAds();
             }
 
@@ -638,8 +650,8 @@ public class AdManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Load or play error from CSJ or Sigmob: the caller gets false, but _rewardAdCallback is not
-    /// cleared here.
+    /// Load or play error from CSJ or Sigmob: the caller gets false once and the callback is
+    /// cleared, which also makes IsInAd false.
     /// </summary>
     public void OnRewardError()
     {
@@ -647,6 +659,7 @@ public class AdManager : MonoBehaviour
         _isReward = false;
         TipsManager.Instance.OpenTips("广告播放失败，请稍后再试");
         _rewardAdCallback?.Invoke (false);
+        _rewardAdCallback = null;
         DisposeAds();
     }
 
@@ -730,6 +743,12 @@ public class AdManager : MonoBehaviour
                 _fsTimeout = true;
                 break;
             }
+        }
+        // A failed load or a timeout shows no ad, so the stored action runs here instead of on close.
+        if (!_isFSVideoLoad)
+        {
+            _fullScreenAction?.Invoke();
+            _fullScreenAction = null;
         }
 
 
@@ -1013,9 +1032,9 @@ public class AdManager : MonoBehaviour
                 _gdtAdLoad = false;
                 break;
             case 5:
-                // isComplete is local and starts false for each message, so code 5 always reports
-                // false, even after code 3 arrived in an earlier message.
-                if (!isComplete) OnRewardVideoReward(false);
+                // isComplete is local and starts false for each message, so code 5 reports false
+                // only while a callback is pending; after code 3 reported the view none is.
+                if (!isComplete && _rewardAdCallback != null) OnRewardVideoReward(false);
                 break;
 
         }

@@ -59,8 +59,8 @@ public class MainMenuPnl : MonoBehaviour
         Rect rect=CalcuAdViewRect(_traAd);
         
         AdManager.Instance.SetBannerRect((int)rect.x, (int)rect.y, (int)rect.width, (int)rect.height);
-        // The banner width comes from the rect's width field, which holds the right edge.
-        AdManager.Instance.LoadBanner((int)rect.width);
+        // The rect's width field holds the right edge, so the left edge is taken off for the width.
+        AdManager.Instance.LoadBanner((int)(rect.width - rect.x));
         
     }
 

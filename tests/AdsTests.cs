@@ -45,18 +45,23 @@ namespace Tests
         public void EachNetworkFirstInTheListPlaysThroughItsStandIn()
         {
             using var w = AtMainPastTheAgreement();
-            // The server's list is fetched again for every request (the report clears it).
-            foreach (var (net, name, type) in new[] { ("tengxun", "gdt", "2"), ("kuaishou", "ks", "1"), ("signmob", "sigmob", "4") })
+            // The server's list is fetched again for every request (the report clears it). Mintegral
+            // has no SDK here: the next network in the list plays.
+            foreach (var (net, name, type) in new[] { ("Mintegral", "csj", "3"), ("tengxun", "gdt", "2"), ("kuaishou", "ks", "1"), ("signmob", "sigmob", "4") })
             {
                 w.Server.AdNetworks = new[] { net, "toutiao" };
                 Assert.Equal(new[] { true }, Request(w, 3));
                 Assert.Contains(name + " view Complete", AdStandIn.Log);
                 Assert.Contains("type=" + type, Reports(w).Last());
             }
+            // A Sigmob ad already cached plays at once, and later requests still run.
+            AdManager.Instance.SignMobRequest();
+            w.Wait(1);
+            Assert.Equal(new[] { true }, Request(w, 3));
             // A skipped view calls back false and is not reported.
             AdStandIn.NextView = AdOutcome.Skip;
             Assert.Equal(new[] { false }, Request(w, 3));
-            Assert.Equal(3, Reports(w).Length);
+            Assert.Equal(5, Reports(w).Length);
         }
 
         [Fact]
@@ -74,6 +79,12 @@ namespace Tests
             Assert.Equal(new[] { true }, got);
             Assert.Contains("ks view Complete", AdStandIn.Log);
             Assert.Contains("type=1", Assert.Single(Reports(w)));
+            // When every network fails, the caller gets false once and the next request runs.
+            AdStandIn.FailLoads = true;
+            got = Request(w, 13);
+            AdStandIn.FailLoads = false;
+            Assert.Equal(new[] { false }, got);
+            Assert.Equal(new[] { true }, Request(w, 3));
         }
 
         [Fact]
@@ -102,6 +113,17 @@ namespace Tests
             w.Wait(2);
             Assert.Equal(1, AdStandIn.FullScreenShown);
             Assert.False(AdManager.IsInFsVideo);
+            // One that fails to load, or loads after the 5 s wait, still runs the caller's action.
+            int ran = 0;
+            AdStandIn.FailLoads = true;
+            AdManager.Instance.ShowFullScreenAd(() => ran++);
+            w.Wait(1);
+            AdStandIn.FailLoads = false;
+            AdStandIn.LoadSeconds = 6;
+            AdManager.Instance.ShowFullScreenAd(() => ran++);
+            w.Wait(5.5f);
+            Assert.Equal(2, ran);
+            Assert.Equal(1, AdStandIn.FullScreenShown);
         }
 
         static GameObject Named(GameObject root, string name) =>

@@ -153,7 +153,7 @@ public class PropBuyPnl : MonoBehaviour
         var rect = CalcuAdViewRect(this._traAd);
          
         AdManager.Instance.SetBannerRect((int)rect.x, (int)rect.y, (int)rect.width, (int)rect.height);
-        AdManager.Instance.LoadBanner((int)rect.width);
+        AdManager.Instance.LoadBanner((int)(rect.width - rect.x));
         this.gameObject.SetActive(true);
         this._forMain.localScale = Vector3.zero;
 

@@ -41,28 +41,32 @@ public class BxBindUI : BaseUIForm
     }
 
     /// <summary>
-    /// The success tip and Close run even when parsing or ValidateResponse throws, because the
-    /// catch only logs the error and execution continues.
+    /// The success tip and Close run only when the reply passes validation; a refused bind shows
+    /// the server's message and a reply that cannot be parsed is only logged, the form staying open.
     /// </summary>
     private void BindBxCallback(UnityWebRequest uwr)
     {
         string jsonStrData = uwr.downloadHandler.text;
         string sback = string.Empty;
         JsonData jd = null;
+        bool suc = false;
 
         try
         {
             //反序列化结果
             jd = JsonMapper.ToObject(jsonStrData);
-            NetworkUtils.ValidateResponse(ref jd);
+            suc = NetworkUtils.ValidateResponse(ref jd);
         }
         catch (Exception e)
         {
             LogUtils.LogError(e.Message);
         }
 
-        TipsManager.Instance.OpenTips("恭喜您绑定成功");
-        Close();
+        if (suc)
+        {
+            TipsManager.Instance.OpenTips("恭喜您绑定成功");
+            Close();
+        }
     }
 
     public override void Close()

@@ -30,6 +30,12 @@ public class CashRecordUI : BaseUIForm
     public override void Open()
     {
         base.Open();
+        // A form opened again starts from page 1, so the rows it listed before are removed.
+        foreach (CRItem item in _lstItems)
+        {
+            Destroy(item.gameObject);
+        }
+        _lstItems.Clear();
         _curPageNum = 1;
         RequestRecord();
 
@@ -64,9 +70,13 @@ public class CashRecordUI : BaseUIForm
             //如果状态为成功
             if (NetworkUtils.ValidateResponse(ref jd))
             {
-                // On success jd becomes the "data" array. If validation fails, jd still holds the
-                // whole response and is iterated below.
+                // On success jd becomes the "data" array. A failed validation is treated as a
+                // failed parse below.
                 jd = jd["data"];
+            }
+            else
+            {
+                jd = null;
             }
         }
         catch (Exception e)
@@ -106,8 +116,8 @@ public class CashRecordUI : BaseUIForm
         }
         else
         {
-            // A failed parse keeps the rows already listed and shows the empty marker only when
-            // there are none.
+            // A failed parse or validation keeps the rows already listed and shows the empty
+            // marker only when there are none.
             if (_lstItems.Count <= 0)
             {
                 _objNull.SetActive(true);

@@ -65,8 +65,7 @@ public class CashUI : BaseUIForm
         base.Open();
         StartCoroutine(Anima());
 
-        // Loading tier items from the server; the first item must exist before RefreshView runs,
-        // because RefreshView reads index 0.
+        // Loading tier items from the server; RefreshView marks the first item once it exists.
         Utils.NetworkUtils.SendHttpPostRequest(NetConstant.CS_CashIndex, NetworkUtils.GetParamSrc("uid", UserInfoModel.Instance.UserId), CashIndexCallback);
 
         // Shows the bind panel when no WeChat openid is stored. Closing that panel while still
@@ -371,9 +370,15 @@ public class CashUI : BaseUIForm
                 _curCsq = jd.TryGetInt("coupon");
                 UserInfoModel.Instance.UserCash = jd.TryGetInt("integral");
                 _isCashNew1 = jd.TryGetBool("newbie_cash");
-                // Builds one item per entry in cash_config. The item's click handler captures
-                // tmpi, a copy made for each entry, so every item keeps its own index.
+                // Builds one item per entry in cash_config, replacing the items of an earlier open.
+                // The item's click handler captures tmpi, a copy made for each entry, so every
+                // item keeps its own index.
                 jd = jd["cash_config"];
+                foreach (CashItem old in _lstCashItems)
+                {
+                    Destroy(old.gameObject);
+                }
+                _lstCashItems.Clear();
                 int i = 0;
                 foreach (JsonData json in jd)
                 {
@@ -414,8 +419,12 @@ public class CashUI : BaseUIForm
         _txtMyDiamonds.text = UserInfoModel.Instance.UserCash.ToString();
         _txtCashTimes.text = StringUtils.Format(_formatLimit, TodayCashTimes, MaxDayCashTimes);
         _txtCsq.text = StringUtils.Format("x {0}", _curCsq);
-        // Tier 0 is the newcomer tier and is disabled once newbie_cash is true.
-        _lstCashItems[0].SetLimit(_isCashNew1);
+        // Tier 0 is the newcomer tier and is disabled once newbie_cash is true; no tiers are
+        // listed when the tier request failed.
+        if (_lstCashItems.Count > 0)
+        {
+            _lstCashItems[0].SetLimit(_isCashNew1);
+        }
     }
 
     private void CashItemClick(int index)

@@ -228,18 +228,23 @@ public class LotteryUI : BaseUIForm
                     // integral is in units of 1/10000 yuan; 12345 shows as 1.23.
                     name = StringUtils.Format("{0} 元现金红包", Math.Round(intReward / 10000f, 2));
                 }
-                // _state returns to true only when the spin finishes; if parsing throws before
-                // this, it stays false and spins and Close stay blocked.
+                // _state returns to true when the spin finishes; a refused spin or a reply that
+                // throws before this frees spins and Close at once.
                 _traPlate.DOLocalRotate(new Vector3(0, 0, angel), 5, RotateMode.FastBeyond360).SetEase(Ease.OutSine).onComplete = () =>
                  {
                      _state = true;
                      _pnl.Open(name, lt, intReward);
                  };
             }
+            else
+            {
+                _state = true;
+            }
         }
         catch (Exception ex)
         {
             LogUtils.LogError(ex.Message);
+            _state = true;
         }
         RefreshView();
     }

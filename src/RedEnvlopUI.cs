@@ -69,12 +69,14 @@ using Utils;
         try
         {
             var jsonData = LitJson.JsonMapper.ToObject(resp);
-            // Only a response passing validation is read; its payload sits under "data".
+            // Only a response passing validation is read; its payload sits under "data". The
+            // reward is in points the server has already paid, so it is added to the balance.
             if (NetworkUtils.ValidateResponse(ref jsonData))
             {
                 jsonData = jsonData["data"];
                 int type = jsonData.TryGetInt("type");
                 float reward = jsonData.TryGetFloat("reward");
+                UserInfoModel.Instance.AddCash((int)reward);
                 result = true;
             }
         }

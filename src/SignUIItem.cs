@@ -40,13 +40,15 @@ public class SignUIItem:MonoBehaviour {
         _objNormal.SetActive(SignStatu.Arrival==statu);
         _objDisable.SetActive(SignStatu.UnArrival==statu);
         _objReceived.SetActive(SignStatu.Received==statu);
+        // A later SetData on the same cell first stops the pulse of an earlier one.
+        _traMain.DOKill();
+        _traMain.localScale = Vector3.one;
         if (SignStatu.Arrival == statu) {
-            // Arrival cells pulse between scale 1.1 and 1 forever; the sequence is not stored, so
-            // a later SetData on the same cell starts another loop on top of it.
+            // Arrival cells pulse between scale 1.1 and 1 forever, until the cell is set again.
             var sequence = DOTween.Sequence();
             sequence.Append(_traMain.DOScale(1.1f,0.3f));
             sequence.Append(_traMain.DOScale(1f,0.3f));
-            sequence.SetLoops(-1);         
+            sequence.SetLoops(-1).SetTarget(_traMain);         
         }
         if (SignStatu.Arrival == statu) {
             _txtDays.color = _arriveColor;

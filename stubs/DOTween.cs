@@ -2,8 +2,9 @@
 // Tweens run on the engine stand-in's game time (Engine.Tick, once a frame, starting the frame
 // after they are made) and really move their targets: transform moves, scales, rotations with
 // RotateMode, scale shakes, Graphic fades, and sequences of appended tweens, with ease, delay,
-// loops, auto-kill and Restart. Settings and controls called on a null tween do nothing. A tween
-// whose target is destroyed is killed silently; Engine.Reset kills them all.
+// loops, auto-kill, a target for DOKill (SetTarget) and Restart. Settings and controls called on
+// a null tween do nothing. A tween whose target is destroyed is killed silently; Engine.Reset
+// kills them all.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -223,6 +224,7 @@ namespace DG.Tweening
         public static T SetEase<T>(this T t, Ease ease) where T : Tween { if (t != null) t.ease = ease; return t; }
         public static T SetLoops<T>(this T t, int loops) where T : Tween { if (t != null) t.loops = loops; return t; }
         public static T SetDelay<T>(this T t, float delay) where T : Tween { if (t != null) t.delay = delay; return t; }
+        public static T SetTarget<T>(this T t, object target) where T : Tween { if (t != null) t.target = target; return t; }
         public static T SetAutoKill<T>(this T t, bool autoKillOnCompletion) where T : Tween { if (t != null) t.autoKill = autoKillOnCompletion; return t; }
         public static Sequence Append(this Sequence s, Tween t) { s?.Add(t); return s; }
         public static void Restart(this Tween t) => t?.DoRestart();

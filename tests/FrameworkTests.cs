@@ -83,6 +83,12 @@ namespace Tests
             w.Click("BxBindUI/_btnBind");                        // partner app not installed: its page
             Assert.EndsWith("/page/official", Application.OpenedUrls.Last());
             Device.InstalledApps.Add("com.coinstation.bixiang");
+            w.Server.Refuse("/bind/bx", "绑定失败");           // refused: the server's message, the form stays
+            w.Click("BxBindUI/_btnBind");
+            w.Wait(1);
+            Assert.Equal("绑定失败", w.Host.CurrentTip());
+            Assert.True(bx.gameObject.activeSelf);
+            w.Server.Unrefuse("/bind/bx");
             w.Click("BxBindUI/_btnBind");
             w.Wait(1);
             Assert.Equal("恭喜您绑定成功", w.Host.CurrentTip());
@@ -94,10 +100,11 @@ namespace Tests
             Assert.False(On(red, "_btnClose_Base"));
             w.Wait(0.2f);
             Assert.True(On(red, "_btnClose_Base"));
-            int cash = w.Server.GetUser(Uid).Cash;
+            int cash = w.Server.GetUser(Uid).Cash, shown = UserInfoModel.Instance.UserCash;
             w.Click("RedEnvlopUI/_btnOpen");
             w.Wait(1);
             Assert.Equal(cash + 3000, w.Server.GetUser(Uid).Cash);
+            Assert.Equal(shown + 3000, UserInfoModel.Instance.UserCash);
             Assert.False(red.gameObject.activeSelf);
 
             var free = UIManager.Instance.OpenUiForm<FreeCoinUI>();

@@ -45,6 +45,18 @@ namespace Tests
             Assert.Equal(1000, UserInfoModel.Instance.UserCash);
             Assert.Equal("剩余抽奖次数：4 次", w.Text("LotteryUI/_txtLeftTimes"));
 
+            // A refused spin turns nothing; the next spin and Close still work.
+            w.Server.Refuse("/lottery", "请稍后再试");
+            w.Click("LotteryUI/_btnLottryVideo");
+            w.Wait(3);
+            Assert.Equal("请稍后再试", w.Host.CurrentTip());
+            w.Server.Unrefuse("/lottery");
+            w.Click("LotteryUI/_btnLottryVideo");
+            w.Wait(8);
+            Assert.Equal(4, w.Requests("/lottery"));
+            Assert.True(w.On("LotteryUI/_pnl"));
+            w.Click("LotteryUI/_pnl/_btnGet");
+
             // No spins left: the tip, and no ad is shown.
             w.Server.GetUser(UserInfoModel.Instance.UserId).LotFree = 0;
             w.Click("LotteryUI/_btnClose_Base");
@@ -66,6 +78,20 @@ namespace Tests
             Assert.Equal(6, w.Host.Find("CashUI/_traItems").transform.childCount);
             Assert.True(w.On("CashUI/_traItems/#2/_objSelect"));
             Assert.True(w.On("CashUI/_bindPnl"));
+            // Opened again (a second tap), the screen lists the server's tiers once.
+            w.Click("MainUI/_uipad/_btnCash");
+            w.Wait(1);
+            Assert.Equal(6, w.Host.Find("CashUI/_traItems").transform.childCount);
+            Assert.True(w.On("CashUI/_traItems/#2/_objSelect"));
+            // A refused record page lists nothing and shows the empty marker.
+            w.Server.Refuse("/cash/records", "请稍后再试");
+            w.Click("CashUI/_btnCashRecord");
+            w.Wait(1);
+            Assert.True(w.On("CashRecordUI/_objNull"));
+            Assert.Equal(0, w.Host.Find("CashRecordUI/_traContent").transform.childCount);
+            w.Click("CashRecordUI/_btnClose_Base");
+            w.Wait(1);
+            w.Server.Unrefuse("/cash/records");
             // The ticker's names come from the "named" config.
             string line = w.Text("CashUI/_lstText0");
             var named = AssetManager.Instance.GetCommonJsonByPath("named");
@@ -101,6 +127,10 @@ namespace Tests
             Assert.Equal("+ 0.3 元", w.Text("CashRecordUI/_traContent/#0/_txtCash"));
             Assert.Equal("(审核中)", w.Text("CashRecordUI/_traContent/#0/_txtStatus"));
             Assert.False(w.On("CashRecordUI/_objNull"));
+            // Opened again (a second tap), the list shows its page 1 once.
+            w.Click("CashUI/_btnCashRecord");
+            w.Wait(1);
+            Assert.Equal(1, w.Host.Find("CashRecordUI/_traContent").transform.childCount);
         }
 
         [Fact]

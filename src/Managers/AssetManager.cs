@@ -81,8 +81,8 @@ namespace Managers
             }
             foreach (JsonData adr in _uiBundleJson)
             {
-                // _count is shared by every callback of this list, so the last successful load
-                // brings it to zero.
+                // _count is shared by every callback of this list, so the last load, failed or
+                // not, brings it to zero.
                 Addressables.LoadAssetAsync<GameObject>(adr.ToString()).Completed += gop =>
                  {
                      if (gop.Status == AsyncOperationStatus.Succeeded)
@@ -96,13 +96,13 @@ namespace Managers
                          name = name.Remove(name.LastIndexOf('.'));
                          // Two addresses with the same file name give the same key, and Add throws
                          // on the second.
+                         // The handle is kept: releasing it would unload the cached prefab.
                          _cachedFormsDict.Add(name, gop.Result);
-                         Addressables.Release(gop);
-                         if (--_count <= 0)
-                         {
-                             Debug.Log("加载ui完毕");
-                             ResourcesInitCompleted?.Invoke();
-                         }
+                     }
+                     if (--_count <= 0)
+                     {
+                         Debug.Log("加载ui完毕");
+                         ResourcesInitCompleted?.Invoke();
                      }
                  };
             }
@@ -129,17 +129,17 @@ namespace Managers
                         var json = JsonMapper.ToObject<JsonData>(gop.Result.text);
                         _cachedConfigDict.Add(name, json);
                         Addressables.Release(gop);
-                        if (--_count <= 0)
-                        {
-                            Debug.Log("加载config完毕");
-                            ResourcesInitCompleted?.Invoke();
-                        }
+                    }
+                    if (--_count <= 0)
+                    {
+                        Debug.Log("加载config完毕");
+                        ResourcesInitCompleted?.Invoke();
                     }
                 };
             }
         }
         /// <summary>
-        /// Same naming and counting as LoadUIRes, for sprite atlases.
+        /// Same naming and counting as LoadUIRes, for sprite atlases; the handle is kept too.
         /// </summary>
         private void LoadCommonSprite()
         {
@@ -159,18 +159,17 @@ namespace Managers
                         name = name.Remove(0, name.LastIndexOf('/') + 1).ToLower();
                         name = name.Remove(name.LastIndexOf('.'));
                         _cachedSpriteDict.Add(name, gop.Result);
-                        Addressables.Release(gop);
-                        if (--_count <= 0)
-                        {
-                            Debug.Log("加载sprite完毕");
-                            ResourcesInitCompleted?.Invoke();
-                        }
+                    }
+                    if (--_count <= 0)
+                    {
+                        Debug.Log("加载sprite完毕");
+                        ResourcesInitCompleted?.Invoke();
                     }
                 };
             }
         }
         /// <summary>
-        /// Same naming and counting as LoadUIRes, for audio clips.
+        /// Same naming and counting as LoadUIRes, for audio clips; the handle is kept too.
         /// </summary>
         private void LoadCommonAudio()
         {
@@ -190,12 +189,11 @@ namespace Managers
                         name = name.Remove(0, name.LastIndexOf('/') + 1).ToLower();
                         name = name.Remove(name.LastIndexOf('.'));
                         _cachedAudioDict.Add(name, gop.Result);
-                        Addressables.Release(gop);
-                        if (--_count <= 0)
-                        {
-                            Debug.Log("加载audio完毕");
-                            ResourcesInitCompleted?.Invoke();
-                        }
+                    }
+                    if (--_count <= 0)
+                    {
+                        Debug.Log("加载audio完毕");
+                        ResourcesInitCompleted?.Invoke();
                     }
                 };
             }
@@ -222,10 +220,10 @@ namespace Managers
                         name = name.Remove(name.LastIndexOf('.'));
                         _cachedText.Add(name, gop.Result.text);
                         Addressables.Release(gop);
-                        if (--_count <= 0)
-                        {
-                            ResourcesInitCompleted?.Invoke();
-                        }
+                    }
+                    if (--_count <= 0)
+                    {
+                        ResourcesInitCompleted?.Invoke();
                     }
                 };
             }

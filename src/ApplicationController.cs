@@ -158,8 +158,8 @@ public class ApplicationController : MonoBehaviour
         var go = Instantiate(startGo, MainCanvas.transform);
         _startUI = go.GetComponent<StartUI>();
         AssetManager.Instance.Init();
-        // ResLoadCompleted is expected to be called once per _resCount. The first call adds 80/4 =
-        // 20 to the progress.
+        // ResLoadCompleted is expected to be called once per _resCount. Each call adds a fifth of
+        // the progress bar, so the five lists fill it to 1.
         AssetManager.Instance.ResourcesInitCompleted = ResLoadCompleted;
         UIGF.UIManager.Instance.Init();
     }
@@ -168,7 +168,7 @@ public class ApplicationController : MonoBehaviour
     {
 
         _resCount--;
-        _startUI.AddLoadingProgress(80f / _resCount);
+        _startUI.AddLoadingProgress(1f / 5);
         if (_resCount <= 0)
         {
             _startUI.LoadComplete();
@@ -179,15 +179,15 @@ public class ApplicationController : MonoBehaviour
     public static event AppFocusOnDel AppFocusEvent;
     private void OnApplicationFocus(bool focus)
     {
-        // outtime stays 0 when focus is lost, so the return branch below cannot fire on that same
-        // call.
+        // outtime stays 0 when focus is lost, or gained before it was ever lost, so the return
+        // branch below cannot fire on that same call.
         long outtime=0;
         if (!focus)
         {
             OutFocusTime = Utils.DateUtils.GetCurTimeStamp();
 
         }
-        else
+        else if (OutFocusTime > 0)
         {
             outtime = Utils.DateUtils.GetCurTimeStamp()- OutFocusTime;
         }

@@ -231,15 +231,14 @@ public class StartUI : MonoBehaviour {
         }
     }
     public void DownloadConfig(string content, string name) {
-        // Empty or failed downloads leave ConfigCount unchanged, so one failed file holds the
-        // screen before login.
+        // Empty or failed downloads keep the config loaded at startup but still count down, so
+        // one failed file does not hold the screen before login.
         if (!string.IsNullOrEmpty(content)) {
             AssetManager.Instance.UpdateConfig(name,content);
-            ConfigCount--;
-            if (ConfigCount == 0) {
-                StartCoroutine(StartLogin());
-            }
-
+        }
+        ConfigCount--;
+        if (ConfigCount == 0) {
+            StartCoroutine(StartLogin());
         }
     }
 

@@ -15,9 +15,14 @@ namespace Tests
             // The user info is refused, so the start screen stays up to be read.
             using var w = new World(s => s.Refuse("/user/info", "维护中"));
             Assert.Equal("1.0.0", w.Host.Find("StartUI(Clone)/_txt").GetComponent<Text>().text);
-            w.Wait(3);
-            Assert.Equal(1f, w.Host.Find("StartUI(Clone)/_imgProgress").GetComponent<Image>().fillAmount, 3);
             var assets = AssetManager.Instance;
+            var bar = w.Host.Find("StartUI(Clone)/_imgProgress").GetComponent<Image>();
+            var fills = new System.Collections.Generic.List<float>();
+            var listLoaded = assets.ResourcesInitCompleted;
+            assets.ResourcesInitCompleted = () => { listLoaded(); fills.Add(bar.fillAmount); };
+            w.Wait(3);
+            Assert.Equal(new[] { 0.2f, 0.4f, 0.6f, 0.8f, 1f }, fills.Select(f => System.MathF.Round(f, 3)));   // a fifth a list
+            Assert.Equal(1f, bar.fillAmount, 3);
             Assert.NotNull(assets.GetUiBundleByPath("MainUI"));
             Assert.NotNull(assets.GetCommonJsonByPath("stage"));
             Assert.NotNull(assets.GetFishByName("hong"));
@@ -69,10 +74,15 @@ namespace Tests
         {
             var stage = LitJson.JsonMapper.ToObject(System.IO.File.ReadAllText(System.IO.Path.Combine(World.Root, "Assets/Config/stage.json")));
             stage[0]["num"] = 7;
-            using var w = World.WithStage("[" + stage[0].ToJson() + "]");
-            var swapped = AssetManager.Instance.GetCommonJsonByPath("stage");
-            Assert.Equal(1, swapped.Count);
-            Assert.Equal(7, (int)swapped[0]["num"]);
+            using (var w = World.WithStage("[" + stage[0].ToJson() + "]"))
+            {
+                var swapped = AssetManager.Instance.GetCommonJsonByPath("stage");
+                Assert.Equal(1, swapped.Count);
+                Assert.Equal(7, (int)swapped[0]["num"]);
+            }
+            // A listed config the server lacks (404) keeps the loaded one, and login goes on.
+            using (var w = World.AtMain(s => { s.ConfVersion = "5"; s.ConfigNames = new() { "stage", "nosuch" }; }))
+                Assert.True(AssetManager.Instance.GetCommonJsonByPath("stage").Count > 1);
         }
     }
 }

@@ -2,8 +2,8 @@
 // Tweens run on the engine stand-in's game time (Engine.Tick, once a frame, starting the frame
 // after they are made) and really move their targets: transform moves, scales, rotations with
 // RotateMode, scale shakes, Graphic fades, and sequences of appended tweens, with ease, delay,
-// loops, auto-kill and Restart. Settings and controls called on a null tween do nothing. A tween
-// whose target is destroyed is killed silently; Engine.Reset kills them all.
+// loops, auto-kill, Restart and Kill. Settings and controls called on a null tween do nothing. A
+// tween whose target is destroyed is killed silently; Engine.Reset kills them all.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -226,6 +226,7 @@ namespace DG.Tweening
         public static T SetAutoKill<T>(this T t, bool autoKillOnCompletion) where T : Tween { if (t != null) t.autoKill = autoKillOnCompletion; return t; }
         public static Sequence Append(this Sequence s, Tween t) { s?.Add(t); return s; }
         public static void Restart(this Tween t) => t?.DoRestart();
+        public static void Kill(this Tween t, bool complete = false) => t?.DoKill(complete);
     }
 
     /// <summary>The tween shortcuts on Transform and Graphic.</summary>

@@ -157,6 +157,11 @@ namespace Tests
             Assert.False(red.gameObject.activeSelf);
             Assert.Same(red, ui.GetExistsUiForm<TotalRedUI>());
             Assert.Same(free, ui.GetLastUI());
+            ui.OpenUiForm<TotalRedUI>();
+            ui.CloseUiForm<TotalRedUI>();
+            w.Wait(0.4f);
+            Assert.Same(red, ui.OpenUiForm<TotalRedUI>());       // the hidden form again, no copy
+            Assert.Single(w.Host.Canvas.GetComponentsInChildren<TotalRedUI>(true));
 
             free.CloseMode = UiCloseMode.Destroy;
             free.Close();

@@ -10,6 +10,7 @@ namespace UIGF
         public UiCloseMode CloseMode;
 
         public bool CloseAnimation = true;
+        private Sequence _closeSeq;
 
         public virtual void Init()
         {
@@ -34,6 +35,8 @@ namespace UIGF
             transform.SetAsLastSibling();
             if (MainForm != null)
             {
+                // A close still running is stopped, so its end does not hide or destroy the form.
+                if (_closeSeq != null) _closeSeq.Kill();
                 // Pop in: scale goes from 0 to 1.2 over 0.2 s, then settles to 1 over 0.1 s, 0.3 s
                 // in all.
                 MainForm.localScale = Vector3.zero;
@@ -49,11 +52,11 @@ namespace UIGF
             if (!this) return;
             if (MainForm != null && CloseAnimation)
             {
-                Sequence seq = DOTween.Sequence();
+                Sequence seq = _closeSeq = DOTween.Sequence();
                 seq.Append(MainForm.DOScale(1.2f, .2f));
                 seq.Append(MainForm.DOScale(0, .1f));
                 // The form stays active and cached until the 0.3 s shrink ends. Only then is it
-                // hidden or destroyed.
+                // hidden or destroyed, unless Open runs first.
                 seq.onComplete = () =>
                 {
                     if (CloseMode == UiCloseMode.Hide)

@@ -92,9 +92,12 @@ namespace UIGF
         public void CloseUiForm<T>() where T : BaseUIForm
         {
             BaseUIForm t = GetExistsUiForm<T>();
+            // A live form keeps its entry: a hidden one is reused, and a destroyed one removes
+            // itself through RemoveForm.
             if (t)
                 t.Close();
-            _cachedFormsDict.Remove(typeof(T).Name);
+            else
+                _cachedFormsDict.Remove(typeof(T).Name);
         }
 
         public void RemoveForm(string name)

@@ -7,7 +7,7 @@ public class RayCasterPass : MonoBehaviour,
 {
     public void OnPointerClick(PointerEventData eventData)
     {
-        PassEvent(eventData, ExecuteEvents.pointerDownHandler);
+        PassEvent(eventData, ExecuteEvents.pointerClickHandler);
     }
 
     public void OnPointerDown(PointerEventData eventData)
@@ -18,7 +18,7 @@ public class RayCasterPass : MonoBehaviour,
     public void OnPointerUp(PointerEventData eventData)
     {
         PassEvent(eventData, ExecuteEvents.submitHandler);
-        PassEvent(eventData, ExecuteEvents.pointerClickHandler);
+        PassEvent(eventData, ExecuteEvents.pointerUpHandler);
     }
 
     public void PassEvent<T>(PointerEventData data, ExecuteEvents.EventFunction<T> function)

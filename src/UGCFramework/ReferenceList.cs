@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
 
 namespace UGCFramework
 {
@@ -113,8 +114,8 @@ namespace UGCFramework
 
             // Counted as in use before the queue is checked. A newly created object also adds to
             // AddReferenceCount.
-            m_UsingReferenceCount++;
-            m_AcquireReferenceCount++;
+            Interlocked.Increment(ref m_UsingReferenceCount);
+            Interlocked.Increment(ref m_AcquireReferenceCount);
             lock (m_References)
             {
                 // The oldest released reference is reused first, because the queue is first in,
@@ -125,7 +126,7 @@ namespace UGCFramework
                 }
             }
 
-            m_AddReferenceCount++;
+            Interlocked.Increment(ref m_AddReferenceCount);
             return new T();
         }
 
@@ -135,8 +136,8 @@ namespace UGCFramework
         /// <returns>要获取的引用。</returns>
         public IReference Acquire()
         {
-            m_UsingReferenceCount++;
-            m_AcquireReferenceCount++;
+            Interlocked.Increment(ref m_UsingReferenceCount);
+            Interlocked.Increment(ref m_AcquireReferenceCount);
             lock (m_References)
             {
                 if (m_References.Count > 0)
@@ -145,7 +146,7 @@ namespace UGCFramework
                 }
             }
 
-            m_AddReferenceCount++;
+            Interlocked.Increment(ref m_AddReferenceCount);
             // m_ReferenceType needs a public parameterless constructor and must implement
             // IReference, or the creation or the cast throws.
             return (IReference)Activator.CreateInstance(m_ReferenceType);
@@ -169,9 +170,9 @@ namespace UGCFramework
                 m_References.Enqueue(reference);
             }
 
-            m_ReleaseReferenceCount++;
+            Interlocked.Increment(ref m_ReleaseReferenceCount);
             // UsingReferenceCount falls by one per release, mirroring Acquire.
-            m_UsingReferenceCount--;
+            Interlocked.Decrement(ref m_UsingReferenceCount);
         }
 
         /// <summary>
@@ -189,7 +190,7 @@ namespace UGCFramework
             lock (m_References)
             {
                 // A count of zero or less enqueues nothing.
-                m_AddReferenceCount += count;
+                Interlocked.Add(ref m_AddReferenceCount, count);
                 while (count-- > 0)
                 {
                     m_References.Enqueue(new T());
@@ -205,7 +206,7 @@ namespace UGCFramework
         {
             lock (m_References)
             {
-                m_AddReferenceCount += count;
+                Interlocked.Add(ref m_AddReferenceCount, count);
                 while (count-- > 0)
                 {
                     m_References.Enqueue((IReference)Activator.CreateInstance(m_ReferenceType));

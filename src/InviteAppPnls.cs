@@ -68,7 +68,9 @@ public class InviteAppPnls : MonoBehaviour
         param.Add("type", _curType.ToString());
         param.Add("page", _curPageNum.ToString());
 
-        NetworkUtils.SendHttpPostRequest(NetConstant.CS_AppList, NetworkUtils.GetParamSrc(param), RequestInfoCallback, timeOut: 20);
+        // A reply that comes after a tab switch belongs to the old tier and is dropped.
+        int type = _curType;
+        NetworkUtils.SendHttpPostRequest(NetConstant.CS_AppList, NetworkUtils.GetParamSrc(param), uwr => { if (type == _curType) RequestInfoCallback(uwr); }, timeOut: 20);
         // Bumped here rather than in the callback, so a second trigger before the reply asks for
         // the following page.
         _curPageNum++;
@@ -90,8 +92,8 @@ public class InviteAppPnls : MonoBehaviour
         // null node.
         data = data.Replace(":null", ":\"\"");
         JsonData infoData = null;
-        // Parse or validation errors are only logged. infoData then stays null and the page
-        // counter is moved back below.
+        // Parse or validation errors are only logged. infoData then stays null, the page
+        // counter is moved back below and the scroll rect may ask again.
         try
         {
             JsonData jsonData = JsonMapper.ToObject(data);
@@ -138,6 +140,7 @@ public class InviteAppPnls : MonoBehaviour
             return;
         }
         _curPageNum--;
+        GetPageCallback();
     }
 
     private void SendGetOnePage()
@@ -147,7 +150,9 @@ public class InviteAppPnls : MonoBehaviour
         param.Add("type", _curType.ToString());
         param.Add("page", _curPageNum.ToString());
 
-        NetworkUtils.SendHttpPostRequest(NetConstant.CS_AppList, NetworkUtils.GetParamSrc(param), RequestInfoCallback, timeOut: 20);
+        // A reply that comes after a tab switch belongs to the old tier and is dropped.
+        int type = _curType;
+        NetworkUtils.SendHttpPostRequest(NetConstant.CS_AppList, NetworkUtils.GetParamSrc(param), uwr => { if (type == _curType) RequestInfoCallback(uwr); }, timeOut: 20);
         _curPageNum++;
     }
 

@@ -241,8 +241,8 @@ public class MainUIPad : MonoBehaviour
         // Seconds remaining until the deadline timestamp.
         int restTime = (int)(long.Parse(UserInfoModel.Instance.Fh_endTime) - DateUtils.GetCurTimeStamp());
         // Yuan added per second so the total reaches Fh_earn at the deadline, e.g. 36000 over 3600
-        // s -> 0.001元 per tick.
-        float money = UserInfoModel.Instance.Fh_earn / (float)restTime / 10000f;
+        // s -> 0.001元 per tick. A deadline already reached counts as one second.
+        float money = UserInfoModel.Instance.Fh_earn / (float)Math.Max(restTime, 1) / 10000f;
         float cur = 0;
         _txtFhMoney.text = StringUtils.Format("{0}元", Math.Round(cur, 4));
         // Ticks once a second, restTime + 1 times, showing four decimals before requesting the
@@ -306,6 +306,7 @@ public class MainUIPad : MonoBehaviour
                     UserInfoModel.Instance.Fh_id = lb_id;
                     UserInfoModel.Instance.Fh_endTime = jsonData.TryGetString("deadline");
                     UserInfoModel.Instance.Fh_earn = jsonData.TryGetInt("integral");
+                    isBug = true;
                 }
             }
         }
@@ -315,7 +316,8 @@ public class MainUIPad : MonoBehaviour
         }
         if (isBug)
         {
-            UIManager.Instance.OpenUiForm<MainUI>().GetFhcs();
+            // MainUI.Open would start a roll of its own as well, so the open form is only asked.
+            UIManager.Instance.GetExistsUiForm<MainUI>().GetFhcs();
         }
     }
     private void OnlineRewardClick(GameObject go)
@@ -335,7 +337,8 @@ public class MainUIPad : MonoBehaviour
     }
     public void OnDestroy()
     {
-        // Only this handler is detached here.
+        UserInfoModel.Instance.RefreshCash -= RefreshCash;
+        UserInfoModel.Instance.UserInfoRefresh -= RefreshHead;
         UserInfoModel.Instance.redPointRefresh_task -= RefreshRC;
     }
 }

@@ -504,11 +504,11 @@ public class OnlineRewardPnl : MonoBehaviour
             }
 
         // When no tier is waiting, the start comes from the last tier so every tier still reads as
-        // reached. This depends on RewardStartStamp being 0 before this call, and on the list
-        // holding at least one entry.
+        // reached; with no tier at all it is now. This depends on RewardStartStamp being 0 before
+        // this call.
         if(StagePnl.RewardStartStamp==0)
         {
-            StagePnl.RewardStartStamp = DateUtils.GetCurTimeStamp() - LstOnlineInfo[LstOnlineInfo.Count-1].timeCount* 60;
+            StagePnl.RewardStartStamp = DateUtils.GetCurTimeStamp() - (LstOnlineInfo.Count > 0 ? LstOnlineInfo[LstOnlineInfo.Count-1].timeCount* 60 : 0);
         }
     }
 
@@ -534,7 +534,10 @@ public class OnlineRewardPnl : MonoBehaviour
 
     }
 
-
+    private void OnDestroy()
+    {
+        ApplicationController.AppFocusEvent -= SendRequestOnlineInfo;
+    }
 
 }
 

@@ -167,13 +167,19 @@ namespace Tests
             Assert.Equal(12, rows.childCount);
             Assert.Equal("1,2,3,3", Pages());
             Assert.False(w.On("InviteUIs/_pnlAppList/_objNull"));
+            // A refused page is asked for again at the next scroll.
+            w.Server.Refuse("/invite/list");
+            ScrollToEnd();
+            w.Server.Unrefuse("/invite/list");
+            ScrollToEnd();
+            Assert.Equal("1,2,3,3,3,3", Pages());
 
             // Reopened, the list starts again from page 1.
             w.Click("InviteUIs/_pnlAppList/_btnClose");
             w.Click("InviteUIs/_btnMore");
             w.Wait(1);
             Assert.Equal(10, rows.childCount);
-            Assert.Equal("1,2,3,3,1", Pages());
+            Assert.Equal("1,2,3,3,3,3,1", Pages());
         }
 
         [Fact]

@@ -183,6 +183,14 @@ namespace Tests
             w.Wait(0.5f);
             Assert.Equal("已全部领取", w.Text(Online + "_txtTimer"));
             Assert.False(w.On(Online + "_btnRecv"));
+
+            // Back after 12 s away: only the panel of this start asks again, not the one of the last.
+            int asked = w.Requests("/online/index");
+            w.Host.Focus(false);
+            w.Wait(12);
+            w.Host.Focus(true);
+            w.Wait(1);
+            Assert.Equal(asked + 1, w.Requests("/online/index"));
         }
 
         [Fact]
@@ -190,6 +198,7 @@ namespace Tests
         {
             // The server's clock follows the game's, so the deadline is 30 s of game time away.
             using var w = World.AtMain(s => { s.DividendSeconds = 30; s.Clock = () => Utils.DateUtils.GetDateTimeByTimeStamp(Utils.DateUtils.GetCurTimeStamp()); });
+            var firstPadCash = w.Host.Find("MainUI/_uipad/_txtCash").GetComponent<Text>();
             SetTiers(w, 2, 2, 1, 0, 0);
             w.Click("MainUI/_uipad/_btnOnlineReward");
             w.Wait(0.5f);
@@ -204,11 +213,21 @@ namespace Tests
             w.Wait(20);
             Assert.False(w.On("MainUI/_uipad/_objFhMoney"));
             Assert.Equal("分红≈0.3元", w.Text("RewardUI/_objFhcsCash/_txtFhcs"));
-            Assert.True(w.Server.GetUser(UserInfoModel.Instance.UserId).Dividends.Single().Paid);
+            var user = w.Server.GetUser(UserInfoModel.Instance.UserId);
+            Assert.True(user.Dividends.Single().Paid);
+            // Another dividend waits on the server: the find after the receive counts it up and pays it.
+            user.Dividends.Add(new GameServerStandIn.Dividend { Id = "lb-next", Deadline = Utils.DateUtils.GetCurTimeStamp() + 10, Integral = 1000 });
             w.Click("RewardUI/_objFhcsCash/_btnReceiveFhcs");
             w.Wait(1);
             Assert.Equal(3000, UserInfoModel.Instance.UserCash);
             Assert.Equal(1, w.Requests("/dividend/find"));
+            Assert.True(w.On("MainUI/_uipad/_objFhMoney"));
+            w.Wait(12);
+            Assert.Equal("分红≈0.1元", w.Text("RewardUI/_objFhcsCash/_txtFhcs"));
+            Assert.True(user.Dividends.All(d => d.Paid));
+            Assert.Equal(2, w.Requests("/dividend/get"));
+            // The pad of the first start went with it and no longer follows the cash.
+            Assert.Equal("0元", firstPadCash.text);
         }
 
         [Fact]

@@ -239,7 +239,8 @@ public class FudaiPnl : MonoBehaviour
             Open(FdPnlOpenMs.Get);
         if (fhState)
         {
-            UIManager.Instance.OpenUiForm<MainUI>().GetFhcs();
+            // MainUI.Open would start a roll of its own as well, so the open form is only asked.
+            UIManager.Instance.GetExistsUiForm<MainUI>().GetFhcs();
         }
     }
 

@@ -255,6 +255,8 @@ namespace Tests
         {
             using var w = World.AtMain();
             w.Server.GetUser(UserInfoModel.Instance.UserId).FdCount = 1;        // the server's second prize: a timed dividend
+            w.Server.DividendSeconds = 5;
+            w.Server.Clock = () => Utils.DateUtils.GetDateTimeByTimeStamp(Utils.DateUtils.GetCurTimeStamp());
             SetTiers(w, 2, 2, 2, 1, 0);
             w.Click("MainUI/_uipad/_btnOnlineReward");
             w.Wait(0.5f);
@@ -273,6 +275,8 @@ namespace Tests
             var prizes = Enumerable.Range(0, 6).Select(i => w.Host.Find(Bag + "_lstObjs" + i).transform.localPosition).ToList();
             Assert.Equal(bags[3], prizes[0]);             // the dividend god under the tapped bag
             Assert.Equal(6, prizes.Distinct().Count(p => bags.Contains(p)));
+            w.Wait(8);
+            Assert.Equal(1, w.Requests("/dividend/get"));  // the won dividend rolls once on the pad
         }
     }
 }

@@ -216,8 +216,8 @@ public class FudaiPnl : MonoBehaviour
                         fhState = true;
 
                     }
-                    // The cash amount is stored until the Get button pays it out.
-                    if (id == 6)//奖励金额
+                    // The cash amount is stored until the Get button pays it out, when it is the chosen prize.
+                    if (id == 6 && chooseId == 5)//奖励金额
                     {
                         _integer = item.TryGetInt("integral");
                     }

@@ -275,6 +275,8 @@ namespace Tests
             var prizes = Enumerable.Range(0, 6).Select(i => w.Host.Find(Bag + "_lstObjs" + i).transform.localPosition).ToList();
             Assert.Equal(bags[3], prizes[0]);             // the dividend god under the tapped bag
             Assert.Equal(6, prizes.Distinct().Count(p => bags.Contains(p)));
+            w.Click(Bag + "_btnGet");
+            Assert.Equal(0, UserInfoModel.Instance.UserCash);  // the cash bag's amount was not won
             w.Wait(8);
             Assert.Equal(1, w.Requests("/dividend/get"));  // the won dividend rolls once on the pad
         }

@@ -592,7 +592,7 @@ namespace GameServerStandIn
             }
         }
 
-        // ---- lucky bag: ids 1 timed dividend, 2 lucky, 3 surprise, 4 wen, 5 wu, 6 cash ----
+        // ---- lucky bag: ids 1 timed dividend, 2 lucky, 3 surprise, 4 wen, 5 wu, 6 cash (its amount listed, won or not) ----
         private static readonly string[] GodNames = { "10分钟限时分红财神", "幸运财神", "惊喜财神", "文财神", "武财神", "现金券" };
         private static readonly int[] FdCycle = { 6, 1, 2, 6, 3, 4, 5 };
 
@@ -606,7 +606,7 @@ namespace GameServerStandIn
             for (int id = 1; id <= 6; id++)
             {
                 if (id == 1 && d != null) items.Add(new { id, status = 1, name = GodNames[0], lb_id = d.Id, deadline = d.Deadline.ToString(), integral = d.Integral });
-                else if (id == 6) items.Add(new { id, status = B(chosen == 6), name = GodNames[5], integral = chosen == 6 ? 2000 : 0 });
+                else if (id == 6) items.Add(new { id, status = B(chosen == 6), name = GodNames[5], integral = 2000 });
                 else items.Add(new { id, status = B(chosen == id), name = GodNames[id - 1] });
             }
             return Ok(items);

@@ -13,6 +13,7 @@ public class FHPnl2 : MonoBehaviour
 {
     [SerializeField] private GameObject _btnClose;
     [SerializeField] private Transform _forMain;
+    private Sequence _closeSeq;
 
     public void Awake()
     {
@@ -25,6 +26,8 @@ public class FHPnl2 : MonoBehaviour
     public void Open()
     {
         gameObject.SetActive(true);
+        // A close still running is stopped, so its end does not hide the reopened panel.
+        if (_closeSeq != null) _closeSeq.Kill();
 
         // The body starts at zero scale so the open tween grows it from nothing.
         _forMain.localScale = Vector3.zero;
@@ -38,8 +41,8 @@ public class FHPnl2 : MonoBehaviour
     public void Close()
     {
         // Grows to 1.2 and then shrinks to 0; the object is hidden only when the sequence
-        // completes.
-        var se = DOTween.Sequence();
+        // completes, unless Open runs first.
+        var se = _closeSeq = DOTween.Sequence();
         se.Append(_forMain.DOScale(1.2f, 0.2f));
         se.Append(_forMain.DOScale(0, 0.1f));
         se.onComplete = delegate ()

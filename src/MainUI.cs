@@ -124,7 +124,7 @@ public class MainUI : BaseUIForm
     private bool _isRedPop = false;
 
     private Vector2Int[] dirs = { new Vector2Int(0, 1), new Vector2Int(0, -1), new Vector2Int(-1, 0), new Vector2Int(1, 0) };
-    private Vector2Int[] dirs2 = { new Vector2Int(0, 1), new Vector2Int(0, -1), new Vector2Int(-1, 0), new Vector2Int(1, 0), new Vector2Int(1, 1), new Vector2Int(1, -1), new Vector2Int(-1, 1), new Vector2Int(-1, -1) };
+    private Vector2Int[] eightDirs = { new Vector2Int(0, 1), new Vector2Int(0, -1), new Vector2Int(-1, 0), new Vector2Int(1, 0), new Vector2Int(1, 1), new Vector2Int(1, -1), new Vector2Int(-1, 1), new Vector2Int(-1, -1) };
     public bool IsTeach;
     private int _curEliminate;
     private int _curEliminateColor;
@@ -1437,7 +1437,7 @@ public class MainUI : BaseUIForm
             // serialize.
             int count = 0;
             //检查周围是否有彩炸
-            foreach (Vector2Int item in dirs2)
+            foreach (Vector2Int item in eightDirs)
             {
                 // The row offset is applied to x and the column offset to y, matching the [x][y]
                 // indexing used everywhere else.
@@ -1451,7 +1451,7 @@ public class MainUI : BaseUIForm
                     }
                 }
             }
-            foreach (Vector2Int item in dirs2)
+            foreach (Vector2Int item in eightDirs)
             {
                 var tempy = x + item.x;
                 var tempx = y + item.y;
@@ -1699,7 +1699,7 @@ public class MainUI : BaseUIForm
                 };
             }
             AudioManager.Instance.PlayOneShot("bomb");
-            foreach (Vector2Int item in dirs2)
+            foreach (Vector2Int item in eightDirs)
             {
                 var yy = x + item.x;
                 var xx = y + item.y;

@@ -102,7 +102,7 @@ public class MainUI : BaseUIForm
     private List<Block> _lstFreeze = new List<Block>();
     private List<Block> _lstBack = new List<Block>();
     private List<ColorType> _lstColorRange = new List<ColorType>();
-    private int _colorRange1;
+    private int _colorRangeCount;
     private bool _isPreventClick = false;
     private float DropDelay = 0.3f;//下落
     private float LevelUpDelay = 0.2f;//等级改变延迟
@@ -1888,7 +1888,7 @@ public class MainUI : BaseUIForm
         }
         // Snapshot of the colour count used when picking colours for refilled blocks. Refills
         // choose only from colours that were in range when this fill started.
-        _colorRange1 = _lstColorRange.Count;
+        _colorRangeCount = _lstColorRange.Count;
         // Each column starts one drop chain at its lowest eliminated cell that is not a back cell.
         // DropAnim recurses upward for the gaps above it.
         for (int x = 0; x < _horCount; x++)
@@ -2032,8 +2032,8 @@ public class MainUI : BaseUIForm
             BlockModel m1 = new BlockModel();
             m1.BT = BlockType.Color;
             // Random.Range with int bounds excludes the upper bound, so the index stays within the
-            // first _colorRange1 colours.
-            m1.CT = _lstColorRange[UnityEngine.Random.Range(0, _colorRange1)];
+            // first _colorRangeCount colours.
+            m1.CT = _lstColorRange[UnityEngine.Random.Range(0, _colorRangeCount)];
             tmp.SetModel(m1);
             tmp.gameObject.SetActive(true);
             // The new block starts 4 cells above the gap, so it falls in from off the top of the

@@ -1000,20 +1000,20 @@ public class MainUI : BaseUIForm
         {
             _dictTarNum.Add(ColorType.Gold, gold);
         }
-        int index2 = 0;
+        int tarIndex = 0;
         foreach (ColorType item in _dictTarNum.Keys)
         {
             CurLevelTarget += _dictTarNum[item];
             BlockModel model = new BlockModel { BT = BlockType.Color, CT = item };
-            _lstTarBlk[index2].SetModel(model);
-            _lstTarTxt[index2].text = _dictTarNum[item].ToString();
-            index2++;
+            _lstTarBlk[tarIndex].SetModel(model);
+            _lstTarTxt[tarIndex].text = _dictTarNum[item].ToString();
+            tarIndex++;
         }
         if (_curXzTarget > 0)
         {
             BlockModel model = new BlockModel { BT = BlockType.Xz };
-            _lstTarBlk[index2].SetModel(model);
-            _lstTarTxt[index2].text = _curXzTarget.ToString();
+            _lstTarBlk[tarIndex].SetModel(model);
+            _lstTarTxt[tarIndex].text = _curXzTarget.ToString();
         }
         _txtTargetNumber.text = StringUtils.Format("{0}步", _curSteps);
         _tarPnl.ShowTar(_dictTarNum, _curXzTarget);

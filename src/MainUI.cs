@@ -783,10 +783,10 @@ public class MainUI : BaseUIForm
         NetworkUtils.SendHttpPostRequest(NetConstant.CS_CheckIntegral, NetworkUtils.GetParamSrc(dic), CheckIntegralCallback, false);
 
         {
-            Dictionary<string, string> dic3 = new Dictionary<string, string>();
-            dic3.Add("uid", UserInfoModel.Instance.UserId);
-            dic3.Add("level", levelNum.ToString());
-            NetworkUtils.SendHttpPostRequest(NetConstant.CS_CheckRndIntegral, NetworkUtils.GetParamSrc(dic3), RequestLvRndCallback, false);
+            Dictionary<string, string> rndDic = new Dictionary<string, string>();
+            rndDic.Add("uid", UserInfoModel.Instance.UserId);
+            rndDic.Add("level", levelNum.ToString());
+            NetworkUtils.SendHttpPostRequest(NetConstant.CS_CheckRndIntegral, NetworkUtils.GetParamSrc(rndDic), RequestLvRndCallback, false);
         }
         _isRedPop = false;
     }

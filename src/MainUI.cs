@@ -932,10 +932,10 @@ public class MainUI : BaseUIForm
 
         ResizeAnimBlock(size);
 
-        foreach (JsonData background in j["blk"])
+        foreach (JsonData cell in j["blk"])
         {
             // Escaped backslashes are stripped before mapping the cell JSON to BlockModel.
-            BlockModel model = JsonMapper.ToObject<BlockModel>(background.ToJson().Replace(@"\\", ""));
+            BlockModel model = JsonMapper.ToObject<BlockModel>(cell.ToJson().Replace(@"\\", ""));
             //颜色
             if (model.BT == BlockType.Color)
             {

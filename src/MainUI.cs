@@ -2029,12 +2029,12 @@ public class MainUI : BaseUIForm
 
             Block tmp = GetTmpBlock();
 
-            BlockModel m1 = new BlockModel();
-            m1.BT = BlockType.Color;
+            BlockModel model = new BlockModel();
+            model.BT = BlockType.Color;
             // Random.Range with int bounds excludes the upper bound, so the index stays within the
             // first _colorRangeCount colours.
-            m1.CT = _lstColorRange[UnityEngine.Random.Range(0, _colorRangeCount)];
-            tmp.SetModel(m1);
+            model.CT = _lstColorRange[UnityEngine.Random.Range(0, _colorRangeCount)];
+            tmp.SetModel(model);
             tmp.gameObject.SetActive(true);
             // The new block starts 4 cells above the gap, so it falls in from off the top of the
             // grid rather than appearing in place.

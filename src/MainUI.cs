@@ -139,7 +139,7 @@ public class MainUI : BaseUIForm
     {
         foreach (ProperStat s in Enum.GetValues(typeof(ProperStat)))
         {
-            if ((int)s < 4)
+            if (s < ProperStat.None)
             {
                 int count = UserInfoModel.Instance.PropCount[s];
                 int index = (int)s;

@@ -77,7 +77,7 @@ public class Block : MonoBehaviour
     /// A fallen block lands here: the cell takes its type, colour and IsTmpProp and keeps its own
     /// position, ice and red envelope.
     /// </summary>
-    public void SetModel2(BlockModel model)
+    public void SetLandedModel(BlockModel model)
     {
         _model = new BlockModel { X = _model.X, Y = _model.Y, BT = model.BT, CT = model.CT, IsTmpProp = model.IsTmpProp };
         IsEliminate = false;

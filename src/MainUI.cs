@@ -1981,7 +1981,7 @@ public class MainUI : BaseUIForm
                         // lastYPos is captured here because the model must land on the original
                         // gap, not on a cell that later recursion changes.
                         int interLastYpos = lastYPos;
-                        _lstBlocks[tx][interLastYpos].SetModel2(tmp._model);
+                        _lstBlocks[tx][interLastYpos].SetLandedModel(tmp._model);
                         tmp.gameObject.SetActive(false);
                         tmp.IsInUsing = false;
                         if (tmpFreeze != null)
@@ -2058,7 +2058,7 @@ public class MainUI : BaseUIForm
             tween.onComplete = () =>
             {
                 int interLastYpos = lastYPos;
-                _lstBlocks[tx][interLastYpos].SetModel2(tmp._model);
+                _lstBlocks[tx][interLastYpos].SetLandedModel(tmp._model);
                 tmp.gameObject.SetActive(false);
                 tmp.IsInUsing = false;
                 if (tmpFreeze != null)

@@ -58,10 +58,10 @@ public class EffectManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Uses the first inactive entry of _particleListA as a pooled trail, moves it from pos1 to
-    /// pos2 in 0.5 s, then frees it. If every entry is active, nothing plays.
+    /// Uses the first inactive entry of _particleListA as a pooled trail, moves it from startPos to
+    /// endPos in 0.5 s, then frees it. If every entry is active, nothing plays.
     /// </summary>
-    IEnumerator TrailEffect(Vector3 pos1, Vector3 pos2){
+    IEnumerator TrailEffect(Vector3 startPos, Vector3 endPos){
         int index = -1;
         for (int i = 0; i < _particleListA.Length; i++)
         {
@@ -70,9 +70,9 @@ public class EffectManager : MonoBehaviour
 				index = i;
                 ParticleSystem ps = _particleListA[i];
                 ps.gameObject.SetActive(true);
-                ps.transform.position = pos1;
+                ps.transform.position = startPos;
                 ps.Play();
-                ps.transform.DOMove(pos2, 0.5f).onComplete = () =>
+                ps.transform.DOMove(endPos, 0.5f).onComplete = () =>
                 {
                     ps.Stop();
                 };
@@ -88,8 +88,8 @@ public class EffectManager : MonoBehaviour
         }
     }
 
-    public void PlayTrail(Vector3 pos1, Vector3 pos2){
-        StartCoroutine(TrailEffect(pos1, pos2));
+    public void PlayTrail(Vector3 startPos, Vector3 endPos){
+        StartCoroutine(TrailEffect(startPos, endPos));
     }
 
     public void InitEffect(Transform tCoin,Transform tDiamond,Transform tRed){

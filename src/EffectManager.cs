@@ -103,7 +103,7 @@ public class EffectManager : MonoBehaviour
     /// Launches coins in growing batches, each of up to i + 2 coins with a random 0.1–0.3 s pause
     /// between batches. With 10 coins the batches are 2 (i 0–1), 4 (i 2–5), then the remaining 4.
     /// </summary>
-    public IEnumerator CoinEffect1(){
+    public IEnumerator CoinEffectEnum(){
         AudioManager.Instance.PlayOneShot("SE_diamonds");
         // Moving the coin layer to the last sibling draws it above the other UI under the same
         // parent.
@@ -144,7 +144,7 @@ public class EffectManager : MonoBehaviour
     }      
 
     /// <summary>
-    /// Uses the same batching as CoinEffect1, and also shakes the main diamond icon as each diamond
+    /// Uses the same batching as CoinEffectEnum, and also shakes the main diamond icon as each diamond
     /// arrives.
     /// </summary>
     IEnumerator Diamond(){
@@ -252,7 +252,7 @@ public class EffectManager : MonoBehaviour
     }
 
     public void CoinEffect(){
-        StartCoroutine(CoinEffect1());
+        StartCoroutine(CoinEffectEnum());
     }
 
     /// <summary>

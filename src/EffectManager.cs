@@ -259,7 +259,7 @@ public class EffectManager : MonoBehaviour
     /// Diamonds animate whenever diamond &gt; 0. The phone animation plays only when no positive
     /// coin effect applies, but PhoneNumber is raised by phone in every case.
     /// </summary>
-    IEnumerator A(ComputeStringInt coin, int diamond, int phone, bool isCoin){
+    IEnumerator RewardEffect(ComputeStringInt coin, int diamond, int phone, bool isCoin){
         if (diamond > 0)
         {
             StartCoroutine(Diamond());

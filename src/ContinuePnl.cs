@@ -46,9 +46,9 @@ public class ContinuePnl : MonoBehaviour
         // Start from zero so every Open pops in, overshooting to 1.1 before settling at 1.
         _objMain.transform.localScale = Vector3.zero;
 
-        Sequence DG = DOTween.Sequence();
-        DG.Append(_objMain.transform.DOScale(new Vector3(1.1f, 1.1f), 0.1f));
-        DG.Append(_objMain.transform.DOScale(Vector3.one, 0.1f));
+        Sequence seq = DOTween.Sequence();
+        seq.Append(_objMain.transform.DOScale(new Vector3(1.1f, 1.1f), 0.1f));
+        seq.Append(_objMain.transform.DOScale(Vector3.one, 0.1f));
     }
     void Close()
     {

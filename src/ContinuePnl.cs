@@ -28,11 +28,11 @@ public class ContinuePnl : MonoBehaviour
         // FastBeyond360 keeps the full 720 degrees, so each 10-second loop turns the light twice.
         Vector3 v = new Vector3(0, 0, 720);
         _traLight.DORotate(v, 10, RotateMode.FastBeyond360).SetLoops(-1);
-        Sequence sequenceri = DOTween.Sequence();
-        sequenceri.Append(_btnContinue.transform.DOScale(1.1f, 0.3f));
-        sequenceri.Append(_btnContinue.transform.DOScale(1f, 0.3f));
+        Sequence sequence = DOTween.Sequence();
+        sequence.Append(_btnContinue.transform.DOScale(1.1f, 0.3f));
+        sequence.Append(_btnContinue.transform.DOScale(1f, 0.3f));
 
-        sequenceri.SetLoops(-1);
+        sequence.SetLoops(-1);
     }
 
     public void Open(Action restart, Action contin)

@@ -80,21 +80,21 @@ public class PropBuyPnl : MonoBehaviour
     /// <param name="uwr"></param>
     private void PropCallback(UnityWebRequest uwr)
     {
-        bool flag = false;
+        bool isSuccess = false;
         string text = uwr.downloadHandler.text;
         try
         {
             JsonData jsonData = JsonMapper.ToObject(text);
             if (NetworkUtils.ValidateResponse(ref jsonData))
             {
-                flag = true;
+                isSuccess = true;
             }
         }
         catch (Exception ex)
         {
             LogUtils.LogError(ex.Message, true);
         }
-        if (flag)
+        if (isSuccess)
         {
             UserInfoModel.Instance.AddProp(this._curProp);
             ThirdPartySdkManager.Instance.BuyProp(this._curProp);

@@ -21,7 +21,7 @@ public class ChannelUtils
         return "android";
     }
 
-    public static string GetPlatformString2()
+    public static string GetPlatformCode()
     {
         return "2";
     }

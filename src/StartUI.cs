@@ -75,7 +75,7 @@ public class StartUI : MonoBehaviour {
 
     public void CheckClientVersion() {
         Dictionary<string,string> para=new Dictionary<string, string>();
-        para.Add("device",ChannelUtils.GetPlatformString2());
+        para.Add("device",ChannelUtils.GetPlatformCode());
         para.Add("version",ConstantUtils.Version);
         NetworkUtils.SendHttpPostRequest(NetConstant.CS_VersionCheck,NetworkUtils.GetParamSrc(para),VersionCheckResult);
     }

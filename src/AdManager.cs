@@ -1088,8 +1088,8 @@ public class AdManager : MonoBehaviour
     /// </summary>
     public void ReceiveSplashMsg(string code)
     {
-        int error = int.Parse(code);
-        switch (error)
+        int msgType = int.Parse(code);
+        switch (msgType)
         {
             case 0:
                 LogUtils.LogError("splash ad load error");

@@ -1154,11 +1154,11 @@ public class AdManager : MonoBehaviour
         }
     }
 
-    public void SetBannerRect(int a, int b, int c, int d)
+    public void SetBannerRect(int x, int y, int width, int height)
     {
         if (nbObj != null)
         {
-            nbObj.Call(SetBannerMN, a, b, c, d, false);
+            nbObj.Call(SetBannerMN, x, y, width, height, false);
         }
     }
 

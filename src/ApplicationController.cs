@@ -149,7 +149,6 @@ public class ApplicationController : MonoBehaviour
     }
     public void HeartCallback(UnityWebRequest uwr)
     {
-        string text = uwr.downloadHandler.text;
     }
 
     void OpenStartUI()

@@ -63,7 +63,6 @@ public class AliPanel : MonoBehaviour
     {
         string jsonStrData = uwr.downloadHandler.text;
         bool isSuc = false;
-        string sback = string.Empty;
         JsonData jd = null;
 
         try

@@ -47,7 +47,6 @@ public class BxBindUI : BaseUIForm
     private void BindBxCallback(UnityWebRequest uwr)
     {
         string jsonStrData = uwr.downloadHandler.text;
-        string sback = string.Empty;
         JsonData jd = null;
         bool suc = false;
 

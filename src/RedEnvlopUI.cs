@@ -65,7 +65,6 @@ using Utils;
     private void GetDiamondCallback(UnityWebRequest uwr)
     {
         var resp = (uwr).downloadHandler.text;
-        var result = false;
         try
         {
             var jsonData = LitJson.JsonMapper.ToObject(resp);
@@ -77,14 +76,12 @@ using Utils;
                 int type = jsonData.TryGetInt("type");
                 float reward = jsonData.TryGetFloat("reward");
                 UserInfoModel.Instance.AddCash((int)reward);
-                result = true;
             }
         }
         catch (System.Exception ex)
         {
             LogUtils.LogError(ex.Message);
         }
-        var user = UserInfoModel.Instance;
         // Closes on success, failure and exception alike, so the popup never stays open after a
         // reply.
         Close();

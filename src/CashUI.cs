@@ -39,7 +39,7 @@ public class CashUI : BaseUIForm
     [SerializeField] private GameObject _btnAli;
 
     private float _canCash;
-    private bool _isCashNew1 = false;
+    private bool _isNewbieCashUsed = false;
     private int _selIndex;
     //目前财神券数量
     private int _curCsq;
@@ -261,7 +261,7 @@ public class CashUI : BaseUIForm
 
                 if (_selIndex == 0)
                 {
-                    _isCashNew1 = true;
+                    _isNewbieCashUsed = true;
                     CashItemClick(2);
                 }
                 else if (_selIndex == 1)
@@ -369,7 +369,7 @@ public class CashUI : BaseUIForm
                 jd = jd["data"];
                 _curCsq = jd.TryGetInt("coupon");
                 UserInfoModel.Instance.UserCash = jd.TryGetInt("integral");
-                _isCashNew1 = jd.TryGetBool("newbie_cash");
+                _isNewbieCashUsed = jd.TryGetBool("newbie_cash");
                 // Builds one item per entry in cash_config, replacing the items of an earlier open.
                 // The item's click handler captures tmpi, a copy made for each entry, so every
                 // item keeps its own index.
@@ -423,7 +423,7 @@ public class CashUI : BaseUIForm
         // listed when the tier request failed.
         if (_lstCashItems.Count > 0)
         {
-            _lstCashItems[0].SetLimit(_isCashNew1);
+            _lstCashItems[0].SetLimit(_isNewbieCashUsed);
         }
     }
 

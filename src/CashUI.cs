@@ -415,7 +415,7 @@ public class CashUI : BaseUIForm
     {
         // Converts points to yuan at 10000 points per yuan, rounded to 2 decimals. For example,
         // 12345 points shows as 1.23.
-        _txtMoney.text = StringUtils.Format("{0} 元", Math.Round((double)(UserInfoModel.Instance.UserCash/10000f), 2));
+        _txtMoney.text = StringUtils.Format("{0} 元", Math.Round(UserInfoModel.Instance.UserCash/10000f, 2));
         _txtMyDiamonds.text = UserInfoModel.Instance.UserCash.ToString();
         _txtCashTimes.text = StringUtils.Format(_formatLimit, TodayCashTimes, MaxDayCashTimes);
         _txtCsq.text = StringUtils.Format("x {0}", _curCsq);

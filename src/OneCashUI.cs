@@ -26,11 +26,11 @@ public class OneCashUI : UIGF.BaseUIForm
 
     OneCashStatu _statu;
 
-    string _cribe1 = "恭喜您已获得提现资格";
-    string _cribe2 = "恭喜您完成活动要求，可立即提现";
+    string _describeWaitShare = "恭喜您已获得提现资格";
+    string _describeCanCash = "恭喜您完成活动要求，可立即提现";
 
-    string _cribBot1 = "<color=white>预约成功后，</color>次日登录游戏可提现1元";
-    string _cribBot2 = "<color=white>您已经获得活动资格，</color>记得明日登陆游戏哦";
+    string _describeBottomUnActive = "<color=white>预约成功后，</color>次日登录游戏可提现1元";
+    string _describeBottomActived = "<color=white>您已经获得活动资格，</color>记得明日登陆游戏哦";
 
     /// <summary>
     /// The two {0} and {1} slots take the invite count and the number of invitees who have watched
@@ -195,7 +195,7 @@ public class OneCashUI : UIGF.BaseUIForm
         // The bottom hint shows only before sharing: one text when not booked, the other when
         // booked.
         _txtDescribe2.gameObject.SetActive( _statu == OneCashStatu.UnActive || _statu == OneCashStatu.Actived);
-        _txtDescribe2.text = _statu == OneCashStatu.UnActive ? _cribBot1 : _cribBot2;
+        _txtDescribe2.text = _statu == OneCashStatu.UnActive ? _describeBottomUnActive : _describeBottomActived;
 
         _btnActive.SetActive(_statu == OneCashStatu.UnActive);
         _btnActived.SetActive(_statu == OneCashStatu.Actived);
@@ -204,10 +204,10 @@ public class OneCashUI : UIGF.BaseUIForm
         _txtDescribe.gameObject.SetActive(_statu == OneCashStatu.WaitShare ||  _statu == OneCashStatu.CanCash);
         if (_statu == OneCashStatu.WaitShare)
         {
-            _txtDescribe.text = _cribe1;
+            _txtDescribe.text = _describeWaitShare;
         }else if( _statu == OneCashStatu.CanCash)
         {
-            _txtDescribe.text = _cribe2;
+            _txtDescribe.text = _describeCanCash;
         }
         else
         {

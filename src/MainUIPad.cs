@@ -266,20 +266,20 @@ public class MainUIPad : MonoBehaviour
     private void GetFdCallback(UnityWebRequest uwr)
     {
         string text = uwr.downloadHandler.text;
-        bool isError = false;
+        bool isSuccess = false;
         try
         {
             JsonData jsonData = JsonMapper.ToObject(text);
             if (NetworkUtils.ValidateResponse(ref jsonData))
             {
-                isError = true;
+                isSuccess = true;
             }
         }
         catch (Exception e)
         {
             LogUtils.LogError(e.Message, true);
         }
-        if (isError)
+        if (isSuccess)
         {
             UIManager.Instance.OpenUiForm<RewardUI>().SetFhcs(SendRequestCs);
         }
@@ -291,7 +291,7 @@ public class MainUIPad : MonoBehaviour
     private void GetFindCSCallBack(UnityWebRequest uwr)
     {
         string text = uwr.downloadHandler.text;
-        bool isBug = false;
+        bool isFound = false;
         try
         {
             JsonData jsonData = JsonMapper.ToObject(text);
@@ -302,11 +302,10 @@ public class MainUIPad : MonoBehaviour
                 // stored values are kept.
                 if (text.Contains("lb_id"))
                 {
-                    string lb_id = jsonData.TryGetString("lb_id");
-                    UserInfoModel.Instance.Fh_id = lb_id;
+                    UserInfoModel.Instance.Fh_id = jsonData.TryGetString("lb_id");
                     UserInfoModel.Instance.Fh_endTime = jsonData.TryGetString("deadline");
                     UserInfoModel.Instance.Fh_earn = jsonData.TryGetInt("integral");
-                    isBug = true;
+                    isFound = true;
                 }
             }
         }
@@ -314,7 +313,7 @@ public class MainUIPad : MonoBehaviour
         {
             LogUtils.LogError(e.StackTrace, true);
         }
-        if (isBug)
+        if (isFound)
         {
             // MainUI.Open would start a roll of its own as well, so the open form is only asked.
             UIManager.Instance.GetExistsUiForm<MainUI>().GetFhcs();

@@ -177,7 +177,7 @@ public class RewardUI : BaseUIForm
         _actRndReward = act;
         AudioManager.Instance.PlayOneShot("congra");
         _objRedEvlop.SetActive(true);
-        StartCoroutine(visibleClose2());
+        StartCoroutine(visibleCloseRnd());
 
         _txtRandomMoney.gameObject.SetActive(true);
         _txtRandomMoney.text = StringUtils.Format("￥ {0}元", Math.Round(MainUI.CurRndIntegral / 10000f, 2));
@@ -208,7 +208,7 @@ public class RewardUI : BaseUIForm
 
     }
 
-    private IEnumerator visibleClose2()
+    private IEnumerator visibleCloseRnd()
     {
         _btnCloseRnd.SetActive(false);
         for (int i = 3; i > 0; i--)
@@ -290,10 +290,10 @@ public class RewardUI : BaseUIForm
 
     private void LevelRewardCallback(UnityWebRequest uwr)
     {
-        string req = uwr.downloadHandler.text;
+        string text = uwr.downloadHandler.text;
         try
         {
-            JsonData jd = JsonMapper.ToObject(req);
+            JsonData jd = JsonMapper.ToObject(text);
             if (NetworkUtils.ValidateResponse(ref jd))
             {
                 jd = jd["data"];

@@ -123,9 +123,9 @@ public class StagePnl : MonoBehaviour
     /// </summary>
     void Init()
     {
-        int ll = _lstAllItems.Count;
+        int count = _lstAllItems.Count;
         int lv = UserInfoModel.Instance.UserCurLevel;
-        for (int i = 1; i <= ll; i++)
+        for (int i = 1; i <= count; i++)
         {
             // This expects at least as many items as levels; the current level is used as an index
             // in Open.
@@ -226,35 +226,35 @@ public class StagePnl : MonoBehaviour
                 JsonData data = tmpData["data"];
                 data = data["reward_data"];
 
-                foreach (JsonData rollinfo in data)
+                foreach (JsonData rewardInfo in data)
                 {
                     // A missing game_level reads as 0, which makes lv - 1 out of range. The catch
                     // below then stops the remaining entries.
-                    int lv = rollinfo.TryGetInt("game_level", 0);
-                    bool video = rollinfo.TryGetBool("video", false);
-                    int status = rollinfo.TryGetInt("type", 0);
-                    if (!rollinfo.TryGetBool("received", false))
+                    int lv = rewardInfo.TryGetInt("game_level", 0);
+                    bool video = rewardInfo.TryGetBool("video", false);
+                    int status = rewardInfo.TryGetInt("type", 0);
+                    if (!rewardInfo.TryGetBool("received", false))
                     {
                         //奖励没有领取
-                        StageRewardEnum enun = StageRewardEnum.Bomb;
+                        StageRewardEnum rewardEnum = StageRewardEnum.Bomb;
                         if (status == 1)
                         {
-                            enun = StageRewardEnum.Red;
+                            rewardEnum = StageRewardEnum.Red;
                         }
                         else if (status == 2)
                         {
-                            enun = StageRewardEnum.Hor;
+                            rewardEnum = StageRewardEnum.Hor;
                         }
                         else if (status == 3)
                         {
-                            enun = StageRewardEnum.Item;
+                            rewardEnum = StageRewardEnum.Item;
                         }
 
                         StageReward red = Instantiate(_prefSreward, _lstAllItems[lv - 1].transform);
                         red.transform.localPosition = Vector3.zero;
                         // The envelope starts claimable only when its level is already behind the
                         // player.
-                        red.SetData(lv, enun, curLv > lv, video);
+                        red.SetData(lv, rewardEnum, curLv > lv, video);
 
                         // Each envelope's click captures its own level.
                         int tmpLv = lv;
@@ -427,11 +427,11 @@ public class StagePnl : MonoBehaviour
 
         // This is the time left until the next stage, in the same units as GetCurTimeStamp. A
         // value of 0 or less means the stage is already due.
-        long msecond = nextStamp - curStamp;
-        Debug.LogError("下一阶段 时间  t:" + msecond + "   cur:" + curStamp);
-        if (msecond > 0)
+        long restTime = nextStamp - curStamp;
+        Debug.LogError("下一阶段 时间  t:" + restTime + "   cur:" + curStamp);
+        if (restTime > 0)
         {
-            _txtTimer.StartTime(msecond);
+            _txtTimer.StartTime(restTime);
             //阶段时间到了
             _txtTimer.endAction = new UnityEngine.Events.UnityAction(() =>
             {

@@ -135,13 +135,13 @@ public class OnlineRewardPnl : MonoBehaviour
                 // The static list is refilled, so a focus event that fetches again does not add
                 // the tiers twice.
                 LstOnlineInfo.Clear();
-                foreach (JsonData jsonData2 in jsonData)
+                foreach (JsonData tierData in jsonData)
                 {
                     // id 奖励id
                     OnlineRModel _r = new OnlineRModel();
-                    _r.Id = jsonData2.TryGetInt("id");
-                    _r.timeCount = jsonData2.TryGetInt("minute");
-                    _r.Statu = jsonData2.TryGetInt("status");
+                    _r.Id = tierData.TryGetInt("id");
+                    _r.timeCount = tierData.TryGetInt("minute");
+                    _r.Statu = tierData.TryGetInt("status");
                     // Any non-zero status came from the server, so it is marked as already
                     // reported and RefreshTimeStatu does not report it again.
                     if(_r.Statu!=0)
@@ -413,7 +413,7 @@ public class OnlineRewardPnl : MonoBehaviour
                 // Unlock time is the start stamp plus the tier's minutes in seconds. The countdown
                 // is the time left until then.
                 long startStamp = model.timeCount * 60 + StagePnl.RewardStartStamp;
-                long timeStamp = startStamp - DateUtils.GetCurTimeStamp();
+                long restTime = startStamp - DateUtils.GetCurTimeStamp();
                 this._btnRecv.SetActive(false);
                 this._btnTime.SetActive(true);
 
@@ -422,7 +422,7 @@ public class OnlineRewardPnl : MonoBehaviour
                 this._txtTimer.StopAllCoroutines();
 
 
-                this._txtTimer.StartTime(timeStamp);
+                this._txtTimer.StartTime(restTime);
                 // When the countdown ends, tier states are recalculated and the panel is redrawn,
                 // so the tier becomes claimable without another server call.
                 this._txtTimer.endAction = delegate ()

@@ -173,7 +173,7 @@ public class FudaiPnl : MonoBehaviour
         _lstObjs[_unpickIndex].transform.localPosition = vec;
 
         _txtPick.gameObject.SetActive(true);
-        if (getId == 5)
+        if (getId == (int)CaiShen.Cash)
         {
             _txtPick.text = StringUtils.Format(_dictGetIntro[CaiShen.Cash], _integer);
         }
@@ -206,7 +206,6 @@ public class FudaiPnl : MonoBehaviour
                     {
                         chooseId = id - 1;//position;
                     }
-                    string tips = item.TryGetString("name");
                     string fhId = item.TryGetString("lb_id");
                     if (!string.IsNullOrEmpty(fhId))
                     {
@@ -217,7 +216,7 @@ public class FudaiPnl : MonoBehaviour
 
                     }
                     // The cash amount is stored until the Get button pays it out, when it is the chosen prize.
-                    if (id == 6 && chooseId == 5)//奖励金额
+                    if (id == 6 && chooseId == (int)CaiShen.Cash)//奖励金额
                     {
                         _integer = item.TryGetInt("integral");
                     }

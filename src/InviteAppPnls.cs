@@ -113,8 +113,8 @@ public class InviteAppPnls : MonoBehaviour
             foreach (JsonData cur in infoData)
             {
                 string id = cur.TryGetString("id");
-                string avatar = cur.TryGetString("wx_nickname");
-                string nickName = cur.TryGetString("avatar");
+                string nickName = cur.TryGetString("wx_nickname");
+                string avatar = cur.TryGetString("avatar");
                 long timeReg = cur.TryGetLong("created_at");
                 string lastLogin = cur.TryGetString("login_at");
                 string stage = cur.TryGetString("stage");
@@ -122,7 +122,7 @@ public class InviteAppPnls : MonoBehaviour
                 // Rows are appended, so earlier pages stay in the list.
                 AppItemss item = Instantiate(_prefItem, _traContent1);
                 // The flag is false only for the channel tier (0).
-                item.Init(nickName, avatar, timeReg, _curType != 0, cur.TryGetString("phone"), lastLogin, stage);
+                item.Init(avatar, nickName, timeReg, _curType != 0, cur.TryGetString("phone"), lastLogin, stage);
                 _lstItem.Add(item);
             }
 

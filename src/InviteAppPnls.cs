@@ -112,7 +112,6 @@ public class InviteAppPnls : MonoBehaviour
         {
             foreach (JsonData cur in infoData)
             {
-                string id = cur.TryGetString("id");
                 string nickName = cur.TryGetString("wx_nickname");
                 string avatar = cur.TryGetString("avatar");
                 long timeReg = cur.TryGetLong("created_at");

@@ -93,12 +93,12 @@ public class SetUI : BaseUIForm
 
     private void PrivacyClick(GameObject go)
     {
-        UIManager.Instance.OpenUiForm<ContractUI>().SetProperties(1);
+        UIManager.Instance.OpenUiForm<ContractUI>().SetProperties(ContractUI.ShowPrivacy);
     }
 
     private void TkClick(GameObject go)
     {
-        UIManager.Instance.OpenUiForm<ContractUI>().SetProperties(0);
+        UIManager.Instance.OpenUiForm<ContractUI>().SetProperties(ContractUI.ShowContract);
     }
 
     /// <summary>

@@ -258,7 +258,7 @@ public class InviteUIs : BaseUIForm
         {
             var data = uwr.downloadHandler.text;
             JsonData jsonData = JsonMapper.ToObject(data);
-            bool bsuccess = NetworkUtils.ValidateResponse(ref jsonData);
+            NetworkUtils.ValidateResponse(ref jsonData);
 
         }
         catch (Exception)

@@ -60,8 +60,7 @@ public class ShareUI : BaseUIForm
                 UserInfoModel.Instance.InviteUrl, QRCodeWidth, QRCodeHeight));
             _imgQRCode.sprite = qrCodeSpr;
         }
-        String name = UserInfoModel.Instance.WxNick;
-        _txtName.text = name;
+        _txtName.text = UserInfoModel.Instance.WxNick;
 
         // A downloaded head is cached in HeadSpr by SetHeadImage, so later forms can reuse it
         // without downloading again.

@@ -136,7 +136,7 @@ namespace UIGF
             {
                 GameObject _nodeform = GameObject.Instantiate(_cloneObjectFromBundle, _mainCanvasTrans);
                 _nodeform.name = _uiFormName;
-                BaseUIForm render = (BaseUIForm)_nodeform.GetComponent<T>();
+                BaseUIForm render = _nodeform.GetComponent<T>();
                 render.Init();
                 // If the key already exists, the first cached instance is kept.
                 if (!_cachedFormsDict.ContainsKey(_uiFormName))

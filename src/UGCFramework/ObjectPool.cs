@@ -44,7 +44,7 @@ namespace UGCFramework
             var t = this._firstItem;
             // CompareExchange takes the item only if no other thread took it first. Otherwise it
             // falls back to the slots.
-            if (t == null || (object)t != Interlocked.CompareExchange<T>(ref this._firstItem, default (T), t))
+            if (t == null || t != Interlocked.CompareExchange<T>(ref this._firstItem, default (T), t))
             {
                 t = this.AcquireSlow();
             }
@@ -57,10 +57,10 @@ namespace UGCFramework
             var elements = this._elements;
             for (int i = 0; i < elements.Length; i++)
             {
-                var t2 = elements[i].Value;
-                if (t2 != null && (object)t2 == Interlocked.CompareExchange<T>(ref elements[i].Value, default (T), t2))
+                var t = elements[i].Value;
+                if (t != null && t == Interlocked.CompareExchange<T>(ref elements[i].Value, default (T), t))
                 {
-                    return t2;
+                    return t;
                 }
             }
 
@@ -85,7 +85,7 @@ namespace UGCFramework
             var elements = this._elements;
             for (int i = 0; i < elements.Length; i++)
             {
-                if ((object)elements[i].Value == null)
+                if (elements[i].Value == null)
                 {
                     elements[i].Value = obj;
                     // If every slot is full, obj is not kept and is left to the garbage collector.

@@ -30,8 +30,7 @@ namespace UGCFramework
             this._factory = factory;
             // One slot fewer, since _firstItem holds the first object. A size of 1 gives an empty
             // array.
-            var num = size - 1;
-            this._elements = new ObjectPool<T>.Element[num];
+            this._elements = new ObjectPool<T>.Element[size - 1];
         }
 
         private T CreateInstance()

@@ -37,7 +37,7 @@ public class CircleImage : Image
         //定义光标的偏移位置
         float currentRad = 0.0f;
         //创建添加到 Mesh 模型中的 UGUI 的顶点属性 
-        UIVertex v = new UIVertex(); ;
+        UIVertex v;
         //定义添加到 Mesh 模型中的正余弦扇形坐标点 
         Vector2 vecPos = Vector2.zero;
         //定义顶点数量

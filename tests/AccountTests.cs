@@ -1,4 +1,4 @@
-// Jobs 3, 4, 13, 14, 23 and 25: start-screen buttons, upgrade, sign-in, agreement, settings and
+// Start-screen buttons, upgrade, sign-in, agreement, settings and
 // newcomer bonus, through the host's scene and the server in-process.
 using System;
 using System.IO;

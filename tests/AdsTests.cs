@@ -1,4 +1,4 @@
-// Job 29: rewarded ads through the server's network list, each network's stand-in, the fallback and
+// Rewarded ads through the server's network list, each network's stand-in, the fallback and
 // the time-outs, and the full-screen ad (the splash and the banner: the focus and menu tests).
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Jobs 5, 6, 7 and 26: playing a level, specials, props and the tutorial on MainUI's board.
+// Playing a level, specials, props and the tutorial on MainUI's board.
 // Boards of our own are served as the "stage" config (downloaded at start, as a config update).
 using System;
 using System.Linq;

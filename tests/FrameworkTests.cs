@@ -1,4 +1,4 @@
-// Jobs 30 to 36: sound, the other forms, app focus, the UI framework, pools and helpers, UI
+// Sound, the other forms, app focus, the UI framework, pools and helpers, UI
 // components and the dev scripts. Components are made on the host's canvas.
 using System;
 using System.Collections.Generic;
@@ -37,7 +37,7 @@ namespace Tests
         static bool On(Component c, string child) => c.transform.Find(child).gameObject.activeSelf;
         static string Uid => UserInfoModel.Instance.UserId;
 
-        // ---- job 30 ----
+        // ---- sound ----
         [Fact]
         public void TheStartMusicAndTheClickSoundPlayFromTheLoadedClips()
         {
@@ -49,7 +49,7 @@ namespace Tests
             // Switched off, neither plays: AccountTests.SoundSwitchesAreKeptAcrossARestart.
         }
 
-        // ---- job 31 (the forms have no button in the game: UIManager.OpenUiForm is their start) ----
+        // ---- other forms (they have no button in the game: UIManager.OpenUiForm is their start) ----
         [Fact]
         public void TotalRedUiShowsTheBalanceTipsBelow100AndGoesToCash()
         {
@@ -113,7 +113,7 @@ namespace Tests
             Assert.False(free.gameObject.activeSelf);
         }
 
-        // ---- job 32 ----
+        // ---- app focus ----
         [Fact]
         public void LeavingStartsASplashAndReturningAfterTenSecondsFetchesOnlineInfo()
         {
@@ -141,7 +141,7 @@ namespace Tests
             Assert.Equal(splashes, AdStandIn.SplashesShown);
         }
 
-        // ---- job 33 ----
+        // ---- UI framework ----
         [Fact]
         public void UiManagerCachesFormsAndBaseUiFormHidesOrDestroysAfterItsAnimation()
         {
@@ -187,7 +187,7 @@ namespace Tests
             Assert.Null(w.Host.Find("TotalRedUI"));
         }
 
-        // ---- job 34 ----
+        // ---- pools and helpers ----
         class Ref : IReference { }
         class OtherRef : IReference { }
 
@@ -279,7 +279,7 @@ namespace Tests
             Assert.Equal(Channel.Q1002, ChannelUtils.GetChannelEnum());
         }
 
-        // ---- job 35 ----
+        // ---- UI components ----
         [Fact]
         public void HoleLetsClicksThroughInsideItsRect()
         {
@@ -471,7 +471,7 @@ namespace Tests
             Assert.Equal(("+ 2 元", "(已拒绝)", "d"), (Txt(item, "_txtCash"), Txt(item, "_txtStatus"), Txt(item, "_txtDate")));
         }
 
-        // ---- job 36 (dev scripts: nothing in the scene carries them; added to an object, they start) ----
+        // ---- dev scripts (nothing in the scene carries them; added to an object, they start) ----
         [Fact]
         public void DevScriptsRunTheirStart()
         {

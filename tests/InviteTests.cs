@@ -1,4 +1,4 @@
-// Jobs 17, 18 and 28: invite and referral, share, web pages; then the paging of the recruit list
+// Invite and referral, share, web pages; then the paging of the recruit list
 // and the stage table with its upgrade gate.
 using System.Linq;
 using UnityEngine;

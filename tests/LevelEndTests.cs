@@ -1,4 +1,4 @@
-// Jobs 8, 9, 10 and 27: winning and losing a level, the board and random red envelopes, the menu.
+// Winning and losing a level, the board and random red envelopes, the menu.
 // Levels come from a stage file served as a new config version; cells are tapped by clicks.
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Jobs 15, 16, 19, 22 and 24: lottery wheel, cash withdrawal, dividend gods, reward centre and
+// Lottery wheel, cash withdrawal, dividend gods, reward centre and
 // one-yuan cash, opened from MainUI's pad against the in-process server.
 using System.Linq;
 using Managers;

@@ -1,4 +1,4 @@
-// Jobs 11, 12, 20 and 21: the stage map, online-time rewards, the timed dividend and the lucky bag,
+// The stage map, online-time rewards, the timed dividend and the lucky bag,
 // through the host's scene and the server in-process.
 using System.Linq;
 using Stubs;

@@ -1,4 +1,4 @@
-// Jobs 1 and 2: launch and start-screen login, through the host's scene and the server in-process.
+// Launch and start-screen login, through the host's scene and the server in-process.
 using System.Linq;
 using Managers;
 using UnityEngine;

@@ -320,7 +320,7 @@ namespace GameServerStandIn
                         h5Url = Url + "/page/official", isCheck = B(InCheck)
                     });
                 case "/conf/check":
-                    return Ok(ConfVersion == "4" ? (object)new { ver = ConfVersion } : new { ver = ConfVersion, info = ConfigUrls() });
+                    return Ok(ConfVersion == "4" ? new { ver = ConfVersion } : new { ver = ConfVersion, info = ConfigUrls() });
                 case "/conf/list":
                     return Ok(ConfigUrls());
                 case "/ad/networks":

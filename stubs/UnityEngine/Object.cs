@@ -83,7 +83,7 @@ namespace UnityEngine
             }
         }
         /// <summary>True when the object lives in the scene (not under a prefab asset) and is not destroyed.</summary>
-        internal bool InScene => !_destroyed && !((GameObject)_transform.root.gameObject)._isAsset;
+        internal bool InScene => !_destroyed && !_transform.root.gameObject._isAsset;
         internal bool Live => InScene && activeInHierarchy;
         public bool CompareTag(string t) => tag == t;
 

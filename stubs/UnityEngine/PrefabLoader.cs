@@ -194,7 +194,7 @@ namespace UnityEngine
             return list;
         }
 
-        static float F(JsonData v) => v.IsString ? float.Parse((string)v) : (float)(double)System.Convert.ToDouble(v.ToJson(), System.Globalization.CultureInfo.InvariantCulture);
+        static float F(JsonData v) => v.IsString ? float.Parse((string)v) : (float)System.Convert.ToDouble(v.ToJson(), System.Globalization.CultureInfo.InvariantCulture);
 
         /// <summary>The element type of an array or List, else null.</summary>
         static Type ElementType(Type t) =>

@@ -142,7 +142,7 @@ namespace UnityEngine.AddressableAssets
 {
     public static class Addressables
     {
-        /// <summary>Starts a load of key (its ToString()) through AssetSource.AssetLoader; it completes next frame.</summary>
+        /// <summary>Starts a load of key (its ToString()) through AssetSource.Load; it completes next frame.</summary>
         public static AsyncOperationHandle<TObject> LoadAssetAsync<TObject>(object key)
         {
             var op = new AssetOperation<TObject>();

@@ -32,8 +32,7 @@ namespace UnityEngine
                     CopyFields(pair.Key, pair.Value, map);
             root.name = srcGo.name + "(Clone)";
             root._activeSelf = srcGo._activeSelf;
-            var rt = root.transform;
-            if (parent != null) rt.SetParent(parent, worldStays);
+            if (parent != null) root.transform.SetParent(parent, worldStays);
             root._isAsset = false;
             Engine.RefreshLifecycle(root);
             return original is GameObject ? root : (Object)map[original];

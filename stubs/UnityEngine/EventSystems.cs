@@ -235,9 +235,8 @@ namespace UnityEngine.EventSystems
                 data.hovered.Add(t.gameObject);
                 ExecuteEvents.Execute(t.gameObject, data, ExecuteEvents.pointerEnterHandler);
             }
-            var pressed = ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerDownHandler)
-                          ?? ExecuteEvents.GetEventHandler<IPointerClickHandler>(go);
-            data.pointerPress = pressed;
+            data.pointerPress = ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerDownHandler)
+                                ?? ExecuteEvents.GetEventHandler<IPointerClickHandler>(go);
             data.pointerDrag = ExecuteEvents.GetEventHandler<IDragHandler>(go);
             if (data.pointerDrag != null) ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.initializePotentialDrag);
             return data;

@@ -269,7 +269,7 @@ public class MainUI : BaseUIForm
         }
         _onlinePnl.SendRequestOnlineInfo();
         RefreshPropButton();
-        _stagePnl.Initialize1();
+        _stagePnl.Initialize();
     }
 
     void HidePropAppear(TrackEntry entry)

@@ -36,7 +36,7 @@ public class StagePnl : MonoBehaviour
     public static long RewardStartStamp;
 
     bool _isActionOpen;
-    public void Initialize1()
+    public void Initialize()
     {
         // Handlers are assigned with "=", so calling this again replaces them instead of stacking
         // duplicate clicks.

@@ -66,11 +66,11 @@ public class StartUI : MonoBehaviour {
         _objRight.SetActive(_isRead);
     }
     void PrivacyClick(GameObject go) {
-        UIGF.UIManager.Instance.OpenUiForm<ContractUI>().SetProperties(1);
+        UIGF.UIManager.Instance.OpenUiForm<ContractUI>().SetProperties(ContractUI.ShowPrivacy);
     }
     void ContractClick(GameObject go) {
 
-        UIGF.UIManager.Instance.OpenUiForm<ContractUI>().SetProperties(0);
+        UIGF.UIManager.Instance.OpenUiForm<ContractUI>().SetProperties(ContractUI.ShowContract);
     }
 
     public void CheckClientVersion() {

@@ -26,7 +26,8 @@ public class ContinuePnl : MonoBehaviour
         UGUIEventListener.Get(_btnContinue).onClick = ContinueClick;
 
         // FastBeyond360 keeps the full 720 degrees, so each 10-second loop turns the light twice.
-        _traLight.DORotate(new Vector3(0, 0, 720), 10, RotateMode.FastBeyond360).SetLoops(-1);
+        Vector3 v = new Vector3(0, 0, 720);
+        _traLight.DORotate(v, 10, RotateMode.FastBeyond360).SetLoops(-1);
         Sequence sequence = DOTween.Sequence();
         sequence.Append(_btnContinue.transform.DOScale(1.1f, 0.3f));
         sequence.Append(_btnContinue.transform.DOScale(1f, 0.3f));

@@ -51,7 +51,8 @@ public class PropBuyPnl : MonoBehaviour
         _lstPropIntroStr.Add("消除周围8个格子");
         _lstPropIntroStr.Add("随机消除一种颜色的方块");
 
-        this._traLight.DORotate(new Vector3(0f, 0f, 720f), 5f, RotateMode.LocalAxisAdd).SetLoops(-1);
+        Vector3 endValue = new Vector3(0f, 0f, 720f);
+        this._traLight.DORotate(endValue, 5f, RotateMode.LocalAxisAdd).SetLoops(-1);
 
 
         Sequence sequence = DOTween.Sequence();

@@ -7,11 +7,11 @@ using UnityEngine;
 /// </summary>
 public sealed class AppDownloadListener : IAppDownloadListener
 {
-	AdManager example;
+	AdManager adManager;
 	
-	public AppDownloadListener(AdManager example)
+	public AppDownloadListener(AdManager adManager)
 	{
-		this.example = example;
+		this.adManager = adManager;
 	}
 
 	public void OnIdle()
@@ -42,11 +42,11 @@ public sealed class AppDownloadListener : IAppDownloadListener
 //激励视频加载监听器
 public sealed class RewardVideoAdListener : IRewardVideoAdListener
 {
-	AdManager example;
+	AdManager adManager;
 	
-	public RewardVideoAdListener(AdManager example)
+	public RewardVideoAdListener(AdManager adManager)
 	{
-		this.example = example;
+		this.adManager = adManager;
 	}
 
 	/// <summary>
@@ -55,7 +55,7 @@ public sealed class RewardVideoAdListener : IRewardVideoAdListener
 	/// </summary>
 	public void OnError(int code, string message)
 	{
-        example.OnRewardError();
+        adManager.OnRewardError();
         Debug.LogError("OnRewardError: " + message);
 	}
 
@@ -72,10 +72,10 @@ public sealed class RewardVideoAdListener : IRewardVideoAdListener
 	public void OnRewardVideoAdLoad(RewardVideoAd ad)
 	{
 		Debug.Log("OnRewardVideoAdLoad");
-		example.rewardAd = ad;
-		ad.SetRewardAdInteractionListener(new RewardAdInteractionListener(example));
+		adManager.rewardAd = ad;
+		ad.SetRewardAdInteractionListener(new RewardAdInteractionListener(adManager));
 
-        example.OnRewardVideoLoad();
+        adManager.OnRewardVideoLoad();
     }
 
     public void OnRewardVideoCached()
@@ -87,12 +87,12 @@ public sealed class RewardVideoAdListener : IRewardVideoAdListener
 //激励视频交互监听器
 public sealed class RewardAdInteractionListener : IRewardAdInteractionListener
 {
-	AdManager example;
+	AdManager adManager;
 
 	
-	public RewardAdInteractionListener(AdManager example)
+	public RewardAdInteractionListener(AdManager adManager)
 	{
-		this.example = example;
+		this.adManager = adManager;
 	}
 
 	public void OnAdShow()
@@ -116,7 +116,7 @@ public sealed class RewardAdInteractionListener : IRewardAdInteractionListener
 	public void OnVideoComplete()
 	{
 		Debug.Log("rewardVideoAd complete");
-        example.OnRewardVideoReward(true);
+        adManager.OnRewardVideoReward(true);
 	}
 
 	/// <summary>
@@ -125,7 +125,7 @@ public sealed class RewardAdInteractionListener : IRewardAdInteractionListener
 	public void OnVideoError()
 	{
 		Debug.LogError("rewardVideoAd error");
-        example.OnRewardVideoReward(false);
+        adManager.OnRewardVideoReward(false);
     }
 
 	public void OnRewardVerify(bool rewardVerify, int rewardAmount, string rewardName)
@@ -138,10 +138,10 @@ public sealed class RewardAdInteractionListener : IRewardAdInteractionListener
 //横幅加载监听器
 public sealed class BannerAdListener : IBannerAdListener
 {
-    AdManager example;
-    public BannerAdListener(AdManager example)
+    AdManager adManager;
+    public BannerAdListener(AdManager adManager)
     {
-        this.example = example;
+        this.adManager = adManager;
     }
 
     public void OnBannerAdLoad(BannerAd ad)
@@ -177,12 +177,12 @@ public sealed class BannerInteractionListener : IBannerAdInteractionListener
 public sealed class ExpressAdListener : IExpressAdListener
 {
 
-    AdManager example;
+    AdManager adManager;
     private int type;
-    public ExpressAdListener(AdManager example,int type)
+    public ExpressAdListener(AdManager adManager,int type)
     {
         Debug.LogError ("  加载新广告   绑定广告加载事件   type  is "+type);
-		this.example = example;
+		this.adManager = adManager;
         this.type = type;
     }
 
@@ -215,12 +215,12 @@ public sealed class ExpressAdListener : IExpressAdListener
 
 public sealed class ExpressAdInteractionListener : IExpressAdInteractionListener
 {
-    AdManager example;
+    AdManager adManager;
    
     private int type;
-    public ExpressAdInteractionListener(AdManager example,int type)
+    public ExpressAdInteractionListener(AdManager adManager,int type)
     {
-		this.example = example;
+		this.adManager = adManager;
         this.type = type;
                
 	}
@@ -247,7 +247,7 @@ public sealed class ExpressAdInteractionListener : IExpressAdInteractionListener
 	/// </summary>
 	public void OnAdViewRenderSucc(ExpressAd ad, float width, float height)
 	{
-		example.x = width;
+		adManager.x = width;
         Debug.LogError("express C# OnAdViewRenderSucc,type:" + type);
 		
 	}

@@ -31,10 +31,7 @@ public class CashRecordUI : BaseUIForm
     {
         base.Open();
         // A form opened again starts from page 1, so the rows it listed before are removed.
-        foreach (CRItem item in _lstItems)
-        {
-            Destroy(item.gameObject);
-        }
+        UIUtils.DestroyChildren(_traContent);
         _lstItems.Clear();
         _curPageNum = 1;
         RequestRecord();

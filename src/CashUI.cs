@@ -374,10 +374,7 @@ public class CashUI : BaseUIForm
                 // The item's click handler captures tmpi, a copy made for each entry, so every
                 // item keeps its own index.
                 jd = jd["cash_config"];
-                foreach (CashItem old in _lstCashItems)
-                {
-                    Destroy(old.gameObject);
-                }
+                UIUtils.DestroyChildren(_traItems);
                 _lstCashItems.Clear();
                 int i = 0;
                 foreach (JsonData json in jd)
